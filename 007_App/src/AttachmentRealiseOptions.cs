@@ -1,0 +1,33 @@
+using System.Security.Cryptography;
+using System.Windows.Forms;
+using Syncfusion.Pdf.Parsing;
+using Atalasoft.Imaging;
+using ExtractCore.Utility;
+using Atalasoft.Imaging.Codec;
+using System.Drawing.Printing;
+using System.Drawing.Imaging;
+using System.Security;
+using ExtractCore.Utility.CAFWrapper;
+using System.Security.AccessControl;
+using ExtractCore.Utility.LiteDB.Pathology.LiteDBConverterModels;
+using ExtractCore.IDataStores;
+using ExtractCore.Utility.ProcessManagement;
+using System.Reflection.Emit;
+using Newtonsoft.Json;
+using ExtractCore.Utility.CAFWrapper.Models;
+using Atalasoft.Ocr;
+using Atalasoft.Ocr.Tesseract;
+
+namespace App
+{
+    /// <summary>
+    /// Options for converting an attachment page to an image; bit depth defaults to 1, i.e. black
+    /// and white.
+    /// </summary>
+    public class AttachmentRealiseOptions
+    {
+        public ColourMode ColourMode;
+        public int TargetWidth;
+        public int TargetBitDepth = 1;
+    }
+}

@@ -1,0 +1,30 @@
+using Atalasoft.Ocr;
+using Atalasoft.Ocr.Tesseract;
+using ExtractCore.Utility;
+using ExtractCore.Utility.CAFWrapper;
+using ExtractCore.Utility.LiteDB.Pathology;
+using ExtractCore.Utility.OCR;
+using System.Collections.Generic;
+using TripThread;
+using ExtractCore.IDataStores;
+using TripThread.SQLite;
+
+namespace App
+{
+    /// <summary>
+    /// Per-page scan outcome: patient-name match status and hit counts for each dictionary.
+    /// </summary>
+    public class OcrPageResults
+    {
+        public PatientNameStatus NameMatch;
+
+        public Dictionary<RedactionDictionary, int> DictionaryCounts = new Dictionary<RedactionDictionary, int>();
+
+        /// <summary>
+        /// This flag indicates whether the page should be included in the redacted report. 
+        /// </summary>
+        public bool PageIncluded = true;
+    }
+
+
+}

@@ -1,0 +1,25 @@
+using System.Xml;
+using ExtractCore.Patient;
+using Utility = ExtractCore.Utility;
+
+namespace Extract.Patient.Emis
+{
+    public class RecallEmis : Recall
+    {
+        public override void Inflate(ExtractCore.Patient.Patient patient, XmlNode node)
+        {
+            PatientEmis emisPatient = (PatientEmis)patient;
+            _id = Utility.Xml.GetValue(node, "RefID");
+            // A diary entry without a RefID is skipped entirely.
+            if (string.IsNullOrEmpty(_id))
+            {
+                return;
+            }
+            emisPatient.InflateBasicDetails(this, node);
+            _recallDate.Value = Utility.Xml.GetDate(node, "AssignedDate");
+            emisPatient.ParseProblemLinkages(this, node);
+            patient.Journal.Add(this);
+            patient.Recalls.Add(this);
+        }
+    }
+}
