@@ -13,7 +13,7 @@ namespace ExtractCore.Patient
 	/// <summary>
 	/// How much of a date is known, from full date down to none.
 	/// </summary>
-	public enum DateFormat { Full, MonthYear, Year, NotKnown }
+	public enum DateFormat { Full, MonthYear, Year, NotKnown, HH_mm__dd_MMM_yyyy = Full }
 
 	/// <summary>
 	/// Lifecycle of an attachment, from excluded or not started through to imported.

@@ -352,7 +352,7 @@ namespace ExtractCore.Patient
         /// excluded and the redaction engine has it's own logic 
         /// about whether or not to redact the value.
         /// </summary>
-        public static string RedactInt(RedactableIntValue original, IRedactionInterface redactor, RedactionMode mode, Item i)
+        public static string RedactInt(RedactableIntValue original, IRedactionInterface redactor, RedactionMode mode, Item i = null)
         {
             // An excluded item goes straight to the engine. Otherwise a null engine is an error,
             // so every path to a redacted value requires an engine.
@@ -374,7 +374,7 @@ namespace ExtractCore.Patient
         /// excluded and the redaction engine has it's own logic 
         /// about whether or not to redact the value.
         /// </summary>
-        public static string RedactDateTime(RedactableDateTimeValue original, IRedactionInterface redactor, RedactionMode mode, Item i)
+        public static string RedactDateTime(RedactableDateTimeValue original, IRedactionInterface redactor, RedactionMode mode, Item i = null)
         {
             if ((i != null) && (!i.Included) && (redactor != null))
             {
@@ -394,7 +394,7 @@ namespace ExtractCore.Patient
         /// excluded and the redaction engine has it's own logic 
         /// about whether or not to redact the value.
         /// </summary>
-        public static string RedactString(RedactableStringValue original, IRedactionInterface redactor, RedactionMode mode, Item i)
+        public static string RedactString(RedactableStringValue original, IRedactionInterface redactor, RedactionMode mode, Item i = null)
         {
             if ((i != null) && (!i.Included) && (redactor != null))
             {

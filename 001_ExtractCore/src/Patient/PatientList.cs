@@ -1,3 +1,4 @@
+using ExtractCore.Utility;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;

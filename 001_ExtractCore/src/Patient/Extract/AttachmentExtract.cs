@@ -21,8 +21,8 @@ namespace ExtractCore.Patient.Extract
             if (String.IsNullOrEmpty(_filedata))
             {
                 base.Inflate();
-                XmlDocument xmlDoc = Xml.ParseDocument(_xml);
-                _filedata = Xml.GetValue(xmlDoc, "//FileData");
+                XmlDocument xmlDoc = Utility.Xml.ParseDocument(_xml);
+                _filedata = Utility.Xml.GetValue(xmlDoc, "//FileData");
             }
             return true;
         }
@@ -33,24 +33,24 @@ namespace ExtractCore.Patient.Extract
         {
             // This parses the _xml field, not the xml argument, and takes the first Attachment
             // element found anywhere in that document.
-            XmlNode node = Xml.ParseDocument(_xml).SelectSingleNode("//Attachment");
+            XmlNode node = Utility.Xml.ParseDocument(_xml).SelectSingleNode("//Attachment");
 
             InflateBasicDetails(node);
-            _documentId = Xml.GetValue(node, "DocumentId");
-            _extension = Xml.GetRedactableValue(node, "Extension");
-            _filename = Xml.GetRedactableValue(node, "FileName");
-            _filepath = Xml.GetRedactableValue(node, "FilePath");             // Not usually included unless specifically enabled in the config.
+            _documentId = Utility.Xml.GetValue(node, "DocumentId");
+            _extension = Utility.Xml.GetRedactableValue(node, "Extension");
+            _filename = Utility.Xml.GetRedactableValue(node, "FileName");
+            _filepath = Utility.Xml.GetRedactableValue(node, "FilePath");             // Not usually included unless specifically enabled in the config.
 
-            _filedata = Xml.GetValue(node, "FileData");             // Not usually included unless specifically enabled in the config.
-            _ocrXml = Xml.GetValue(node, "OcrXml");
+            _filedata = Utility.Xml.GetValue(node, "FileData");             // Not usually included unless specifically enabled in the config.
+            _ocrXml = Utility.Xml.GetValue(node, "OcrXml");
             // A missing or non-numeric PageCount leaves _pageCount at 0.
-            int.TryParse(Xml.GetValue(node, "PageCount"), out _pageCount);
+            int.TryParse(Utility.Xml.GetValue(node, "PageCount"), out _pageCount);
             if (_ocrXml.Length > 0)
             {
                 // OcrXml is stored as base64 of UTF-8 text; invalid base64 throws FormatException.
                 _ocrXml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(_ocrXml));
             }
-            _redactionXml = Xml.GetValue(node, "RedactionXml");
+            _redactionXml = Utility.Xml.GetValue(node, "RedactionXml");
             // The legacy prefix must be removed before decoding, because the '|' would make the
             // base64 invalid.
             FixLegacyRedactionXml();
@@ -58,22 +58,22 @@ namespace ExtractCore.Patient.Extract
             {
                 _redactionXml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(_redactionXml));
             }
-            _failureReason = Xml.GetValue(node, "FailureReason");
+            _failureReason = Utility.Xml.GetValue(node, "FailureReason");
 
-            _containsFirstname = Xml.GetBool(node, "ContainsFirstname");
-            _containsSurname = Xml.GetBool(node, "ContainsSurname");
-            _hasUnrealisedRedactions = Xml.GetBool(node, "HasUnrealisedRedactions");
-            _hasRealisedRedactions = Xml.GetBool(node, "HasRealisedRedactions");
+            _containsFirstname = Utility.Xml.GetBool(node, "ContainsFirstname");
+            _containsSurname = Utility.Xml.GetBool(node, "ContainsSurname");
+            _hasUnrealisedRedactions = Utility.Xml.GetBool(node, "HasUnrealisedRedactions");
+            _hasRealisedRedactions = Utility.Xml.GetBool(node, "HasRealisedRedactions");
 
-            _ticked = Xml.GetBool(node, "Ticked");
-            _height = Xml.GetInt(node, "Height");
-            _width = Xml.GetInt(node, "Width");
-            _originalHeight = Xml.GetInt(node, "OriginalHeight");
-            _originalWidth = Xml.GetInt(node, "OriginalWidth");
+            _ticked = Utility.Xml.GetBool(node, "Ticked");
+            _height = Utility.Xml.GetInt(node, "Height");
+            _width = Utility.Xml.GetInt(node, "Width");
+            _originalHeight = Utility.Xml.GetInt(node, "OriginalHeight");
+            _originalWidth = Utility.Xml.GetInt(node, "OriginalWidth");
 
-            LoadDownloadStatus(Xml.GetValue(node, "DownloadStatus"));
+            LoadDownloadStatus(Utility.Xml.GetValue(node, "DownloadStatus"));
 
-            if (Xml.HasNode(node, "Tags"))
+            if (Utility.Xml.HasNode(node, "Tags"))
             {
                 foreach (XmlNode tag in node.SelectSingleNode("Tags").ChildNodes)
                 {
@@ -92,33 +92,33 @@ namespace ExtractCore.Patient.Extract
         {
             InflateBasicDetails(node);
 
-            _documentId = Xml.GetValue(node, "DocumentId");
-            _extension = Xml.GetRedactableValue(node, "Extension");
-            _filename = Xml.GetRedactableValue(node,"FileName");
-            _filepath = Xml.GetRedactableValue(node, "FilePath");     // Not usually included unless specifically enabled in the config.
+            _documentId = Utility.Xml.GetValue(node, "DocumentId");
+            _extension = Utility.Xml.GetRedactableValue(node, "Extension");
+            _filename = Utility.Xml.GetRedactableValue(node,"FileName");
+            _filepath = Utility.Xml.GetRedactableValue(node, "FilePath");     // Not usually included unless specifically enabled in the config.
 
-            _filedata = Xml.GetValue(node, "FileData");     // Not usually included unless specifically enabled in the config.
-            _ocrXml = Xml.GetValue(node, "OcrXml");
-            int.TryParse(Xml.GetValue(node, "PageCount"), out _pageCount);
+            _filedata = Utility.Xml.GetValue(node, "FileData");     // Not usually included unless specifically enabled in the config.
+            _ocrXml = Utility.Xml.GetValue(node, "OcrXml");
+            int.TryParse(Utility.Xml.GetValue(node, "PageCount"), out _pageCount);
             if (_ocrXml.Length > 0)
             {
                 _ocrXml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(_ocrXml));
             }
-            _redactionXml = Xml.GetValue(node, "RedactionXml");
+            _redactionXml = Utility.Xml.GetValue(node, "RedactionXml");
             FixLegacyRedactionXml();
             if (_redactionXml.Length > 0)
             {
                 _redactionXml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(_redactionXml));
             }
-            _failureReason = Xml.GetValue(node, "FailureReason");
+            _failureReason = Utility.Xml.GetValue(node, "FailureReason");
 
-            _containsFirstname = Xml.GetBool(node, "ContainsFirstname");
-            _containsSurname = Xml.GetBool(node, "ContainsSurname");
-            _hasUnrealisedRedactions = Xml.GetBool(node, "HasUnrealisedRedactions");
-            _hasRealisedRedactions = Xml.GetBool(node, "HasRealisedRedactions");
+            _containsFirstname = Utility.Xml.GetBool(node, "ContainsFirstname");
+            _containsSurname = Utility.Xml.GetBool(node, "ContainsSurname");
+            _hasUnrealisedRedactions = Utility.Xml.GetBool(node, "HasUnrealisedRedactions");
+            _hasRealisedRedactions = Utility.Xml.GetBool(node, "HasRealisedRedactions");
 
-            _ticked = Xml.GetBool(node, "Ticked");
-            string pageList = Xml.GetValue(node, "TickedPages");
+            _ticked = Utility.Xml.GetBool(node, "Ticked");
+            string pageList = Utility.Xml.GetValue(node, "TickedPages");
             if (!string.IsNullOrEmpty(pageList))
             {
                 foreach (string t in pageList.Split(','))
@@ -128,14 +128,14 @@ namespace ExtractCore.Patient.Extract
                     _tickedPages.Add(int.Parse(t));
                 }
             }
-            _height = Xml.GetInt(node, "Height");
-            _width = Xml.GetInt(node, "Width");
-            _originalHeight = Xml.GetInt(node, "OriginalHeight");
-            _originalWidth = Xml.GetInt(node, "OriginalWidth");
+            _height = Utility.Xml.GetInt(node, "Height");
+            _width = Utility.Xml.GetInt(node, "Width");
+            _originalHeight = Utility.Xml.GetInt(node, "OriginalHeight");
+            _originalWidth = Utility.Xml.GetInt(node, "OriginalWidth");
 
-            LoadDownloadStatus(Xml.GetValue(node, "DownloadStatus"));
+            LoadDownloadStatus(Utility.Xml.GetValue(node, "DownloadStatus"));
 
-            if (Xml.HasNode(node, "Tags"))
+            if (Utility.Xml.HasNode(node, "Tags"))
             {
                 foreach (XmlNode tag in node.SelectSingleNode("Tags").ChildNodes)
                 {

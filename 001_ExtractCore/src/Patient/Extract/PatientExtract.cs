@@ -102,33 +102,33 @@ namespace ExtractCore.Patient.Extract
         /// <param name="node"></param>
         protected void ParseDemographics(XmlNode node)
         {
-            Id = Xml.GetValue(node, "ID");
-            Title = Xml.GetRedactableValue(node, "Title");
-            Firstname = Xml.GetRedactableValue(node, "Firstname");
-            Middlenames = Xml.GetRedactableValue(node, "Middlenames");
-            Surname = Xml.GetRedactableValue(node, "Surname");
-            Alias = Xml.GetRedactableValue(node, "Alias");
-            PreviousNames = Xml.GetRedactableValue(node, "PreviousNames");
-            DOB = Xml.GetDate(node, "DOB");
-            NHSNumber = Xml.GetRedactableValue(node, "NHSNumber");
-            Sex = Xml.GetValue(node, "Sex");
-            _address.HouseName = Xml.GetRedactableValue(node, "Address/HouseName");
-            _address.HouseNo = Xml.GetRedactableValue(node, "Address/HouseNo");
-            _address.Road = Xml.GetRedactableValue(node, "Address/Road");
-            _address.Village = Xml.GetRedactableValue(node, "Address/Village");
-            _address.Town = Xml.GetRedactableValue(node, "Address/Town");
-            _address.County = Xml.GetRedactableValue(node, "Address/County");
-            _address.PostCode = Xml.GetRedactableValue(node, "Address/PostCode");
-            Email = Xml.GetRedactableValue(node, "Email");
-            TelephoneNumHome = Xml.GetRedactableValue(node, "TelephoneNumHome");
-            TelephoneNumMobile = Xml.GetRedactableValue(node, "TelephoneNumMobile");
-            TelephoneNumWork = Xml.GetRedactableValue(node, "TelephoneNumWork");
-            UsualGp = Xml.GetValue(node, "UsualGp");
-            RegisteredGp = Xml.GetValue(node, "RegisteredGp");
-            RegistrationDate = Xml.GetDate(node, "RegistrationDate");
-            _registrationstatus = Xml.GetValue(node, "RegistrationStatus");
-            EarliestEntryDate = Xml.GetDate(node, "EarliestEntryDate");
-            EarliestDateEntered = Xml.GetDate(node, "EarliestDateEntered");
+            Id = Utility.Xml.GetValue(node, "ID");
+            Title = Utility.Xml.GetRedactableValue(node, "Title");
+            Firstname = Utility.Xml.GetRedactableValue(node, "Firstname");
+            Middlenames = Utility.Xml.GetRedactableValue(node, "Middlenames");
+            Surname = Utility.Xml.GetRedactableValue(node, "Surname");
+            Alias = Utility.Xml.GetRedactableValue(node, "Alias");
+            PreviousNames = Utility.Xml.GetRedactableValue(node, "PreviousNames");
+            DOB = Utility.Xml.GetDate(node, "DOB");
+            NHSNumber = Utility.Xml.GetRedactableValue(node, "NHSNumber");
+            Sex = Utility.Xml.GetValue(node, "Sex");
+            _address.HouseName = Utility.Xml.GetRedactableValue(node, "Address/HouseName");
+            _address.HouseNo = Utility.Xml.GetRedactableValue(node, "Address/HouseNo");
+            _address.Road = Utility.Xml.GetRedactableValue(node, "Address/Road");
+            _address.Village = Utility.Xml.GetRedactableValue(node, "Address/Village");
+            _address.Town = Utility.Xml.GetRedactableValue(node, "Address/Town");
+            _address.County = Utility.Xml.GetRedactableValue(node, "Address/County");
+            _address.PostCode = Utility.Xml.GetRedactableValue(node, "Address/PostCode");
+            Email = Utility.Xml.GetRedactableValue(node, "Email");
+            TelephoneNumHome = Utility.Xml.GetRedactableValue(node, "TelephoneNumHome");
+            TelephoneNumMobile = Utility.Xml.GetRedactableValue(node, "TelephoneNumMobile");
+            TelephoneNumWork = Utility.Xml.GetRedactableValue(node, "TelephoneNumWork");
+            UsualGp = Utility.Xml.GetValue(node, "UsualGp");
+            RegisteredGp = Utility.Xml.GetValue(node, "RegisteredGp");
+            RegistrationDate = Utility.Xml.GetDate(node, "RegistrationDate");
+            _registrationstatus = Utility.Xml.GetValue(node, "RegistrationStatus");
+            EarliestEntryDate = Utility.Xml.GetDate(node, "EarliestEntryDate");
+            EarliestDateEntered = Utility.Xml.GetDate(node, "EarliestDateEntered");
         }
 
         /// <summary>
