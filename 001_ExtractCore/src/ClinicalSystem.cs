@@ -116,7 +116,13 @@ namespace ExtractCore
         {
             LoggedOut = 0,
             Running = 1,
-            LoggedIn = 2
+            LoggedIn = 2,
+            // Running and logged in, as the systems that connect (Local, Remote, IM1, SystmOne) report it.
+            Connected = Running | LoggedIn,
+            // The names the drivers and the App use for the same states.
+            None = LoggedOut, UNKNOWN = LoggedOut, NotRunning = LoggedOut, Disconnected = LoggedOut,
+            RUNNING = Running, Active = Running, NotLoggedIn = Running, Connecting = Running, ApiAvailable = Running,
+            SHARED = LoggedIn, ApiInitialised = LoggedIn
         }
 
         /// <summary>
@@ -132,13 +138,27 @@ namespace ExtractCore
             SomeItemsFiled = 4,
             ErrorCreatingXml30 = 8,
             LoginSuccess = 16,
-            LoginFailed = 32
+            LoginFailed = 32,
+            // The names VisionWrapper and Vision use for the same results.
+            NoRecordFieldsFiled = NoItemsFiled,
+            AllRecordFieldsFiled = AllItemsFiled,
+            SomeRecordFieldsFiled = SomeItemsFiled,
+            XmlDocumentCreationError = ErrorCreatingXml30,
+            FILED = AllItemsFiled
         }
 
+        /// <summary>
+        /// Native throws the system's own exceptions, Fault raises FaultExceptions, and Aggregating
+        /// is the mode the service gives the drivers it hosts.
+        /// </summary>
         public enum ExceptionType
         {
             Native,
-            Fault
+            Fault,
+            Aggregating,
+            // The names the drivers use for the same modes.
+            Internal = Native, Exceptions = Native, ECP_EXCEPTION = Native, PASSTHROUGH = Native,
+            Faults = Fault, FAULT = Fault
         }
 
         #endregion

@@ -13,6 +13,18 @@ namespace WebWrapper
         /// </summary>
         public bool ready { get { return _api != null; } }
 
+        public WebWrapper()
+        {
+        }
+
+        /// <summary>
+        /// Wraps a PatientAccess object the caller already has, so Init is not needed.
+        /// </summary>
+        public WebWrapper(object access)
+        {
+            _api = access as PatientAccess;
+        }
+
         public bool Init()
         {
             // Creates the registered COM class by its CLSID and keeps it only if it implements

@@ -7,14 +7,9 @@ using Atalasoft.Imaging.Codec;
 using System.Drawing.Printing;
 using System.Drawing.Imaging;
 using System.Security;
-using ExtractCore.Utility.CAFWrapper;
 using System.Security.AccessControl;
-using ExtractCore.Utility.LiteDB.Pathology.LiteDBConverterModels;
-using ExtractCore.IDataStores;
-using ExtractCore.Utility.ProcessManagement;
 using System.Reflection.Emit;
 using Newtonsoft.Json;
-using ExtractCore.Utility.CAFWrapper.Models;
 using Atalasoft.Ocr;
 using Atalasoft.Ocr.Tesseract;
 

@@ -14,7 +14,6 @@ namespace App
     using ExtractCore.Patient;
     using ExtractCore.Patient.Extract;
     using ExtractCore.Utility;
-    using ExtractCore.Webservice.Systmone;
 
     /// <summary>
     /// Runs the attachment download for one request on a BackgroundWorker, one attachment at a

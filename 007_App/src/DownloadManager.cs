@@ -4,7 +4,6 @@ using System.IO;
 using ExtractCore.Utility;
 using System.Text;
 using System.Xml.Schema;
-using Atalasoft.Imaging;
 
 namespace App
 {

@@ -6,7 +6,6 @@ using App.PracticeV3;
 using App.Properties;
 using App.WebService;
 using ExtractCore.Utility;
-using Utility.Diagnostics;
 using Thread = System.Threading.Thread;
 
 namespace App

@@ -4,10 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Threading;
-using App.Extraction;
-using Utility.Classes;
-using Utility.Classes.IO;
-using Utility.Diagnostics;
 using ExtractCore.Utility;
 using Thread = System.Threading.Thread;
 

@@ -359,6 +359,30 @@ namespace App
         }
 
         /// <summary>
+        /// EMIS counts as logged in when it runs for this user and is not at its locked or change
+        /// user screen. Until then the login dialog is shown (with Retry when aAllowRetry); Cancel
+        /// ends with a locked failure.
+        /// </summary>
+        protected static Status CheckLoginEmis(bool aAllowRetry, out bool aNotLoggedInOnce)
+        {
+            aNotLoggedInOnce = false;
+
+            while (!IsEmisRunning() || CheckLockedPCS())
+            {
+                aNotLoggedInOnce = true;
+
+                var result = new ClinicalLoginDlg2(aAllowRetry, false).ShowDialog(MainDlg.Instance());
+                if (result == DialogResult.Cancel)
+                {
+                    MainDlg.RestoreBackground("CheckLoginEmis");
+                    return new StatusApp(Status.Results.Failure, StatusApp.Codes.Clinical_System_Locked);
+                }
+            }
+
+            return new Status(Status.Results.Success, Status.Codes.Success);
+        }
+
+        /// <summary>
         /// Returns an empty string when the value is missing or cannot be read.
         /// </summary>
         static string GetVisionUserFromRegistry()
@@ -451,7 +475,7 @@ namespace App
                         return true;
                     }
 
-                    TripThread trip;
+                    ExtractCore.Clinical.ClinicalSystemAsync trip;
                     ExtractCore.Patient.User user;
 
                     try

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExtractCore.ClinicalSystem;
+using static ExtractCore.ClinicalSystem;
 using App;
 using App.Dialogs;
 using ExtractCore.Patient;

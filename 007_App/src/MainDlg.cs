@@ -19,7 +19,6 @@ using Atalasoft.Imaging.Codec.Office;
 using ExtractCore;
 using ExtractCore.Patient;
 using ExtractCore.Utility;
-using App.ClinicalV3;
 using ExtractCore.Patient.Extract;
 using Microsoft.Win32;
 using CefSharp;
@@ -30,11 +29,11 @@ using App.Reports;
 using App.WebService;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ExtractCore.Fuzzy;
 using System.Text;
 using System.Security.Cryptography;
 using Syncfusion.Licensing;
 using App.PracticeV3;
+using Request = App.WebService.Request;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 
@@ -351,6 +350,8 @@ namespace App {
                             RequestId = iCurrentBatchReport.Request.Id,
                             Status = BatchReportProgressState.RequestFinished
                         });
+                        iCurrentBatchReport.Status = EmbeddedPageChrome.BatchReportData.BatchReportStatus.Error;
+                        continue;
                     }
                 }
 
@@ -369,15 +370,15 @@ namespace App {
 
                 foreach (var att in iCurrentBatchReport.Request.Patient.Attachments.Values)
                 {
-                    att.DownloadStatus = AttachmentDownloadStatus.Downloaded;
+                    att.DownloadStatus = AttachmentDownloadStatus.WAITING_TO_DOWNLOAD;
                 }
 
-                atThread.Start(iCurrentBatchReport.Request);
                 var continueToDCSave = false;
                 atThread.DownloadCompletedCallback = (bool attachmentSuccess) => 
                 {
                     continueToDCSave = true;
                 };
+                atThread.Start(iCurrentBatchReport.Request);
 
                 while (!continueToDCSave)
                 {
@@ -655,6 +656,20 @@ namespace App {
                 {
                     DemoPracticeService.GetService();
                 }
+            }
+
+            // A .igpr file given to the first instance ("-open <path>" from MainWindow) is opened as
+            // one handed over by a later instance: WM_COPYDATA to the main window, whose WndProc
+            // loads it with TryLoadIGPR and opens its report window.
+            var openIndex = Array.IndexOf(args, "-open");
+            if (openIndex >= 0 && openIndex + 1 < args.Length)
+            {
+                var handle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;
+                var filename = args[openIndex + 1];
+                IntPtr ptrCopyData = Marshal.StringToHGlobalUni(filename);
+                var copyData = new COPYDATASTRUCT { cbData = (filename.Length + 1) * 2, lpData = ptrCopyData, dwData = (IntPtr)WM_OPEN_IGPR_FILE };
+                SendMessage(handle, WM_COPYDATA, IntPtr.Zero, ref copyData);
+                Marshal.FreeHGlobal(ptrCopyData);
             }
         }
 
@@ -1110,13 +1125,13 @@ namespace App {
 
         public LoadedRequestData LoadRequestFromXml(String aXml)
         {
-            Patient answer = new PatientExtract("");
+            Patient answer = new PatientExtract("", null);
 
             var loadedRequest = new LoadedRequestData();
 
             try
             {
-                answer.Inflate(aXml);
+                answer.Inflate(aXml, false);
 
                 if (InteractiveReport.IsInteractiveReport(aXml))
                 {
@@ -1301,7 +1316,7 @@ namespace App {
         {
             var cache = new AttachmentCache("legacy_" + new Random().Next() + "_" + new Random().Next());
             loadedRequest = null;
-            var pswd = PracticeConfig.IGPRKey;
+            var pswd = PracticeConfig.TALVEVOKey;
             if (!String.IsNullOrEmpty(userPassword))
             {
                 pswd = userPassword;
@@ -1310,7 +1325,7 @@ namespace App {
             try
             {
                 System.Exception e;
-                loadedRequest = iGPRFormat.Load(filename, pswd, cache, null, out e);
+                loadedRequest = talveVoFormat.Load(filename, pswd, cache, null, out e);
                 if (loadedRequest == null || loadedRequest.Request == null)
                 {
                     return false;
@@ -1457,6 +1472,7 @@ namespace App {
 
         void iUpdateTimer_Tick(object sender, EventArgs e)
         {
+            RunRequestDownload(null);
         }
 
         public void RunRequestDownload(Action<bool> completedCallback)

@@ -2,10 +2,8 @@ using App.CustomControls;
 using App.Dialogs;
 using App.Utility;
 using App.WebService;
-using Atalasoft.dotImage.PdfReader;
 using CefSharp;
 using CefSharp.WinForms;
-using ExtractCore.Database;
 using ExtractCore.Utility;
 using iGPRWpf;
 using Newtonsoft.Json;
@@ -31,7 +29,7 @@ namespace App
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class MainWindow : System.Windows.Window
     {
         private Mutex _mutex;
         private MainDlg _mainDlg;
@@ -297,7 +295,7 @@ namespace App
                 // instance only hands its work over and then exits.
                 if (isNewInstance)
                 {
-                    Language.LoadFromResource(Properties.Resources.status_english1, true);
+                    global::App.Language.LoadFromResource(Properties.Resources.status_english1, true);
 
                     CefSharpSettings.ConcurrentTaskExecution = true;
 
@@ -1286,7 +1284,7 @@ namespace App
                 {
                     Logger.Log("Enabled clinical logging from server setting");
                     Logger.AllowDebug();
-                    Logger.SetLevel(Logger.LogLevel.LogLevel_Debug);
+                    Logger.SetLevel(Logger.LogLevel.Debug);
                 }
             });
             browserControl.Child = MainDlg.Browser;

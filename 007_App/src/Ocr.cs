@@ -1844,7 +1844,7 @@ namespace App
                 // Name matching is on when there is no request, for patient requests, or when the
                 // request definition asks for patient name search.
                 bool redactNames = request == null ||
-                    (request.Type == ServiceRequestType.Patient)
+                    (request.Type == Request.Types.SAR)
                     || (request.Definition != null && request.Definition.UsePatientNameSearch);
 
                 //If the ocr data is missing or corrupt we can't do anything about it here

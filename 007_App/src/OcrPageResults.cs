@@ -1,13 +1,7 @@
 using Atalasoft.Ocr;
 using Atalasoft.Ocr.Tesseract;
 using ExtractCore.Utility;
-using ExtractCore.Utility.CAFWrapper;
-using ExtractCore.Utility.LiteDB.Pathology;
-using ExtractCore.Utility.OCR;
 using System.Collections.Generic;
-using TripThread;
-using ExtractCore.IDataStores;
-using TripThread.SQLite;
 
 namespace App
 {

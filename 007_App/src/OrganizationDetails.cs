@@ -1,7 +1,5 @@
 using ExtractCore;
-using ExtractCore.Admin;
 using ExtractCore.Clinical;
-using ExtractCore.Clinical.Extract;
 using ExtractCore.Patient;
 using ExtractCore.Patient.Extract;
 using ExtractCore.Utility;
@@ -86,10 +84,10 @@ namespace App
         /// </summary>
         public bool UsingEmisIM1()
         {
-            bool useIm1 = TALVEVOConfig.GetInstance().EmisWebUseIm1;
+            bool useIm1 = IGPRConfig.GetInstance().EmisWebUseIm1;
             if (!useIm1)
             {
-                TALVEVOConfig.TryGetRemoteSettingsValue("UseIM1", val => useIm1 = val.Trim().ToLower() == "true");
+                IGPRConfig.TryGetRemoteSettingsValue("UseIM1", val => useIm1 = val.Trim().ToLower() == "true");
             }
             return useIm1;
         }

@@ -9,8 +9,6 @@ using System.Windows;
 using System.Globalization;
 using System.Net;
 using Atalasoft.dotImage.Lib;
-using ExtractCore.XmlLib;
-using ExtractCore.DataEntities;
 
 namespace App
 {
@@ -705,7 +703,7 @@ namespace App
 
         public void PopulateNamesDictionary()
         {
-            if (ExtractCore.XmlLib.Config.Instance.GetBool(ExtractCore.XmlLib.Config.CurrentPractice, ExtractCore.XmlLib.ConfigKeys.RedactNamesDictionary, true))
+            if (Config.Instance.GetBool(Config.CurrentPractice, ConfigKeys.RedactNamesDictionary, true))
             {
                 RefreshNameDictionary();
                 iRedactionDictionaries["NicheNames"] = iBaseNameDictionary;
@@ -1491,7 +1489,7 @@ namespace App
             manualRedactionsDictionary.Empty = true;
             manualRedactionsDictionary.Hidden = true;
             manualRedactionsDictionary.TagOff = "iREDACT_OFF";
-            manualRedactionsDictionary.RealTag = new WebService.Tag() { BackColour = System.Drawing.ColorTranslator.FromHtml(TALVEVOConfig.GetInstance().ManualRedactionAttachmentColour), ForeColour = System.Drawing.Color.White };
+            manualRedactionsDictionary.RealTag = new WebService.Tag() { BackColour = System.Drawing.ColorTranslator.FromHtml(IGPRConfig.GetInstance().ManualRedactionAttachmentColour), ForeColour = System.Drawing.Color.White };
 
             iRedactionDictionaries.Add(manualRedactionsDictionary.Name, manualRedactionsDictionary);
 

@@ -53,7 +53,7 @@ namespace App
         {
             // All instances share this directory. Constructing a cache deletes every file in it
             // that is not locked open.
-            _cacheDirectory = Path.Combine(Path.GetTempPath(), "ExampleVendor", "iGPR", "RenderCache");
+            _cacheDirectory = Path.Combine(Path.GetTempPath(), "Niche", "talveVo", "RenderCache");
             _filenameBase = Guid.NewGuid().ToString();
             RNGCryptoServiceProvider cryptoProvider = new RNGCryptoServiceProvider();
             byte[] key = new byte[16];

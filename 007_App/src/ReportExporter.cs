@@ -1,23 +1,12 @@
 using App.Dialogs;
 using App.Reports;
-using App.SkypeLog;
 using App.Utility;
 using App.WebService;
-using App.WebService.Linq;
-using App.WebService.New_IGPR;
-using App.WebService.Search;
-using App.Wrappers;
 using CefSharp;
 using CefSharp.WinForms;
-using ExtractCore.Common;
-using ExtractCore.Common.Form;
-using ExtractCore.IGPR;
 using ExtractCore.Patient;
-using ExtractCore.Patient.Attributes;
 using ExtractCore.Patient.Extract;
-using ExtractCore.Patient.Vocabulary;
 using ExtractCore.Utility;
-using iGPR;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Dialogs.Controls;
 using Microsoft.WindowsAPICodePack.Taskbar;
@@ -490,8 +479,7 @@ namespace App
                                 }
                                 Path.GetExtension(text);
                                 int num = 0;
-                                bool flag15 = dlg.Controls["splitval"] is CommonFileDialogTextBox commonFileDialogTextBox && !int.TryParse(commonFileDialogTextBox.Text, out num);
-                                if (flag15)
+                                if (dlg.Controls["splitval"] is CommonFileDialogTextBox commonFileDialogTextBox && !int.TryParse(commonFileDialogTextBox.Text, out num))
                                 {
                                     MessageBoxDlg.Show(MainDlg.Instance(), "The value \"" + commonFileDialogTextBox.Text + "\" is not valid for the field \"Pages per file\".", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true, 0);
                                 }
@@ -593,8 +581,8 @@ namespace App
                     bool flag30 = formatData.Type == Format.iGPR;
                     if (flag30)
                     {
-                        this.iEncryptPassword = PracticeConfig.IGPRKey;
-                        formatData.EncryptionKey = PracticeConfig.IGPRKey;
+                        this.iEncryptPassword = PracticeConfig.TALVEVOKey;
+                        formatData.EncryptionKey = PracticeConfig.TALVEVOKey;
                     }
                     List<FormatData> dataFormats = new List<FormatData>
                     {
@@ -991,7 +979,7 @@ namespace App
                                         bool flag17 = exportableReport != null;
                                         if (flag17)
                                         {
-                                            iGPRFormat.Save(exportableReport, formatData.EncryptionKey, this.iRequest.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
+                                            talveVoFormat.Save(exportableReport, formatData.EncryptionKey, this.iRequest.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
                                             foreach (Attachment attachment3 in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                             {
                                                 attachment3.OcrXml = string.Empty;
@@ -1003,10 +991,10 @@ namespace App
                                                 }
                                             }
                                         }
-                                        bool flag19 = !iGPRFormat.VerifyFile(exportData.OutputDirectory + "/" + formatData.Filename, formatData.EncryptionKey);
+                                        bool flag19 = !talveVoFormat.VerifyFile(exportData.OutputDirectory + "/" + formatData.Filename, formatData.EncryptionKey);
                                         if (flag19)
                                         {
-                                            this.iExportStatus = new Status(Status.Results.Error, Status.Codes.Igpr_Error_Verify);
+                                            this.iExportStatus = new Status(Status.Results.Error, Status.Codes.Talvevo_Error_Verify);
                                         }
                                         else
                                         {
@@ -1086,7 +1074,7 @@ namespace App
                                                 }
                                                 this.iExportData = Ocr.RenderXmlToPdf(xmlData2, this.iComplianceTransform, exportData.TransformArguments);
                                                 byte[] outBytes;
-                                                bool flag26 = PdfEncryptor.EncryptPdfBytes(this.iExportData, out outBytes, this.iEncryptPassword);
+                                                bool flag26 = PdfEncryptor.EncryptPdfBytes(this.iExportData, out outBytes, exportData.EncryptionKey);
                                                 if (flag26)
                                                 {
                                                     this.iExportData = outBytes;

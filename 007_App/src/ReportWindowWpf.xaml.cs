@@ -17,10 +17,9 @@ namespace App
     using App.CustomControls;
     using System.Threading.Tasks;
     using App.WebService;
-    using ExtractCore.Web;
     using CefSharp.WinForms;
     using CefSharp;
-    using App.Utility.Helpers;
+    using static App.Utility.Helpers;
     using ExtractCore.Utility;
     using System.Text;
     using System.Windows.Interop;

@@ -378,6 +378,9 @@ namespace App
             WarningDialog,
             WrongDialog,
 
+            // User
+            User_AccountError = 400,
+
             // Clinical Systems
             ClinicalSystem_Failure_NoSystem = 1001,
             ClinicalSystem_Failure_NoValidApi,
@@ -478,6 +481,7 @@ namespace App
 
             // WebService
             WebService_Error_SoapFault = 13001,
+            WebService_Failure = 13002,
             WebService_Failure_ParameterFault = 13100,
             WebService_Failure_LoginFault = 13200,
             WebService_Failure_RequestIdFault = 13300,

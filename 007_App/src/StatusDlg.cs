@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using App.CustomControls;
 using System.Xml;
-using App.SystemTray;
 using App.WebService;
 using ExtractCore.Utility;
 

@@ -11,9 +11,7 @@ using System.Windows.Forms;
 using System.Xml;
 using App.Dialogs;
 using App.Reports;
-using App.Reports.Format;
 using App.WebService;
-using App.WebService.ReasonFor.ExclusionCriteria;
 using ExtractCore;
 using ExtractCore.Clinical;
 using ExtractCore.Patient;
@@ -114,7 +112,7 @@ namespace App
             // state.
             TripThread.Update(requests, null, null, true);
             //Hide pop ups if already and remake the background
-            MainDlg.RestoreBackground("InboxView.ResetBtnCtrl", skipFadeCheck: true);
+            MainDlg.RestoreBackground("InboxView.ResetBtnCtrl");
         }
 
         public static ClinicalSystemAsync GetClinicalSystem()
@@ -268,8 +266,8 @@ namespace App
 
             system.GetPatient(
                 request.Patient.Id,
-                withChanges: false,
-                actionOnSuccess: p =>
+                demographicsOnly: false,
+                callback: p =>
                 {
                     var practice = TripThread.OrgDetails.Practice;
                     // Runs in the clinical system's success callback. The newest consultation is
@@ -282,7 +280,7 @@ namespace App
                     // On error the handler receives a null report and the exception.
                     completedHandler(request, null);
                 },
-                actionOnError: ex => completedHandler(null, ex)
+                exceptionCallback: ex => completedHandler(null, ex)
             );
 
         }
@@ -2302,7 +2300,7 @@ namespace App
             // overrides loaded in InitAsync.
             if (region == "england")
             {
-                TALVEVOConfig igConfig = TALVEVOConfig.GetInstance("");
+                IGPRConfig igConfig = IGPRConfig.GetInstance("");
                 if (igConfig.SystmOneUseIM1 && !string.IsNullOrEmpty(igConfig.SystmOneIM1TestKey))
                 {
                    SystmOneTestOverride = igConfig.SystmOneIM1TestKey;
@@ -2460,17 +2458,17 @@ namespace App
             }
 
             bool useIM1 = false;
-            useIM1 = TALVEVOConfig.GetInstance("").EmisWebUseIm1;            
+            useIM1 = IGPRConfig.GetInstance("").EmisWebUseIm1;            
 
             if(!useIM1)
             {
                 // The remote UseIM1 and server override are only consulted when IM1 is not already
                 // on locally.
-                TALVEVOConfig.TryGetRemoteSettingsValue("UseIM1", (string val) => {
+                IGPRConfig.TryGetRemoteSettingsValue("UseIM1", (string val) => {
                     useIM1 = (val.Trim().ToLower() == "true");
                 });
 
-                TALVEVOConfig.TryGetRemoteSettingsValue("EmisInteropOverride", (string val) => {
+                IGPRConfig.TryGetRemoteSettingsValue("EmisInteropOverride", (string val) => {
                     server = val.Trim().ToLower();
                 });
             }
@@ -2478,7 +2476,7 @@ namespace App
           
             // A remote EmisPcsDatabase value replaces cdbNumber for every system type. It is
             // lower-cased, which also affects the PCS comparisons below.
-            TALVEVOConfig.TryGetRemoteSettingsValue("EmisPcsDatabase", (string val) => {
+            IGPRConfig.TryGetRemoteSettingsValue("EmisPcsDatabase", (string val) => {
                 cdbNumber = val.Trim().ToLower();
             });
 
@@ -2553,8 +2551,8 @@ namespace App
 				system = ClinicalSystemAsync.ClinicalSystemType.EmisIM1;
 
 				// get the DSA and sspinopkcs12 details.
-				String dspCertificate = TALVEVOConfig.GetInstance("").EmisWebIm1Certificate;
-				String dspCertificatePassword = TALVEVOConfig.GetInstance("").EmisWebIm1Password;
+				String dspCertificate = IGPRConfig.GetInstance("").EmisWebIm1Certificate;
+				String dspCertificatePassword = IGPRConfig.GetInstance("").EmisWebIm1Password;
 
 				// get the remaining details.
 				String ods = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalWebIm1Ods, "");
@@ -2574,7 +2572,7 @@ namespace App
             }
 
             // CLINICAL LOGGING - If this is set in the remote settings, this is the last time we will be detecting it
-            TALVEVOConfig.TryGetRemoteSettingsValue("ClinicalLog", (res) => {
+            IGPRConfig.TryGetRemoteSettingsValue("ClinicalLog", (res) => {
                 if(res.ToLower() == "true")
                 {
                     Logger.Log("Enabled clinical logging from server setting");
@@ -2663,7 +2661,7 @@ namespace App
         {
             // With no configured list, the built-in codes are checked on both the code and its
             // map, but only under the READ2 or CTV3 schemes.
-            if (TALVEVOConfig.GetInstance("").DeceasedCodes == null || !TALVEVOConfig.GetInstance("").DeceasedCodes.Any())
+            if (IGPRConfig.GetInstance("").DeceasedCodes == null || !IGPRConfig.GetInstance("").DeceasedCodes.Any())
             {
                 foreach (Item item in aPatient.Journal.SortedList())
                 {
@@ -2685,7 +2683,7 @@ namespace App
             }
             else
             {
-                List<DeceasedCode> deceasedCodes = TALVEVOConfig.GetInstance("").DeceasedCodes;
+                List<DeceasedCode> deceasedCodes = IGPRConfig.GetInstance("").DeceasedCodes;
                 foreach (Item item in aPatient.Journal.SortedList())
                 {
                     foreach (DeceasedCode d in deceasedCodes)

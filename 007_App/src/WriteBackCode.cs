@@ -8,11 +8,7 @@ using System.Windows;
 using ExtractCore;
 using ExtractCore.Clinical;
 using ExtractCore.Patient;
-using ExtractCore.Service;
-using ExtractCore.SystmOne;
 using ExtractCore.Utility;
-
-using iGPR.Writeback;
 
 using Atalasoft.Imaging.Codec;
 
@@ -100,7 +96,7 @@ namespace App
 
             // The decoder is chosen from the file's content, not from any name. The MemoryStream
             // wraps aAttachmentData directly and is not disposed here.
-            Decoder lDecoder = RegisteredDecoders.GetDecoder(new MemoryStream(aAttachmentData));
+            var lDecoder = RegisteredDecoders.GetDecoder(new MemoryStream(aAttachmentData));
 
             // Use text compare rather than typeof as we could not extract the dll that includes the specific
             // decoders
@@ -148,7 +144,7 @@ namespace App
             AttachmentFilename = "consent_" + Guid.NewGuid().ToString("D") + lSuffix;
         }
 
-        public Status WritebackToClinicalSystem(Patient aPatient, Action<bool> success, bool secondAttempt = false, bool useDefaultFreetext = true)
+        public Status WritebackToClinicalSystem(Patient aPatient, Action<bool> success = null, bool secondAttempt = false, bool useDefaultFreetext = true)
         {
             ClinicalSystemAsync lClinicalSystem = TripThread.CreateAsyncClinicalSystem(false);
 
@@ -234,7 +230,7 @@ namespace App
                     // EMIS receives only the file name.
                     lDataXml = GetVisionFileDataXml(aPatient.Id, Code, code, attachmentFreeText, lAttachmentFilename);
                     break;
-                case ExtractCore.Service.Config.ClinicalSystemType.SystmOne:
+                case Config.ClinicalSystemType.SystmOne:
                     // secondAttempt is passed as leavePatientOpen, so only the retry asks SystmOne
                     // to keep the record open. The NHS number comes from aPatient.NHSNumber.Value,
                     // and the patient Id is used only when that value is empty.
@@ -335,8 +331,9 @@ namespace App
                         if (clinical == Config.ClinicalSystemType.SystmOne && !secondAttempt)
                         {
                             // Try again
-                            WritebackToClinicalSystem(aPatient, success, true);
+                            return WritebackToClinicalSystem(aPatient, success, true);
                         }
+                        return new Status(Status.Results.Error, Status.Codes.Error).AddDetail("Writeback to the clinical system failed");
                     }
                 }
 

@@ -56,7 +56,7 @@ namespace App
             {
                 // write xml
                 var xmlWriter = XmlWriter.Create(s, new XmlWriterSettings { Encoding = System.Text.Encoding.UTF8 });
-                XmlNode talvevo = r.GetTALVEVOMetadataXmlElement();
+                XmlNode talvevo = r.GetIGPRMetadataXmlElement(false, null);
                 // additional xml data
                 var additionalData = new List<XmlNode>();
 
@@ -131,7 +131,7 @@ namespace App
                         GC.Collect();
                     }
 
-                    a.DeflateOcrData();
+                    a.DeflateOcrData(false);
                     var ocrData = System.Text.Encoding.UTF8.GetBytes(a.OcrXml);
                     if (ocrData.Length > 0)
                     {

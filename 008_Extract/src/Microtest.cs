@@ -17,19 +17,12 @@ using ExtractCore;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using QuasaVo;
-using PCSSnomedWrapper;
 using Extract.Patient;
 using ExtractCore.Patient;
 using ExtractCore.Clinical;
-using Extract.Patient.Pcs;
 using Extract.Patient.Microtest;
-using PCSEvents;
 using Extract.Practice;
-using Extract.Practice.Pcs;
 using Extract.Practice.Microtest;
-using Extract.Database;
-using Extract.Encryption;
-using Extract.ScanService.Core;
 
 
 // to link to GP systems

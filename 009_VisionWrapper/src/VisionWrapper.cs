@@ -1,6 +1,6 @@
 using VISIONLOGINCOMLib;
 using VVFILINGLib;
-using ExtractCore.ClinicalSystem;
+using static ExtractCore.ClinicalSystem;
 using System.Diagnostics;
 
 namespace VisionWrapper
@@ -13,7 +13,10 @@ namespace VisionWrapper
         public enum VisionLoginResult
         {
             LoginFailed = (int)VisionLoginResultConstants.VISION_LOGIN_FAILED,
-            LoginSuccess = (int)VisionLoginResultConstants.VISION_LOGIN_SUCCESS
+            LoginSuccess = (int)VisionLoginResultConstants.VISION_LOGIN_SUCCESS,
+            // The names Vision uses for the same results.
+            VISION_LOGIN_FAILED = LoginFailed,
+            VISION_LOGIN_SUCCESS = LoginSuccess
         }
         /// <summary>
         /// Each filing result code maps to exactly one flag; a code not listed here returns an

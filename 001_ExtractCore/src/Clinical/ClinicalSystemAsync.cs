@@ -28,31 +28,20 @@ namespace ExtractCore.Clinical
   public class ClinicalSystemAsync
   {
     /// <summary>
-    /// Parses a comma-separated flag string such as "LoggedIn, Running" into ClientStatus. Names
-    /// are trimmed, and unknown names are ignored rather than rejected.
+    /// Parses the status text the service sends (ClientStatus.ToString(), e.g. "LoggedIn, Running"
+    /// or any other name of a value) back into ClientStatus. An empty or unrecognised string yields
+    /// LoggedOut.
     /// </summary>
     public static ClinicalSystem.ClientStatus ClientStatusFromString(string value)
     {
-      string[] s = value.Split(new char[1] { ',' });
-      // The result starts from LoggedOut and flags are OR-ed in, so an empty or unrecognised
-      // string yields LoggedOut.
-      ClinicalSystem.ClientStatus status = ClinicalSystem.ClientStatus.LoggedOut;
-      foreach (string t in s)
+      try
       {
-        switch (t.Trim())
-        {
-          case "LoggedOut":
-            status |= ClinicalSystem.ClientStatus.LoggedOut;
-            break;
-          case "LoggedIn":
-            status |= ClinicalSystem.ClientStatus.LoggedIn;
-            break;
-          case "Running":
-            status |= ClinicalSystem.ClientStatus.Running;
-            break;
-        }
+        return (ClinicalSystem.ClientStatus)Enum.Parse(typeof(ClinicalSystem.ClientStatus), value);
       }
-      return status;
+      catch (Exception)
+      {
+        return ClinicalSystem.ClientStatus.LoggedOut;
+      }
     }
 
     string _subprocessPath;
@@ -77,7 +66,13 @@ namespace ExtractCore.Clinical
       Microtest,
       Local,
       Remote,
-      EmisWebIm1
+      EmisWebIm1,
+      // The names the App uses for the same systems.
+      Emis = EmisWeb,
+      PCS = EmisPcs,
+      LocalFile = Local,
+      RemoteEmis = Remote,
+      EmisIM1 = EmisWebIm1
     }
 
     public enum AcceptedCalls : int

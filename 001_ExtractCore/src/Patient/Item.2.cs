@@ -8,17 +8,31 @@ namespace ExtractCore.Patient
 	/// Markup shows redactable parts, Redacted hides them, and InsurerRedacted applies the insurer
 	/// rules.
 	/// </summary>
-	public enum RedactionMode { Markup, Redacted, InsurerRedacted }
+	public enum RedactionMode { Markup, Redacted, InsurerRedacted, RedactedHash }
 
 	/// <summary>
-	/// How much of a date is known, from full date down to none.
+	/// How much of a date is known, from full date down to none. The other names are those the
+	/// drivers and the App use for the same precisions; XML and JSON carry the words of
+	/// ExtensionMethods.ToString(DateFormat), never the enum name.
 	/// </summary>
-	public enum DateFormat { Full, MonthYear, Year, NotKnown, HH_mm__dd_MMM_yyyy = Full }
+	public enum DateFormat { Full, MonthYear, Year, NotKnown, HH_mm__dd_MMM_yyyy = Full, Day = Full, DateOnly = Full, Month = MonthYear, Y = NotKnown }
 
 	/// <summary>
-	/// Lifecycle of an attachment, from excluded or not started through to imported.
+	/// Lifecycle of an attachment, from excluded or not started through to imported. The other
+	/// names are those the App uses for the same stages: waiting, downloading, file data present
+	/// (downloaded, whether or not processing then failed), and data that needed no download.
 	/// </summary>
-	public enum AttachmentDownloadStatus { Excluded, NotStarted, InProgress, Downloaded, Imported }
+	public enum AttachmentDownloadStatus
+	{
+		Excluded, NotStarted, InProgress, Downloaded, Imported,
+		WAITING_TO_DOWNLOAD = NotStarted, AttachmentDownloadStatusPending = NotStarted, NotDownloaded = NotStarted, Unknown = NotStarted,
+		DOWNLOADING = InProgress, Retrieving = InProgress,
+		DOWNLOADED = Downloaded, AttachmentDownloadStatusDownloaded = Downloaded, AttachmentDownloadStatusComplete = Downloaded,
+		COMPLETED_SUCCESS = Downloaded, FullyDownloaded = Downloaded, AllDownloaded = Downloaded, ManualDownload = Downloaded,
+		IndexDownloaded = Downloaded, OcrComplete = Downloaded, Cached = Downloaded, FailedDownload = Downloaded,
+		DownloadedButFailedProcessing = Downloaded,
+		NotRequired = Imported
+	}
 }
 
 namespace ExtractCore.Utility

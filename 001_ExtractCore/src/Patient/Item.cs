@@ -481,7 +481,7 @@ namespace ExtractCore.Patient
             // DateFormat as HH_mm__dd_MMM_yyyy.
             if (DateFormat != DateFormat.HH_mm__dd_MMM_yyyy)
             {
-                xmlWriter.WriteElementString("DateFormat", DateFormat.ToString());
+                xmlWriter.WriteElementString("DateFormat", Utility.ExtensionMethods.ToString(DateFormat));
             }
 
             // DateEntered is written only when it differs from Date. An absent element means the
@@ -585,7 +585,7 @@ namespace ExtractCore.Patient
 
             _user.WriteJson("User", writer);
             Date.WriteJson("Date", writer);
-            writer.WritePropertyNameValue("DateFormat", DateFormat.ToString());
+            writer.WritePropertyNameValue("DateFormat", Utility.ExtensionMethods.ToString(DateFormat));
             // As in the XML output, DateEntered appears only when it differs from Date.
             if (Date.Value.CompareTo(DateEntered.Value) != 0)
             {
@@ -626,7 +626,7 @@ namespace ExtractCore.Patient
             {
                 stringBuilder.AppendLine("DateEntered: " + DateEntered.ToString(Item.ClientDateFormat));
             }
-            stringBuilder.AppendLine("DateFormat: " + DateFormat.ToString());
+            stringBuilder.AppendLine("DateFormat: " + Utility.ExtensionMethods.ToString(DateFormat));
             stringBuilder.AppendLine("Code: " + Code?.ToString());
             stringBuilder.AppendLine("Term: " + Term?.ToString());
             stringBuilder.AppendLine("FreeText: " + FreeText?.ToString());
@@ -655,7 +655,7 @@ namespace ExtractCore.Patient
                 case "mapscheme": return MapScheme.Value;
                 case "user": return User.Value;
                 case "date": return Date.ToString("s");
-                case "dateformat": return DateFormat.ToString();
+                case "dateformat": return Utility.ExtensionMethods.ToString(DateFormat);
                 case "dateentered": return DateEntered.ToString("s");
                 case "id": return Id;
                 case "who": return Who;

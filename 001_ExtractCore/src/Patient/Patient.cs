@@ -275,7 +275,7 @@ namespace ExtractCore.Patient
         /// it writes ExtractException to the console instead of throwing. The caller has to check
         /// Inflated to see whether parsing succeeded.
         /// </summary>
-        public virtual void Inflate(string xml, bool demographicsOnly)
+        public virtual void Inflate(string xml, bool demographicsOnly = false)
         {
             _xml = xml;
             try
@@ -426,7 +426,7 @@ namespace ExtractCore.Patient
             return System.Text.Encoding.UTF8.GetString(ToComplianceXmlStream(redactor, xsltPath).ToArray());
         }
 
-        public string ToXml(IRedactionInterface redactionInterface, string xsltPath)
+        public string ToXml(IRedactionInterface redactionInterface = null, string xsltPath = null)
         {
             return System.Text.Encoding.UTF8.GetString(ToXmlStream(redactionInterface, xsltPath).ToArray());
         }

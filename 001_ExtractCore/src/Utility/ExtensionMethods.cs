@@ -46,6 +46,30 @@ namespace ExtractCore.Utility
             }
         }
 
+        /// <summary>
+        /// The date as people read it, to the precision the format gives: for example
+        /// 04-Mar-2021 (Full, DateOnly), Mar-2021 (MonthYear), 2021 (Year) or Not Known.
+        /// </summary>
+        public static string ToNiceString(this DateTime date, DateFormat dateFormat)
+        {
+            switch (dateFormat)
+            {
+                case DateFormat.Full:
+                    return date.ToString("dd-MMM-yyyy");
+                case DateFormat.MonthYear:
+                    return date.ToString("MMM-yyyy");
+                case DateFormat.Year:
+                    return date.ToString("yyyy");
+                default:
+                    return "Not Known";
+            }
+        }
+
+        public static string ToNiceString(this RedactableDateTimeValue date, DateFormat dateFormat)
+        {
+            return date.Value.ToNiceString(dateFormat);
+        }
+
         public static void WriteElementStringIfNotEmpty(this System.Xml.XmlWriter xmlWriter, string elementName, string elementContents)
         {
             // Null or empty content writes no element at all, so readers must treat a missing

@@ -85,7 +85,7 @@ namespace ExtractCore.Utility
   /// <summary>
   /// Xml Utility functions
   /// </summary>
-  public class Xml
+  public static class Xml
   {
     public class ParseDocumentException : ExtractException
     {
@@ -139,7 +139,7 @@ namespace ExtractCore.Utility
       return doc;
     }
 
-    public static bool HasNode(XmlNode node, string path)
+    public static bool HasNode(this XmlNode node, string path)
     {
       return node.SelectSingleNode(path) != null;
     }
@@ -165,7 +165,7 @@ namespace ExtractCore.Utility
     /// A missing node and a node with blank text both give an empty string, so callers cannot tell
     /// them apart.
     /// </summary>
-    public static string GetValue(XmlNode node, string path)
+    public static string GetValue(this XmlNode node, string path)
     {
       XmlNode aNode = node.SelectSingleNode(path);
       if (aNode != null)
@@ -217,7 +217,7 @@ namespace ExtractCore.Utility
     /// <summary>
     /// Empty or non-numeric text gives 0, so 0 is also the result for a missing node.
     /// </summary>
-    public static int GetInt(XmlNode node, string path)
+    public static int GetInt(this XmlNode node, string path)
     {
       string val = GetValue(node, path);
       int intVal = 0;
@@ -229,7 +229,7 @@ namespace ExtractCore.Utility
       return intVal;
     }
 
-    public static double GetDouble(XmlNode node, string path)
+    public static double GetDouble(this XmlNode node, string path)
     {
       string val = GetValue(node, path);
       double doubleVal = 0;
@@ -239,7 +239,7 @@ namespace ExtractCore.Utility
       return doubleVal;
     }
 
-    public static bool GetBool(XmlNode node, string path)
+    public static bool GetBool(this XmlNode node, string path)
     {
       string val = GetValue(node, path);
       bool boolVal = false;
@@ -277,7 +277,7 @@ namespace ExtractCore.Utility
       return val;
     }
 
-    public static string TryGetAttributeValue(XmlNode node, string name)
+    public static string TryGetAttributeValue(this XmlNode node, string name)
     {
       if (node.Attributes == null)
       {
@@ -310,7 +310,7 @@ namespace ExtractCore.Utility
     /// Accepts only date or date-time forms such as "2020-03-01" or "2020-03-01T09:30:00"; an
     /// empty, missing or unparsable value gives DateTime.MinValue.
     /// </summary>
-    public static DateTime TryGetAttributeDate(XmlNode node, string name)
+    public static DateTime TryGetAttributeDate(this XmlNode node, string name)
     {
       // Get the attribute value as string
       string value = TryGetAttributeValue(node, name);

@@ -17,6 +17,10 @@ namespace ExtractCore.Utility
     public class LogData : Attribute
     {
         string MethodName = String.Empty;
+        public LogData() : this(String.Empty)
+        {
+        }
+
         public LogData(string method)
         {
             MethodName = method;
@@ -117,7 +121,8 @@ namespace ExtractCore.Utility
             Info    = 0x2,
             Warning = 0x4,
             Verbose = 0x8,
-            Debug   = 0x10
+            Debug   = 0x10,
+            Trace   = 0x20
         }
 
         /// <summary>
@@ -132,7 +137,7 @@ namespace ExtractCore.Utility
         /// Initialises the log file in the application data folder.
         /// The log folder will be created if it doesnt already exist
         /// </summary>
-        public static void Initialise(string filename, LogLevel level)
+        public static void Initialise(string filename, LogLevel level = LogLevel.Debug)
         {
             // Turns debug off again, so call AllowDebug after Initialise.
             _allowDebug = false;
@@ -243,6 +248,11 @@ namespace ExtractCore.Utility
         public static void LogError(string tag, string log)
         {
             Log(tag, log, LogLevel.Error);
+        }
+
+        public static void LogException(Exception ex)
+        {
+            Log(DEFAULT_TAG, ex.ToString(), LogLevel.Error);
         }
 
         public static void LogWarning(string log)

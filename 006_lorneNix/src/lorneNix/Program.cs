@@ -276,7 +276,7 @@ namespace lorneNix
                 }
 
                 // Do the leftovers
-                if (!endedOnWrite)
+                if (tempC.Length > 0)
                 {
                     RLog.Log("Leftover parts not written out, sorting now");
 
@@ -286,7 +286,7 @@ namespace lorneNix
                         try
                         {
                             FileStream fsC2 = new FileStream(mergeFilename, FileMode.CreateNew);
-                            fsC2.Write(tempC.GetBuffer(), 0, (int)tempC.Length);
+                            fsC2.Write(tempC.ToArray(), 0, (int)tempC.Length);
                             fsC2.Close();
                         }
                         catch
@@ -570,7 +570,7 @@ namespace lorneNix
                             RLog.Log($"Leftover pages, writing out as last part");
                             int newPageCount = 0;
                             tempC = RenderPageNumbersAndWatermark(tempC, options.AddPageNumbers, instantWriteOffset, totalPageCount, options.WatermarkText, out newPageCount);
-                            WritePdf(tempC, options.OutputFilename, instantWritePart, (int)Math.Ceiling((float)files.Count / (float)maxPagesPerPdf), options.UseEncryption, options.EncryptionKeyBytes);
+                            WritePdf(tempC, options.OutputFilename, instantWritePart, maxPagesPerPdf > 0 ? (int)Math.Ceiling((float)files.Count / (float)maxPagesPerPdf) : 1, options.UseEncryption, options.EncryptionKeyBytes);
                             instantWritePart++;
                             tempC.Dispose();
                             
@@ -592,7 +592,7 @@ namespace lorneNix
                 RLog.Log("Exception during instantwrite MergePdfFiles");
                 RLog.Log(e.ToString());
                 Console.WriteLine(e.ToString());
-                return null;
+                throw;
             }
         }
 
@@ -697,7 +697,7 @@ namespace lorneNix
 
             RLog.Log("Using " + outputDirectory + " as output directory");
 
-            using (RenderCache cache = new RenderCache(""))
+            using (RenderCache cache = new RenderCache("SplitCache"))
             {
                 RLog.Log($"InputFile count: {inputFiles.Count}");
                 if (RLog.IsDebug)
@@ -749,7 +749,7 @@ namespace lorneNix
                 RLog.Log("Finished initial split, beginning remerge prep");
                 try
                 {
-                    string cacheDirectory = Path.Combine(Path.GetTempPath(), "Niche", "talveVo", "RenderCache");
+                    string cacheDirectory = Path.Combine(Path.GetTempPath(), "Niche", "talveVo", "SplitCache");
                     String[]files = Directory.GetFiles(cacheDirectory);
                     RLog.Log($"Files to remerge: {files.Length}, ordering...");
                     if(RLog.IsDebug)
@@ -1257,6 +1257,7 @@ namespace lorneNix
                                     UseEncryption = password != null && passwordLength > 0
                                 }
                             );
+                        pdfMemoryStream = instantWriteParts.FirstOrDefault();
                     }
 
                     // Wow...
@@ -1308,7 +1309,7 @@ namespace lorneNix
                                 }
                                 else
                                 {
-                                    // If no page limit then no instantWriteParts list
+                                    // If no page limit then the one merged part is in pdfMemoryStream
                                     WritePdf(pdfMemoryStream, fname, 1, 1, true, password);
                                 }
 

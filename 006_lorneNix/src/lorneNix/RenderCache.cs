@@ -27,7 +27,7 @@ namespace lorneNix
         public RenderCache(string overrideFolder = "")
         {
             // Find the iGPR cache root folder
-            _cacheDirectory = Path.Combine(Path.GetTempPath(), "Fabrikam", "iGPR");
+            _cacheDirectory = Path.Combine(Path.GetTempPath(), "Niche", "talveVo");
 
             // Then add a subfolder
             if (string.IsNullOrEmpty(overrideFolder))

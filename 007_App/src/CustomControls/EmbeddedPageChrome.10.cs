@@ -1,16 +1,11 @@
-using ActiveUp.Net.Common.Anonymizer;
-using App.Forms;
 using App.PracticeV3;
+using Request = App.WebService.Request;
 using App.WebService;
 using CefSharp;
 using CefSharp.WinForms;
-using ECGConversion;
 using ExtractCore;
 using ExtractCore.Patient;
 using ExtractCore.Utility;
-using Hardcodet.Wpf.TaskbarNotification;
-using TALVEVO.Forms;
-using TALVEVO.Forms.Settings.Message;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -1048,7 +1043,7 @@ namespace App.CustomControls
                     // practice.
                     DefinitionManager.Load(false);
                     Functionality.Initalise(true);
-                    TALVEVOConfig.GetInstance("").RefreshRemoteSettings();
+                    IGPRConfig.GetInstance("").RefreshRemoteSettings();
                     TripThread.CreateAsyncClinicalSystem(false);
 
                     if (callback.CanExecute)

@@ -6,26 +6,16 @@ using System.Linq;
 using System.Security;
 using System.Text;
 using System.Threading.Tasks;
-using LiteDB;
 using App.Dialogs;
-using App.Threads;
 using CefSharp;
 using ExtractCore;
 using ExtractCore.Patient;
 using ExtractCore.Utility;
-using TaskbarNotification = Hardcodet.Wpf.TaskbarNotification;
 using Newtonsoft.Json;
-using NHSMail;
 using System.Windows;
 using System.Windows.Forms;
-using ExtractCore.Route;
-using ECGConversion;
 using System.Xml.Serialization;
-using AppImplementations = ExtractCore.ExtractTransform.AppImplementations;
-using ece;
 using App.WebService;
-using static ExtractCore.Utility.StringValueValidator;
-using AppImplementations_Impl = ExtractCore.ExtractTransform.AppImplementations_Impl;
 
 namespace App.CustomControls
 {
@@ -46,7 +36,7 @@ namespace App.CustomControls
                 var server = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalMailServer, "");
                 var port = Config.Instance.GetInt(Config.CurrentPractice, ConfigKeys.ClinicalMailPort, 587);
 
-                var mail = new NHSMail.NHSMail(username, password, server, port);
+                var mail = new NHSMail(username, password, server, port);
 
                 var filenames = new List<string>();
                 var attachmentsPerEmail = new List<List<string>>();
@@ -106,7 +96,7 @@ namespace App.CustomControls
                     var err = NHSMail.MailError.None;
                     for (int i = 0; i < attachmentsPerEmail.Count; ++i)
                     {
-                        var partMessage = ExtractCore.Utility.ResourceManager.GetResourceString("email_part_progress", "")
+                        var partMessage = ResourceManager.GetResourceString("email_part_progress", "")
                             .Replace("%part%", (i + 1).ToString())
                             .Replace("%total%", attachmentsPerEmail.Count.ToString());
 
@@ -118,7 +108,7 @@ namespace App.CustomControls
                         // Part numbers are one-based in both the subject and the last argument,
                         // matching the "%part%" text shown in progress.
                         err = mail.SendMail(recipient, username, string.Format("{0} - Part {1}", subject, i + 1), message, attachmentsPerEmail[i], null, i + 1);
-                        if (err != MailError.None)
+                        if (err != NHSMail.MailError.None)
                         {
                             bool continueSleep = true;
                             var cancel = false;
@@ -127,12 +117,12 @@ namespace App.CustomControls
                             // continueSleep until the user picks Cancel or Retry.
                             MainWindow.Instance.Dispatcher.Invoke(() =>
                             {
-                                var str = ExtractCore.Utility.ResourceManager.GetResourceString("email_error_part_failure", "");
-                                var titleStr = ExtractCore.Utility.ResourceManager.GetResourceString("email_error_part_title", "");
+                                var str = ResourceManager.GetResourceString("email_error_part_failure", "");
+                                var titleStr = ResourceManager.GetResourceString("email_error_part_title", "");
 
                                 if (err == NHSMail.MailError.Authentication)
                                 {
-                                    str = ExtractCore.Utility.ResourceManager.GetResourceString("email_error_part_failure_credentials", "");
+                                    str = ResourceManager.GetResourceString("email_error_part_failure_credentials", "");
                                 }
 
                                 var dlgResult = MessageBoxDlg.Show(MainDlg.Instance(),
@@ -198,9 +188,9 @@ namespace App.CustomControls
                 {
                     // Single-email path: every report goes as one message with the plain subject
                     // and no part number.
-                    var mailErr = mail.SendMail(recipient, username, subject, message, filenames);
+                    var mailErr = mail.SendMail(recipient, username, subject, message, filenames, null);
 
-                    if (mailErr == MailError.None)
+                    if (mailErr == NHSMail.MailError.None)
                     {
                         args.Result = mailErr;
                         return;
@@ -235,7 +225,7 @@ namespace App.CustomControls
                 {
                     // DoWork sets Result on every path, so the cast always has a MailError to
                     // unbox when no exception occurred.
-                    MailError err = (MailError)args.Result;
+                    NHSMail.MailError err = (NHSMail.MailError)args.Result;
                     if (callback.CanExecute)
                     {
                         callback.ExecuteAsync(new JsonResult<string>

@@ -1,4 +1,3 @@
-using ActiveUp.Net.Mail;
 using App.WebService;
 using CefSharp;
 using ExtractCore.Utility;
@@ -387,7 +386,7 @@ namespace App.CustomControls
                     // Every web-service call in this file takes the practice id from the "V3"
                     // service and uses the V3 practice client.
                     Service s = Service.GetService("V3");
-                    var result = Service.GetPracticeClientV3(false).UpdatePracticeEmail(s.PracticeId, emailId, enabled);
+                    Service.GetPracticeClientV3(false).UpdatePracticeEmail(s.PracticeId, emailId, enabled);
                     if (callback.CanExecute)
                         callback.ExecuteAsync(new JsonResult<bool>
                         {
@@ -461,7 +460,7 @@ namespace App.CustomControls
                 try
                 {
                     Service s = Service.GetService("V3");
-                    var result = Service.GetPracticeClientV3(false).DeletePracticeEmail(s.PracticeId, id);
+                    Service.GetPracticeClientV3(false).DeletePracticeEmail(s.PracticeId, id);
                     if (callback.CanExecute)
                         callback.ExecuteAsync(new JsonResult<bool>
                         {
@@ -693,7 +692,7 @@ namespace App.CustomControls
                         // When the config flag is on, the structured payment details are sent
                         // along with free text. When it is off, the details are written into the
                         // free text only.
-                        if(IGPRConfig.GetInstance("").EnableDordaLinOtherPaymentDetails)
+                        if(IGPRConfig.GetInstance("").EnableLandGOtherPaymentDetails)
                         {
                             reason.SendPaymentDetails = true;
                             reason.PaymentDetails = new RejectionReason.PaymentDetailsWrapper
@@ -924,7 +923,7 @@ namespace App.CustomControls
 
                     // requestId must be a GUID string, otherwise Guid.Parse throws and the catch
                     // below reports the error.
-                    var result = Service.GetPracticeClientV3(false).UpdateRequestOptions(s.PracticeId, Guid.Parse(requestId), options);
+                    Service.GetPracticeClientV3(false).UpdateRequestOptions(s.PracticeId, Guid.Parse(requestId), options);
                     if (callback.CanExecute)
                         callback.ExecuteAsync(new JsonResult<bool>
                         {

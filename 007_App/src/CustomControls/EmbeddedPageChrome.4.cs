@@ -1,6 +1,5 @@
 using App.WebService;
 using CefSharp;
-using ECGConversion;
 using ExtractCore.Utility;
 using Microsoft.Win32;
 using System;
@@ -316,6 +315,7 @@ namespace App.CustomControls
 				{
 					_request = data.Request;
 					_attachmentCache = data.Request.Cache;
+					_reinitializeAction?.Invoke(_request);
 
 					if (data.DCHasSpace)
 					{
@@ -973,7 +973,7 @@ namespace App.CustomControls
 			{
 				using (var stream = new FileStream (sub, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
-					using (var sha = SHA256.Create())
+					using (HashAlgorithm sha = cleanedType == "md5" ? (HashAlgorithm)MD5.Create() : SHA256.Create())
 					{
 						byte[] hash = sha.ComputeHash(stream);
 

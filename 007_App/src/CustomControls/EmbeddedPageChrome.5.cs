@@ -1,4 +1,3 @@
-using ActiveUp.Net.Mail;
 using App.Niche;
 using App.WebService;
 using Atalasoft.Imaging;
@@ -6,10 +5,7 @@ using Atalasoft.Imaging.Codec;
 using Atalasoft.Imaging.ImageProcessing;
 using ExtractCore.Patient;
 using ExtractCore.Patient.Extract;
-using ExtractCore.Practice;
-using TrustedExtract.PracticeService;
 using ExtractCore.Utility;
-using talveVo.CustomControls;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -23,20 +19,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using CefSharp;
-using DataBuilder;
-using GP.Common;
-using GP.CustomControls;
-using GP.GPRServices;
 using System.Windows;
-using DotExtract.Practice;
-using SendInvite;
 using ExtractCore;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using GP.View.Shared;
-using Surgeries;
-using GP.Controls.View;
-using HtmlPdfCompiler;
 
 namespace App.CustomControls
 {
@@ -645,7 +629,7 @@ namespace App.CustomControls
                     _request.Redacter.RedactTerm(attachment);
                     _request.Redacter.RedactFreeText(attachment);
 
-                    attachment.ConnectDictionaries(_request.Redacter.RedactionDictionaries.Values.ToList());
+                    attachment.ConnectDictionaries(_request.Redacter.RedactionDictionaries.Values.Cast<IRedactionDictionary>().ToList());
 
                     var status = Ocr.ConvertFile_InProcess(attachment, _attachmentCache,
                         true, null, _request, null, !useHighRes, useHighRes);

@@ -9,7 +9,6 @@ using System.Windows;
 using CefSharp;
 using ExtractCore.Patient;
 using Newtonsoft.Json;
-using App.Actions;
 using ExtractCore.Patient.Extract;
 using System.Windows.Forms;
 using ExtractCore.Utility;
@@ -107,9 +106,9 @@ namespace App.CustomControls
                             attachment.FileData = Convert.ToBase64String(data);
                             attachment.DownloadStatus = AttachmentDownloadStatus.AllDownloaded;
 
-                            // Conversion runs with redaction required. The page count it sets is
-                            // used below to tick every page.
-                            var convertResult = Ocr.ConvertFile_InProcess(attachment, _request.Cache, redactRequired: true, worker: worker, request: _request);
+                            // Conversion sets the page count, which is used below to tick every
+                            // page.
+                            var convertResult = Ocr.ConvertFile_InProcess(attachment, _request.Cache, aSetPageCount: true, worker: worker, request: _request);
 
                             attachment.IsCached = true;
                             attachment.Ticked = true;
@@ -473,7 +472,7 @@ namespace App.CustomControls
             WebService.RequestList requests = new WebService.RequestList();
             // Only Rejected and DeliveredToThirdParty requests are searched. If there is no match
             // or the fetch fails, the method returns without calling either callback.
-            if (requests.PopulatePage(service, WebService.Request.States.Rejected, WebService.Request.States.DeliveredToThirdParty, data.ReportDate).IsSuccess() && requests.Count > 0)
+            if (requests.PopulatePage(service, WebService.Request.States.Rejected, WebService.Request.States.DeliveredToThirdParty, data.ReportDate, 0).IsSuccess() && requests.Count > 0)
             {
                 var loadedRequest = requests.Where(r => r.Id == data.RequestId);
                 if (!loadedRequest.Any())
@@ -617,7 +616,7 @@ namespace App.CustomControls
                 await intermediateCallback.ExecuteAsync("processing", requestView.ToJson(), request.ExtraData);
 
             var paymentData = (await intermediateCallback.ExecuteAsync("paymentData", requestView.ToJson(), request.ExtraData)).Result as string;
-            return SendReportActual(request, paymentData, doneCallback);
+            return SendReportActual(request, paymentData, doneCallback, null);
         }
 
         private bool OpenReportActual(App.WebService.Request request, Action<ReportOpenResult> callback, bool send)
@@ -632,11 +631,9 @@ namespace App.CustomControls
 
             worker.DoWork += delegate(object sender, DoWorkEventArgs args)
             {
-                ReportData reportData = new ReportData();
                 string statusText;
-                bool abandoned;
 
-                var createResult = App.Actions.Report.Create(request, reportData, out statusText, out abandoned);
+                var createResult = request.InflatePatient(out statusText);
 
                 if (!createResult.IsSuccess())
                 {
@@ -646,7 +643,7 @@ namespace App.CustomControls
                     return;
                 }
 
-                args.Result = new ReportOpenResult { Success = true, ReportData = reportData };
+                args.Result = new ReportOpenResult { Success = true };
             };
             worker.RunWorkerCompleted += (sender, args) => {
 
@@ -663,66 +660,15 @@ namespace App.CustomControls
                 // The download callback always fires before any window is created, including when
                 // the result is a failure.
                 if (result.Success)
-                {                    
-                    // The override and base settings are OR'd, so either one can turn on embedded,
-                    // dock or webview. "maximised" counts as webview, so an embedded setting
-                    // paired with maximised still opens the WPF window.
-                    bool embedded = (Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "embedded" || Settings.Instance.Get(SettingsEnum.ReportWindowMethod) == "embedded");
-                    bool dock = Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "dock" || Settings.Instance.Get(SettingsEnum.ReportWindowMethod) == "dock";
-                    bool webview = Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "webview" || Settings.Instance.Get(SettingsEnum.ReportWindowMethod) == "webview" || Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "maximised" || Settings.Instance.Get(SettingsEnum.ReportWindowMethod) == "maximised";
-                    if (embedded && !webview)
+                {
+                    MainWindow.Instance.Dispatcher.Invoke(() =>
                     {
-                        var report = new ReportDlg(request, result.ReportData, runMacros: send, dock: dock);
-                        report.Show();
-                        ReportUtil.InitMacroCommandInterface(report);
-                        MainDlg.ActiveReportId = report.ReportId;
-                        MainDlg.ActiveRequestId = request.Id;
-                        if (!send)
+                        new ReportWindowWpf(request, send ? PageMode.Send : PageMode.Request, request.Definition, request.Cache, "", (reportWindow) =>
                         {
-                            report.SetMacroButtonEnabled(false);
-                        }
-                        // This check reads only the override. A "maximised" base setting never
-                        // reaches this branch, because it turns webview on.
-                        if (Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "maximised")
-                        {
-                            report.WindowState = FormWindowState.Maximized;
-                        }
-                        else
-                        {
-                            report.MaximizeWindow();
-                        }
-                    }
-                    else
-                    {
-                        ReportWindowWpf reportWindow = new ReportWindowWpf();
-                        reportWindow.MacrosAvailable = send;
-                        reportWindow.InitReport(request.Id,request, result.ReportData, runMacros: send, dock: dock);
-                        if (webview)
-                        {
-                            MainDlg.ActiveReportId = reportWindow.ReportId;
-                            MainDlg.ActiveRequestId = request.Id;
-                            if (Settings.Instance.Get(SettingsEnum.ReportWindowMethodOverride) == "maximised")
-                            {
-                                reportWindow.SetWindowState(true);
-                                reportWindow.Activate();
-                            }
-                            else
-                            {
-                                reportWindow.SetWindowState();
-                                reportWindow.Activate();
-                            }
-                        }
-                        else
-                        {
-                            // For the non-webview WPF window, a topmost parent is shown first so
-                            // that the report window opens above other windows.
-                            App.Utility.WindowPresentation.CreateTopmostParent().Show();
-                            reportWindow.Show();
-                            reportWindow.Activate();
-                            reportWindow.OpenReport();                            
-                        }
-                    }
-                    
+                            AddReportWindow(reportWindow);
+                            reportWindow.Dispatcher.Invoke(() => { reportWindow.Show(); });
+                        });
+                    });
                 }
             };
 

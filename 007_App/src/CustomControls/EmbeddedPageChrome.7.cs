@@ -1,6 +1,6 @@
 using App.WebService;
 using App.PracticeV3;
-using App.WPF;
+using Request = App.WebService.Request;
 using CefSharp;
 using ExtractCore;
 using ExtractCore.Clinical;
@@ -83,9 +83,7 @@ namespace App.CustomControls
 
         string RejectReportInternal(Request req, string rejectionData, IJavascriptCallback callback)
         {
-            // Rejection works on the current _request. The req argument is not used in this
-            // method.
-            if (_request == null)
+            if (req == null)
             {
                 Logger.LogError("Attempted to reject non-existent report");
                 return new JsonResult<string> { ErrorMessage = "No request set"}.ToJson();
@@ -145,7 +143,7 @@ namespace App.CustomControls
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.DoWork += (sender, args) =>
                 {
-                    _request.Reject(reason, 0, "");
+                    req.Reject(reason, 0, "");
                 };
                 bw.RunWorkerCompleted += (sender, result) =>
                 {
@@ -373,7 +371,7 @@ namespace App.CustomControls
                     Service practice = Service.GetService("V3");
                     // state must be an integer and req.Id must be a GUID, otherwise parsing throws
                     // and the generic error is returned.
-                    var sendReport = Service.GetPracticeClientV3().AssignRequest(practice.PracticeId, Guid.Parse(req.Id), user, int.Parse(state));
+                    Service.GetPracticeClientV3().AssignRequest(practice.PracticeId, Guid.Parse(req.Id), user, int.Parse(state));
                     return new JsonResult<bool> {ResultData = true}.ToJson();
                 }
                 catch (Exception ex)
@@ -613,19 +611,20 @@ namespace App.CustomControls
                         });
                     }
 
-                    args.Result = ReportOpenResult.Success;
+                    _reinitializeAction?.Invoke(_request);
+                    args.Result = CreateReportResult.Success;
 
                 }
                 catch (ExtractException mpe)
                 {
                     Logger.LogDebug("User does not have permission");
-                    args.Result = ReportOpenResult.PermissionsError;
+                    args.Result = CreateReportResult.PermissionsError;
                 }
                 catch (Exception e)
                 {
                     Logger.LogError("Error during request registration");
                     Logger.LogError(e.ToString());
-                    args.Result = ReportOpenResult.DownloadError;
+                    args.Result = CreateReportResult.DownloadError;
                     // Rethrowing makes result.Error non-null in the completed handler, so
                     // args.Result set here is never read on this path.
                     throw e;
@@ -640,19 +639,19 @@ namespace App.CustomControls
 
                     if (callback.CanExecute)
                     {
-                        callback.ExecuteAsync(new JsonResult<ReportOpenResult> {ResultData = ReportOpenResult.DownloadError}.ToJson());
+                        callback.ExecuteAsync(new JsonResult<CreateReportResult> {ResultData = CreateReportResult.DownloadError}.ToJson());
                     }
                 }
                 else
                 {
                     // This cast is safe only because every non-throwing path in DoWork sets a
-                    // ReportOpenResult.
-                    var res = (ReportOpenResult) result.Result;
-                    if (res == ReportOpenResult.PermissionsError)
+                    // CreateReportResult.
+                    var res = (CreateReportResult) result.Result;
+                    if (res == CreateReportResult.PermissionsError)
                     {
                         if (callback.CanExecute)
                         {
-                            callback.ExecuteAsync(new JsonResult<ReportOpenResult> {ResultData = res}.ToJson());
+                            callback.ExecuteAsync(new JsonResult<CreateReportResult> {ResultData = res}.ToJson());
                         }
                     }
                     else
@@ -665,9 +664,9 @@ namespace App.CustomControls
                                 Logger.LogDebug("Download success status: " + downloadSuccess.ToXml());
                                 if (callback.CanExecute)
                                 {
-                                    callback.ExecuteAsync(new JsonResult<ReportOpenResult>
+                                    callback.ExecuteAsync(new JsonResult<CreateReportResult>
                                     {
-                                        ResultData = ReportOpenResult.Success
+                                        ResultData = CreateReportResult.Success
                                     }.ToJson());
                                 }
                                 else

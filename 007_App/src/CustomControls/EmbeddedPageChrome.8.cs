@@ -8,7 +8,7 @@ using App.WebService;
 using ExtractCore.Utility;
 using Atalasoft.Imaging;
 using Atalasoft.Imaging.Codec;
-using ExtractCore.ClinicalSystem;
+using static ExtractCore.ClinicalSystem;
 using ExtractCore.Patient;
 using Newtonsoft.Json;
 using System.ComponentModel;

@@ -19,22 +19,13 @@ using Newtonsoft.Json;
 using CefSharp;
 using CefSharp.WinForms;
 
-using ActiveUp.Net.Mail;
-
-using ExtractCore.DataEntities;
 using ExtractCore.Utility;
 using ExtractCore.Patient;
 
-using Microsoft.WindowsAPICodePack.Shell;
-
-using App.PDF;
 using App.Niche;
-using App.Email;
-using App.Report;
 using App.Utility;
-using App.FileIO;
 using App.PracticeV3;
-using App.Microphone;
+using Request = App.WebService.Request;
 using App.WebService;
 
 namespace App.CustomControls
@@ -420,12 +411,19 @@ namespace App.CustomControls
                     notificationType = NotificationSourceType.Manual;
 
                 var worker = new BackgroundWorker();
+                var requestList = new RequestList(0);
                 worker.DoWork += (sender, args) =>
                 {
+                    args.Result = requestList.Populate(Service.GetService("V3"), Request.States.DeliveredToPractice, Request.States.ReadyToSign, DateTime.MinValue);
                 };
 
                 worker.RunWorkerCompleted += (sender, args) =>
                 {
+                    var status = args.Error == null ? args.Result as Status : null;
+                    if (callback.CanExecute)
+                        callback.ExecuteAsync(status != null && status.IsSuccess()
+                            ? new JsonResult<List<RequestView>> { ResultData = requestList.ToViewList() }.ToJson()
+                            : new JsonResult<bool> { ResultData = false, ErrorMessage = args.Error?.Message ?? status?.Message }.ToJson());
                 };
 
                 worker.RunWorkerAsync();

@@ -15,23 +15,11 @@ using App.Dialogs;
 using App.UploadService;
 using App.Utility;
 using App.WebService;
-using App.Xslt;
-using Atalasoft.dotImage.PdfReader;
 using CefSharp;
-using ECGConversion;
-using iGPR;
-using iGPR.Inspire;
-using iGPR.Properties;
-using Niche.Extract.IGPR.BackendData;
-using Niche.Extract.NHSMail;
 using Newtonsoft.Json;
 using ExtractCore.Clinical;
 using ExtractCore.Utility;
-using LiteDB;
 using Newtonsoft.Json.Linq;
-using File = App.Xslt.File;
-using Utility = App.Utility.Utility;
-using ExtractCore.Data.Models;
 using System.Threading.Tasks;
 
 namespace App.CustomControls
@@ -245,7 +233,7 @@ namespace App.CustomControls
 
         public void BroadcastMessage(string payload)
         {
-            App.Dialogs.MainDlg.BroadcastMessage(payload);
+            MainDlg.BroadcastMessage(payload);
         }
 
         [LogData("SendEmail")]
@@ -537,7 +525,7 @@ namespace App.CustomControls
                         // error JSON.
                         if (result.GetUploadTokenResult.ErrorStateSpecified &&
                             result.GetUploadTokenResult.ErrorState ==
-                            UploadService.ErrorState.Successful)
+                            UploadService.ErrorState.Success)
                         {
                             uploadToken = Guid.Parse(result.GetUploadTokenResult.UploadToken);
                             pdfPassword = result.GetUploadTokenResult.EncryptionKey;
@@ -545,7 +533,7 @@ namespace App.CustomControls
                             Logger.LogDebug(string.Format("Upload token: {0}", uploadToken));
                             Logger.LogDebug("PDF password received");
                         }
-                        else if (Config.UsingRemote() && result.GetUploadTokenResult.ErrorState == UploadService.ErrorState.Successful)
+                        else if (Config.UsingRemote() && result.GetUploadTokenResult.ErrorState == UploadService.ErrorState.Success)
                         {
                             uploadToken = Guid.Parse(result.GetUploadTokenResult.UploadToken);
                             pdfPassword = result.GetUploadTokenResult.EncryptionKey;
@@ -655,7 +643,7 @@ namespace App.CustomControls
                                 SystemInfo.GetInstance().ToXmlString(), fileStream));
                         // Success requires both a Successful state and ErrorCode.None. Anything
                         // else reports a generic failure.
-                        if (upload.ErrorState == UploadService.ErrorState.Successful && upload.ErrorCode == UploadService.ErrorCode.None)
+                        if (upload.ErrorState == UploadService.ErrorState.Success && upload.ErrorCode == UploadService.ErrorCode.None)
                         {
                             args.Result =
                                 new JsonResult<bool> {ResultData = true, ErrorMessage = ""};

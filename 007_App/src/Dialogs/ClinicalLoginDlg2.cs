@@ -201,7 +201,6 @@ namespace App.Dialogs
 			// 
 			// pictureBox1
 			// 
-			this.pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("pictureBox1.Image")));
 			this.pictureBox1.Location = new System.Drawing.Point(15, 29);
 			this.pictureBox1.Name = "pictureBox1";
 			this.pictureBox1.Size = new System.Drawing.Size(220, 125);
@@ -229,7 +228,6 @@ namespace App.Dialogs
 			this.iCancelButtonCtrl.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Zoom;
 			this.iCancelButtonCtrl.FlatAppearance.BorderSize = 0;
 			this.iCancelButtonCtrl.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-			this.iCancelButtonCtrl.Image = ((System.Drawing.Image)(resources.GetObject("iCancelButtonCtrl.Image")));
 			this.iCancelButtonCtrl.Location = new System.Drawing.Point(201, 12);
 			this.iCancelButtonCtrl.Name = "iCancelButtonCtrl";
 			this.iCancelButtonCtrl.Size = new System.Drawing.Size(37, 27);
@@ -328,7 +326,6 @@ namespace App.Dialogs
 			this.Controls.Add(this.iQuitButtonCtrl);
 			this.Controls.Add(this.iOkButtonCtrl);
 			this.Controls.Add(this.pictureBox1);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "ClinicalLoginDlg2";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Load += new System.EventHandler(this.ClinicalLoginDlg2_Load);

@@ -47,7 +47,7 @@ namespace App.Dialogs
             this.Button1.ForeColor = System.Drawing.Color.White;
             this.Button1.GreyOnDisabed = false;
             this.Button1.Image = null;
-            this.Button1.ImageAlign = App.CustomControls.SuperRoundedButton.ImageAlignmentEnum.AlignLeft;
+            this.Button1.ImageAlign = App.CustomControls.SuperRoundedButton.ButtonImageAlign.Default;
             this.Button1.ImageLeftMargin = 0;
             this.Button1.IsTickbox = false;
             this.Button1.Location = new System.Drawing.Point(569, 330);
@@ -62,9 +62,9 @@ namespace App.Dialogs
             this.Button1.StrokeWidth = 1;
             this.Button1.TabIndex = 40;
             this.Button1.Text = "Button 1";
-            this.Button1.TextHorAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.Button1.TextHorAlign = App.CustomControls.SuperRoundedButton.ButtonTextHorAlign.Default;
             this.Button1.TextLeftMargin = 0;
-            this.Button1.TextVertAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.Button1.TextVertAlign = App.CustomControls.SuperRoundedButton.ButtonTextVertAlign.Default;
             this.Button1.UseOffColour = false;
             this.Button1.Load += new System.EventHandler(this.iOkButton_Load);
             this.Button1.Click += new System.EventHandler(this.Button1_Click);
@@ -102,7 +102,7 @@ namespace App.Dialogs
             this.CancelButton.ForeColor = System.Drawing.Color.White;
             this.CancelButton.GreyOnDisabed = false;
             this.CancelButton.Image = null;
-            this.CancelButton.ImageAlign = App.CustomControls.SuperRoundedButton.ImageAlignmentEnum.AlignLeft;
+            this.CancelButton.ImageAlign = App.CustomControls.SuperRoundedButton.ButtonImageAlign.Default;
             this.CancelButton.ImageLeftMargin = 0;
             this.CancelButton.IsTickbox = false;
             this.CancelButton.Location = new System.Drawing.Point(12, 330);
@@ -117,9 +117,9 @@ namespace App.Dialogs
             this.CancelButton.StrokeWidth = 1;
             this.CancelButton.TabIndex = 40;
             this.CancelButton.Text = "Cancel";
-            this.CancelButton.TextHorAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.CancelButton.TextHorAlign = App.CustomControls.SuperRoundedButton.ButtonTextHorAlign.Default;
             this.CancelButton.TextLeftMargin = 0;
-            this.CancelButton.TextVertAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.CancelButton.TextVertAlign = App.CustomControls.SuperRoundedButton.ButtonTextVertAlign.Default;
             this.CancelButton.UseOffColour = false;
             this.CancelButton.Load += new System.EventHandler(this.iOkButton_Load);
             this.CancelButton.Click += new System.EventHandler(this.CancelButton_Click);
@@ -136,7 +136,7 @@ namespace App.Dialogs
             this.Button2.ForeColor = System.Drawing.Color.White;
             this.Button2.GreyOnDisabed = false;
             this.Button2.Image = null;
-            this.Button2.ImageAlign = App.CustomControls.SuperRoundedButton.ImageAlignmentEnum.AlignLeft;
+            this.Button2.ImageAlign = App.CustomControls.SuperRoundedButton.ButtonImageAlign.Default;
             this.Button2.ImageLeftMargin = 0;
             this.Button2.IsTickbox = false;
             this.Button2.Location = new System.Drawing.Point(404, 330);
@@ -151,9 +151,9 @@ namespace App.Dialogs
             this.Button2.StrokeWidth = 1;
             this.Button2.TabIndex = 40;
             this.Button2.Text = "Button 2";
-            this.Button2.TextHorAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.Button2.TextHorAlign = App.CustomControls.SuperRoundedButton.ButtonTextHorAlign.Default;
             this.Button2.TextLeftMargin = 0;
-            this.Button2.TextVertAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.Button2.TextVertAlign = App.CustomControls.SuperRoundedButton.ButtonTextVertAlign.Default;
             this.Button2.UseOffColour = false;
             this.Button2.Load += new System.EventHandler(this.iOkButton_Load);
             this.Button2.Click += new System.EventHandler(this.Button2_Click);

@@ -13,7 +13,7 @@ namespace App.Dialogs
 
         public CustomNotificationDlg(NotificationEvent n)
         {
-            TALVEVOConfig.UpdateDisplayed(n);
+            IGPRConfig.UpdateDisplayed(n);
             InitializeComponent();
 
             BackColor = Color.White;

@@ -79,7 +79,7 @@ namespace App.Dialogs
             this.iCancelButton.ForeColor = System.Drawing.Color.White;
             this.iCancelButton.GreyOnDisabed = false;
             this.iCancelButton.Image = null;
-            this.iCancelButton.ImageAlign = App.CustomControls.SuperRoundedButton.ImageAlignmentEnum.AlignLeft;
+            this.iCancelButton.ImageAlign = App.CustomControls.SuperRoundedButton.ButtonImageAlign.Default;
             this.iCancelButton.ImageLeftMargin = 0;
             this.iCancelButton.IsTickbox = false;
             this.iCancelButton.Location = new System.Drawing.Point(282, 99);
@@ -93,9 +93,9 @@ namespace App.Dialogs
             this.iCancelButton.StrokeWidth = 1;
             this.iCancelButton.TabIndex = 41;
             this.iCancelButton.Text = "Cancel";
-            this.iCancelButton.TextHorAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.iCancelButton.TextHorAlign = App.CustomControls.SuperRoundedButton.ButtonTextHorAlign.Default;
             this.iCancelButton.TextLeftMargin = 0;
-            this.iCancelButton.TextVertAlign = App.CustomControls.SuperRoundedButton.TextAlignEnum.AlignLeft;
+            this.iCancelButton.TextVertAlign = App.CustomControls.SuperRoundedButton.ButtonTextVertAlign.Default;
             this.iCancelButton.UseOffColour = false;
             this.iCancelButton.Click += new System.EventHandler(this.iCancelButton_Click);
             // 

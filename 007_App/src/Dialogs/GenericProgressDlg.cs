@@ -43,14 +43,14 @@ namespace App.Dialogs
                 runAction = todo,
                 completedAction = finished
             });
-            d.ShowDialog(Dialogs.MainDlg.Instance());
+            d.ShowDialog(MainDlg.Instance());
         }
 
         private static void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Error != null)
             {
-                Dialogs.StatusDlg.Display(e.Error);
+                StatusDlg.Display(e.Error);
             }
 
             ProgressifyState state = e.Result as ProgressifyState;

@@ -117,7 +117,6 @@ namespace App.Dialogs
             this.iCrossButtonCtrl.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Zoom;
             this.iCrossButtonCtrl.FlatAppearance.BorderSize = 0;
             this.iCrossButtonCtrl.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.iCrossButtonCtrl.Image = ((System.Drawing.Image)(resources.GetObject("iCrossButtonCtrl.Image")));
             this.iCrossButtonCtrl.Location = new System.Drawing.Point(663, 8);
             this.iCrossButtonCtrl.Name = "iCrossButtonCtrl";
             this.iCrossButtonCtrl.Size = new System.Drawing.Size(37, 27);

@@ -93,6 +93,7 @@ namespace App.Dialogs
             object sender, ProgressChangedEventArgs e)
         {
             var val = (e.UserState as Dictionary<string, object>);
+            UpdateWindow.ReportProgress(Newtonsoft.Json.JsonConvert.SerializeObject(val));
 
             if (val.ContainsKey("message"))
             {
@@ -151,7 +152,7 @@ namespace App.Dialogs
             // Event log of update
             try
             {
-                PracticeConfig.LogEventMeta(EventType.Update, "Downloading", "", null, new Tuple<string, string>("NewVersion", iResponse.Release.Version));
+                PracticeConfig.LogEventMeta(EventType.Update, "Downloading", "", (System.Xml.Linq.XElement)null, new[] { new Tuple<string, string>("NewVersion", iResponse.Release.Version) });
             }
             catch (Exception)
             {
@@ -226,7 +227,7 @@ namespace App.Dialogs
                 // Event log of update
                 try
                 {
-                    PracticeConfig.LogEventMeta(EventType.Update, "Starting", "", null, new [] { new Tuple<string, string>("NewVersion", iResponse.Release.Version), new Tuple<string, string>("ExeLocation", fileUrl) });
+                    PracticeConfig.LogEventMeta(EventType.Update, "Starting", "", (System.Xml.Linq.XElement)null, new [] { new Tuple<string, string>("NewVersion", iResponse.Release.Version), new Tuple<string, string>("ExeLocation", fileUrl) });
                 }
                 catch (Exception)
                 {
@@ -268,6 +269,7 @@ namespace App.Dialogs
 
         void ShowUpdateError()
         {
+            UpdateWindow.ReportError("The update failed to download - please contact support.");
             MessageBox.Show(null, "The update failed to download - please contact support.", "Update error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
@@ -537,7 +539,6 @@ namespace App.Dialogs
             this.Controls.Add(this.iTextMessageCtrl);
             this.Controls.Add(this.iTitleCtrl);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "UpdateDlg";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "talveVo Update";

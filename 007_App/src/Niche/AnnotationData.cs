@@ -118,6 +118,11 @@ namespace App.Niche
 		/// The "Pages" element is left open here; WriteEndDocument closes it along with any other
 		/// open elements.
 		/// </summary>
+		public void WriteXml(XmlWriter xmlWriter)
+		{
+			WriteXml(xmlWriter, null);
+		}
+
 		public void WriteXml(XmlWriter xmlWriter, IRedactionInterface redactionInterface)
 		{
 			xmlWriter.WriteStartDocument();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using System.Xml;
 using ExtractCore;
 using ExtractCore.Utility;
@@ -61,6 +62,11 @@ namespace App.Niche
             }
             jsonWriter.WriteEndArray();
             jsonWriter.WriteEndObject();
+        }
+
+        public void WriteText(StringBuilder stringBuilder)
+        {
+            stringBuilder.Append(string.Format("Page: index={0}, annotationct={1}", Index, Annotations.Count));
         }
 
         public void WriteXml(XmlWriter xmlWriter, IRedactionInterface redactionInterface)

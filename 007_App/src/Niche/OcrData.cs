@@ -241,6 +241,11 @@ namespace App.Niche
 			throw new NotSupportedException();
 		}
 
+		public void WriteXml(XmlWriter xmlWriter)
+		{
+			WriteXml(xmlWriter, null);
+		}
+
 		public void WriteXml(XmlWriter xmlWriter, IRedactionInterface redactionInterface)
 		{
 			xmlWriter.WriteStartDocument();

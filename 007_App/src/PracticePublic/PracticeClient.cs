@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+using App.UploadService;
+
 namespace App.PracticePublic {
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -50,4 +50,52 @@ namespace App.PracticeV2 {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Complete = 4,
     }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class PracticeV2Client : System.ServiceModel.ClientBase<IPracticeV2>, IPracticeV2 {
+        
+        public PracticeV2Client() {
+        }
+        
+        public PracticeV2Client(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+        
+        public string GetPracticeData(string PracticeId, string Type) {
+            return base.Channel.GetPracticeData(PracticeId, Type);
+        }
+        
+        public void UpdatePracticeData(string PracticeId, string Type, string Data) {
+            base.Channel.UpdatePracticeData(PracticeId, Type, Data);
+        }
+        
+        public App.PracticeV2.Request[] GetRequestList(string PracticeId, int LowestState, int HighestState, System.DateTime StartDate) {
+            return base.Channel.GetRequestList(PracticeId, LowestState, HighestState, StartDate);
+        }
+        
+        public App.PracticeV2.Practice GetPracticeDetails(string practiceId, string version) {
+            return base.Channel.GetPracticeDetails(practiceId, version);
+        }
+        
+        public App.PracticeV2.Notification[] GetNotifications(string practiceId, string version) {
+            return base.Channel.GetNotifications(practiceId, version);
+        }
+        
+        public bool UpdateEmailPreference(string practiceId, string email, int type, int options) {
+            return base.Channel.UpdateEmailPreference(practiceId, email, type, options);
+        }
+        
+        public App.PracticeV2.EmailPreference[] GetEmailPreferences(string practiceId, string version) {
+            return base.Channel.GetEmailPreferences(practiceId, version);
+        }
+        
+        public App.PracticeV2.RequestPrepaymentResponse RequestPrepayment(App.PracticeV2.PrepaymentUpdate request) {
+            return base.Channel.RequestPrepayment(request);
+        }
+        
+        public System.IO.Stream GetPrepaymentData(string practiceId, string requestId) {
+            return base.Channel.GetPrepaymentData(practiceId, requestId);
+        }
+    }
 }

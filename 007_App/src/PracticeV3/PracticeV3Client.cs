@@ -152,4 +152,188 @@ namespace App.PracticeV3 {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Complete = 4,
     }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class PracticeV3Client : System.ServiceModel.ClientBase<IPracticeV3>, IPracticeV3 {
+        
+        public PracticeV3Client() {
+        }
+        
+        public PracticeV3Client(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+        
+        public System.Guid GetRequestId(string practiceId, string forename, string surname, string address, System.DateTime dob, string reference, string requestType, string options, string clinicalUser) {
+            return base.Channel.GetRequestId(practiceId, forename, surname, address, dob, reference, requestType, options, clinicalUser);
+        }
+        
+        public void AssignRequest(string practiceId, System.Guid requestId, string person, int state) {
+            base.Channel.AssignRequest(practiceId, requestId, person, state);
+        }
+        
+        public App.PracticeV3.UpdateRequestResponse UpdateRequest(App.PracticeV3.UpdateRequestData request) {
+            return base.Channel.UpdateRequest(request);
+        }
+        
+        public void UpdateRequestMessage(App.PracticeV3.UpdateRequestMessageData data) {
+            base.Channel.UpdateRequestMessage(data);
+        }
+        
+        public void UpdateRequestOptions(string practiceId, System.Guid requestId, string optionsData) {
+            base.Channel.UpdateRequestOptions(practiceId, requestId, optionsData);
+        }
+        
+        public bool ClearRequest(string practiceId, System.Guid requestId) {
+            return base.Channel.ClearRequest(practiceId, requestId);
+        }
+        
+        public System.IO.Stream GetReportData(string practiceId, System.Guid requestId) {
+            return base.Channel.GetReportData(practiceId, requestId);
+        }
+        
+        public App.PracticeV3.ManualReport[] GetRequests(string practiceId, bool active) {
+            return base.Channel.GetRequests(practiceId, active);
+        }
+        
+        public void AddManualEvent(string practiceId, System.Guid reportId, int eventType, string userData) {
+            base.Channel.AddManualEvent(practiceId, reportId, eventType, userData);
+        }
+        
+        public bool AddReportSent(string practiceId, string reportId, string sendType, string reportType, string recipientType, string recipient, string user) {
+            return base.Channel.AddReportSent(practiceId, reportId, sendType, reportType, recipientType, recipient, user);
+        }
+        
+        public bool UpdateReportSent(string practiceId, System.Guid requestId) {
+            return base.Channel.UpdateReportSent(practiceId, requestId);
+        }
+        
+        public bool ResendReportEmail(string practiceId, System.Guid uploadToken) {
+            return base.Channel.ResendReportEmail(practiceId, uploadToken);
+        }
+        
+        public App.PracticeV3.SentReport[] GetSentRequests(string PracticeId, string ReportId, int Offset) {
+            return base.Channel.GetSentRequests(PracticeId, ReportId, Offset);
+        }
+        
+        public App.PracticeV3.Request[] GetRequestList(string PracticeId, int LowestState, int HighestState, System.DateTime StartDate, int MaxRequests, int Offset) {
+            return base.Channel.GetRequestList(PracticeId, LowestState, HighestState, StartDate, MaxRequests, Offset);
+        }
+        
+        public int GetRequestListCount(string PracticeId, int LowestState, int HighestState, System.DateTime StartDate) {
+            return base.Channel.GetRequestListCount(PracticeId, LowestState, HighestState, StartDate);
+        }
+        
+        public App.PracticeV3.PracticeEmail[] GetPracticeEmails(string PracticeId) {
+            return base.Channel.GetPracticeEmails(PracticeId);
+        }
+        
+        public App.PracticeV3.DefinitionCount[] GetDefinitionCounts(string PracticeId) {
+            return base.Channel.GetDefinitionCounts(PracticeId);
+        }
+        
+        public bool AddPracticeEmail(string PracticeId, string Email) {
+            return base.Channel.AddPracticeEmail(PracticeId, Email);
+        }
+        
+        public void UpdatePracticeEmail(string Practiceid, int EmailId, bool Enabled) {
+            base.Channel.UpdatePracticeEmail(Practiceid, EmailId, Enabled);
+        }
+        
+        public void DeletePracticeEmail(string PracticeId, int EmailId) {
+            base.Channel.DeletePracticeEmail(PracticeId, EmailId);
+        }
+        
+        public App.PracticeV3.PracticeSettingItem[] GetPracticeSettingItems(string PracticeId) {
+            return base.Channel.GetPracticeSettingItems(PracticeId);
+        }
+        
+        public App.PracticeV3.PracticeTemplate[] GetPracticeTemplates(string PracticeId) {
+            return base.Channel.GetPracticeTemplates(PracticeId);
+        }
+        
+        public App.PracticeV3.PracticeTemplate GetPracticeTemplate(string PracticeId, int Id) {
+            return base.Channel.GetPracticeTemplate(PracticeId, Id);
+        }
+        
+        public bool DeletePracticeTemplate(string PracticeId, int Id) {
+            return base.Channel.DeletePracticeTemplate(PracticeId, Id);
+        }
+        
+        public bool AddPracticeTemplate(string PracticeId, string Name, string TemplateData) {
+            return base.Channel.AddPracticeTemplate(PracticeId, Name, TemplateData);
+        }
+        
+        public bool UpdatePracticeTemplate(string PracticeId, int Id, string Name, string TemplateData) {
+            return base.Channel.UpdatePracticeTemplate(PracticeId, Id, Name, TemplateData);
+        }
+        
+        public bool UpdatePracticeTemplateName(string PracticeId, int Id, string Name) {
+            return base.Channel.UpdatePracticeTemplateName(PracticeId, Id, Name);
+        }
+        
+        public bool HomeWorkingEnabled(string PracticeId) {
+            return base.Channel.HomeWorkingEnabled(PracticeId);
+        }
+        
+        public System.Guid RequestSSOLogin() {
+            return base.Channel.RequestSSOLogin();
+        }
+        
+        public App.PracticeV3.SSOLoginDetails GetSSOLoginToken(System.Guid loginToken) {
+            return base.Channel.GetSSOLoginToken(loginToken);
+        }
+        
+        public string PracticeEmailConfigured(string PracticeId) {
+            return base.Channel.PracticeEmailConfigured(PracticeId);
+        }
+        
+        public string RegisterPracticeCustomer(string PracticeId, string Email) {
+            return base.Channel.RegisterPracticeCustomer(PracticeId, Email);
+        }
+        
+        public string SubscribePractice(string PracticeId, string PaymentMethodId, string CustomerId, string PriceId) {
+            return base.Channel.SubscribePractice(PracticeId, PaymentMethodId, CustomerId, PriceId);
+        }
+        
+        public string UpdatePracticeSubscription(string PracticeId, string SubscriptionId, string PriceId) {
+            return base.Channel.UpdatePracticeSubscription(PracticeId, SubscriptionId, PriceId);
+        }
+        
+        public string RetrySubscribePractice(string PracticeId, string PaymentMethodId, string CustomerId, string InvoiceId) {
+            return base.Channel.RetrySubscribePractice(PracticeId, PaymentMethodId, CustomerId, InvoiceId);
+        }
+        
+        public string RetrieveUpgradeDetails(string PracticeId, string CustomerId, string SubscriptionId, string PriceId) {
+            return base.Channel.RetrieveUpgradeDetails(PracticeId, CustomerId, SubscriptionId, PriceId);
+        }
+        
+        public string GetPricing(string PracticeId, string ProductId) {
+            return base.Channel.GetPricing(PracticeId, ProductId);
+        }
+        
+        public string GetPracticeCurrentSubscription(string PracticeId, string CustomerId) {
+            return base.Channel.GetPracticeCurrentSubscription(PracticeId, CustomerId);
+        }
+        
+        public string GetProducts(string PracticeId) {
+            return base.Channel.GetProducts(PracticeId);
+        }
+        
+        public string GetPriceIdForProduct(string PracticeId, string ProductId) {
+            return base.Channel.GetPriceIdForProduct(PracticeId, ProductId);
+        }
+        
+        public System.DateTime[] GetReportDownloadDates(string PracticeId, string ReportId) {
+            return base.Channel.GetReportDownloadDates(PracticeId, ReportId);
+        }
+        
+        public bool SendSupportEmail(string PracticeId, string Problem, string Details, string Username, string Email, string contactNo) {
+            return base.Channel.SendSupportEmail(PracticeId, Problem, Details, Username, Email, contactNo);
+        }
+        
+        public bool ResendReportEmailNew(string PracticeId, string ExistingUploadTokenStr, string newEmail, string newPhone) {
+            return base.Channel.ResendReportEmailNew(PracticeId, ExistingUploadTokenStr, newEmail, newPhone);
+        }
+    }
 }

@@ -415,6 +415,22 @@ namespace App.Reports
             return xDoc.DocumentElement;
         }
 
+        /// <summary>
+        /// A smart report is form data only and holds no redactions of its own, so its stats are
+        /// empty.
+        /// </summary>
+        public string GetRedactionStatsXml()
+        {
+            return "<RedactionStats/>";
+        }
+
+        public XmlNode GetRedactionStatsXmlNode()
+        {
+            var xDoc = new XmlDocument();
+            xDoc.LoadXml(GetRedactionStatsXml());
+            return xDoc.DocumentElement;
+        }
+
         public Patient GetPatient()
         {
             return this.Patient;

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Windows.Forms;
 using System.Windows;
-using ExtractCore.Log;
 
 namespace App.Utility {
     // https://msdn.microsoft.com/en-us/library/windows/desktop/ms646270(v=vs.85).aspx

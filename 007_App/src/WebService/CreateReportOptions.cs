@@ -1,5 +1,6 @@
 using App.PracticeV2;
 using ExtractCore.Patient;
+using ExtractCore.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -308,7 +308,7 @@ namespace App.WebService
                 return Status.SuccessStatus();
 
             string data;
-            Status priv = DownloadManager.GetFile(definition.DefinitionXmlUrl, out data, altUrl: definition.DefinitionXmlAltUrl);
+            Status priv = DownloadManager.GetFile(definition.DefinitionXmlUrl, out data, DownloadManager.FileType.Other, definition.DefinitionXmlAltUrl);
             if (!priv.IsSuccess())
                 return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
 
@@ -344,7 +344,7 @@ namespace App.WebService
                 aRequest.DefinitionUrl = "smartreport.xml";
 
             string data;
-            Status priv = DownloadManager.GetFile(aRequest.DefinitionUrl, out data, altUrl: aRequest.Definition.DefinitionXmlAltUrl);
+            Status priv = DownloadManager.GetFile(aRequest.DefinitionUrl, out data, DownloadManager.FileType.Other, aRequest.Definition.DefinitionXmlAltUrl);
             if (!priv.IsSuccess())
                 return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
 
@@ -396,7 +396,7 @@ namespace App.WebService
             }
 
             string data;
-            Status priv = DownloadManager.GetFile(report.DefinitionUrl, out data, altUrl: report.Definition.DefinitionXmlAltUrl);
+            Status priv = DownloadManager.GetFile(report.DefinitionUrl, out data, DownloadManager.FileType.Other, report.Definition.DefinitionXmlAltUrl);
             if (!priv.IsSuccess())
                 return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
 

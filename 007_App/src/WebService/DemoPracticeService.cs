@@ -39,6 +39,8 @@ namespace App.WebService
         private List<Request> _requestList = new List<Request>();
         private Dictionary<string, byte[]> _prepaymentData = new Dictionary<string, byte[]>();
         private Dictionary<PracticeDataType, string> _practiceData = new Dictionary<PracticeDataType, string>();
+        private List<PracticeV3.ManualReport> _manualReports = new List<PracticeV3.ManualReport>();
+        private Dictionary<Guid, byte[]> _reportData = new Dictionary<Guid, byte[]>();
 
         /// <summary>
         /// Every sample file is read here, so a missing or malformed file makes construction throw
@@ -401,6 +403,50 @@ namespace App.WebService
         #endregion
 
         #region IPracticeV3
+
+        /// <summary>
+        /// Copies the fields shared with the V3 contract, as V2FromV1 does for V2.
+        /// </summary>
+        private PracticeV3.Request V3FromV1(Request r)
+        {
+            return new PracticeV3.Request
+            {
+                Id = r.Id,
+                InternalMessage = r.InternalMessage,
+                DateAccepted = r.DateAccepted,
+                DateCompleted = r.DateCompleted,
+                DateCreated = r.DateCreated,
+                DateDeliveredToPractice = r.DateDeliveredToPractice,
+                DatePaid = r.DatePaid,
+                DatePrepaymentCompleted = r.DatePrepaymentCompleted,
+                DatePrepaymentRequested = r.DatePrepaymentRequested,
+                DateReadyToSign = r.DateReadyToSign,
+                DateRejected = r.DateRejected,
+                DateRetracted = r.DateRetracted,
+                DateToExpire = r.DateToExpire,
+                PatientDateOfBirth = r.PatientDateOfBirth,
+                PatientForenames = r.PatientForenames,
+                PatientNhsNo = r.PatientNhsNo,
+                PatientSurname = r.PatientSurname,
+                PatientTitle = r.PatientTitle,
+                PracticePaymentFee = r.PracticePaymentFee,
+                ThirdPartyId = r.ThirdPartyId,
+                ThirdPartyKey = r.ThirdPartyKey,
+                ThirdPartyReference = r.ThirdPartyReference,
+                TypeXml = r.TypeXml,
+                State = r.State,
+                PrepaymentState = (PracticeV3.PrepaymentState)r.PrepaymentState
+            };
+        }
+
+        /// <summary>
+        /// Returns the manual report with the id, or null if none has it.
+        /// </summary>
+        private PracticeV3.ManualReport GetManualReportById(Guid reportId)
+        {
+            return _manualReports.FirstOrDefault(m => m.ReportId == reportId);
+        }
+
         public Guid GetRequestId(string practiceId, string forename, string surname, DateTime dob, string reference, string requestType, string options, string clinicalUser)
         {
             throw new NotImplementedException();
@@ -411,49 +457,132 @@ namespace App.WebService
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Keeps the upload for the manual report, so the next GetReportData returns it, and the
+        /// message when one is given. The state flags are not used: manual reports have no state
+        /// here. An unknown id keeps the data all the same.
+        /// </summary>
         public PracticeV3.UpdateRequestResponse UpdateRequest(PracticeV3.UpdateRequestData request)
         {
-            throw new NotImplementedException();
+            Guid reportId = Guid.Parse(request.RequestId);
+            if (request.UpdateData)
+            {
+                using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+                {
+                    request.Data.CopyTo(ms);
+                    _reportData[reportId] = ms.ToArray();
+                }
+            }
+            PracticeV3.ManualReport report = GetManualReportById(reportId);
+            if (report != null)
+            {
+                if (request.Message != null)
+                {
+                    report.InternalMessage = request.Message;
+                }
+                report.DateUpdated = System.DateTime.Now;
+            }
+            return new PracticeV3.UpdateRequestResponse();
         }
 
+        /// <summary>
+        /// Drops the manual report from the list. Returns false for an unknown id.
+        /// </summary>
         public bool ClearRequest(string practiceId, Guid requestId)
         {
-            throw new NotImplementedException();
+            return _manualReports.RemoveAll(m => m.ReportId == requestId) > 0;
         }
 
+        /// <summary>
+        /// Valid only after UpdateRequest has stored data for this id. Otherwise the dictionary
+        /// lookup throws KeyNotFoundException.
+        /// </summary>
         public System.IO.Stream GetReportData(string practiceId, Guid requestId)
         {
-            throw new NotImplementedException();
+            return new System.IO.MemoryStream(_reportData[requestId]);
         }
 
+        /// <summary>
+        /// Every manual report made by GetRequestId and not cleared; active is ignored, as the
+        /// request list ignores its filters.
+        /// </summary>
         public PracticeV3.ManualReport[] GetRequests(string practiceId, bool active)
         {
-            throw new NotImplementedException();
+            return _manualReports.ToArray();
         }
 
+        /// <summary>
+        /// Only writes to the log, as LogEvent does.
+        /// </summary>
         public void AddManualEvent(string practiceId, Guid reportId, int eventType, string userData)
         {
-            throw new NotImplementedException();
+            RLog.Log(string.Format(" [DEMO] AddManualEvent: [{0}][{1}][{2}][{3}]", practiceId, reportId, eventType, userData));
         }
 
+        /// <summary>
+        /// Replaces the internal message of the manual report or, failing that, of the sample
+        /// request with the id. An unknown id changes nothing.
+        /// </summary>
         public void UpdateRequestMessage(PracticeV3.UpdateRequestMessageData data)
         {
-            throw new NotImplementedException();
+            Guid reportId;
+            PracticeV3.ManualReport report = Guid.TryParse(data.RequestId, out reportId) ? GetManualReportById(reportId) : null;
+            if (report != null)
+            {
+                report.InternalMessage = data.Message;
+                return;
+            }
+            Request r = GetRequestById(data.RequestId);
+            if (r != null)
+            {
+                r.InternalMessage = data.Message;
+            }
         }
 
+        /// <summary>
+        /// Like V1, the state and date filters are ignored. MaxRequests and Offset page through
+        /// the sample requests; a MaxRequests of 0 returns all from Offset on.
+        /// </summary>
         public PracticeV3.Request[] GetRequestList(string PracticeId, int LowestState, int HighestState, DateTime StartDate, int MaxRequests, int Offset)
         {
-            throw new NotImplementedException();
+            IEnumerable<Request> page = _requestList.Skip(Offset);
+            if (MaxRequests > 0)
+            {
+                page = page.Take(MaxRequests);
+            }
+            return page.Select(V3FromV1).ToArray();
         }
 
+        /// <summary>
+        /// The number of sample requests, the filters ignored as in GetRequestList.
+        /// </summary>
         public int GetRequestListCount(string PracticeId, int LowestState, int HighestState, DateTime StartDate)
         {
-            throw new NotImplementedException();
+            return _requestList.Count;
         }
 
+        /// <summary>
+        /// Makes a manual report in memory and returns its new id; GetRequests lists it from then
+        /// on. The address is kept as the caller sends it.
+        /// </summary>
         public Guid GetRequestId(string practiceId, string forename, string surname, string address, DateTime dob, string reference, string requestType, string options, string clinicalUser)
         {
-            throw new NotImplementedException();
+            PracticeV3.ManualReport report = new PracticeV3.ManualReport
+            {
+                ReportId = Guid.NewGuid(),
+                PatientForename = forename,
+                PatientSurname = surname,
+                PatientAddress = address,
+                PatientDateOfBirth = dob,
+                ReportReference = reference,
+                ReportType = requestType,
+                ReportOptions = options,
+                CreatedBy = clinicalUser,
+                InternalMessage = string.Empty,
+                DateCreated = System.DateTime.Now
+            };
+            _manualReports.Add(report);
+            return report.ReportId;
         }
 
         public PracticeV3.PracticeEmail[] GetPracticeEmails(string PracticeId)
@@ -476,9 +605,12 @@ namespace App.WebService
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The demo practice has no remote settings.
+        /// </summary>
         public PracticeV3.PracticeSettingItem[] GetPracticeSettingItems(string PracticeId)
         {
-            throw new NotImplementedException();
+            return new PracticeV3.PracticeSettingItem[0];
         }
 
         public Guid RequestSSOLogin()
@@ -521,9 +653,12 @@ namespace App.WebService
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Only writes to the log, as LogEvent does.
+        /// </summary>
         public void AssignRequest(string practiceId, Guid requestId, string person, int state)
         {
-            throw new NotImplementedException();
+            RLog.Log(string.Format(" [DEMO] AssignRequest: [{0}][{1}][{2}][{3}]", practiceId, requestId, person, state));
         }
 
         public bool AddReportSent(string practiceId, string reportId, string sendType, string reportType, string recipientType, string recipient, string user)
@@ -631,9 +766,16 @@ namespace App.WebService
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Replaces the options of the manual report with the id. An unknown id changes nothing.
+        /// </summary>
         public void UpdateRequestOptions(string practiceId, Guid requestId, string optionsData)
         {
-            throw new NotImplementedException();
+            PracticeV3.ManualReport report = GetManualReportById(requestId);
+            if (report != null)
+            {
+                report.ReportOptions = optionsData;
+            }
         }
 
         public bool ResendReportEmailNew(string PracticeId, Guid ExistingUploadToken, string newEmail, string newPhone)

@@ -115,7 +115,7 @@ namespace App.WebService
 
             try
             {
-                var servConf = TALVEVOConfig.GetInstance();
+                var servConf = IGPRConfig.GetInstance();
                 string data = "";
                 var service = Service.GetService();
                 var p = Service.GetPracticeClient();

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using App.Import;
 using ExtractCore.Utility;
 using System.Windows;
 using App.Utility;
-using ExtractCore.Data;
 using ExtractCore.Patient;
 using System.Xml;
 using System.Security;
@@ -914,7 +912,7 @@ namespace App.WebService
                 // No config yet so check what the clinical system tells us
                 if (recurse)
                 {
-                    if (!TALVEVOConfig.GetInstance().UsingIM1)
+                    if (!IGPRConfig.GetInstance().UsingIM1)
                     {
                         UpdatePracticeConfigUsers();
                     }
@@ -941,7 +939,7 @@ namespace App.WebService
                     // call recursive when it is not found to make sure the user database is up to date
                     if (recurse)
                     {
-                        if (!TALVEVOConfig.GetInstance().UsingIM1)
+                        if (!IGPRConfig.GetInstance().UsingIM1)
                         {
                             UpdatePracticeConfigUsers();
                         }

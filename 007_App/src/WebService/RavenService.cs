@@ -81,7 +81,7 @@ namespace App.WebService
         {
         }
 
-        public static IPractice GetPracticeClient(bool aIncreaseSendTimeout, bool aIncreaseReceiveTimeout = false)
+        public static IPractice GetPracticeClient(bool aIncreaseSendTimeout = false, bool aIncreaseReceiveTimeout = false)
         {
             if (Config.IsClinicalSystem(new string[] { "LocalFile" }) || DemoPracticeService.UsingDemoService)
             {
@@ -89,7 +89,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService();
+                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
             }
 
             Service service = Service.GetService();
@@ -106,7 +106,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService();
+                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
             }
 
             Service service = Service.GetService("V2");
@@ -115,7 +115,7 @@ namespace App.WebService
             return _service;
         }
 
-        public static App.PracticeV3.IPracticeV3 GetPracticeClientV3(bool aIncreaseSendTimeout, bool aIncreaseReceiveTimeout = false)
+        public static App.PracticeV3.IPracticeV3 GetPracticeClientV3(bool aIncreaseSendTimeout = false, bool aIncreaseReceiveTimeout = false)
         {
             if (Config.IsClinicalSystem(new string[] { "LocalFile" }) || DemoPracticeService.UsingDemoService)
             {
@@ -123,7 +123,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService();
+                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
             }
 
             Service service = Service.GetService("V3");
@@ -175,7 +175,7 @@ namespace App.WebService
         {
             if (Config.UsingRemote())
             {
-                IReportService svc = new RemoteService();
+                IReportService svc = new RemoteService(true, true);
                 return svc;
             }
 

@@ -1,13 +1,9 @@
-using App.Components;
 using App.Reports;
 using App.Utility;
 using App.WebService;
-using ECGConversion.Utility;
 using ExtractCore.Patient;
 using ExtractCore.Utility;
 using Newtonsoft.Json;
-using Syncfusion.Licensing;
-using Syncfusion.Pdf;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -515,7 +511,7 @@ namespace App.WebService
                 foreach (XmlNode templateNode in extraTemplateNodes)
                 {
                     var template = LoadFromXml(templateNode);
-                    if (template != null && !string.IsNullOrEmpty(template.Url) && template.RenderType != InteractiveReportRenderType.None)
+                    if (template != null && !string.IsNullOrEmpty(template.Url) && template.RenderType != InteractiveReportRenderType.Unknown)
                     {
                         InteractiveData.ExtraTemplates.Add(template);
                     }
@@ -1269,7 +1265,7 @@ namespace App.WebService
                     // The maximum lookback reported comes from codes in this section only, after
                     // inheritance has been applied.
                     int highestRange = sectionCodes.OrderByDescending(c => c.Range).First().Range;
-                    if (section.TriggerDefinition.Type == TriggerType.Sar)
+                    if (section.TriggerDefinition.Type == TriggerType.SAR)
                     {
                         summaryText.AppendFormat("Has SAR trigger with max lookback of {0} months\n", highestRange);
                     }

@@ -55,14 +55,16 @@ namespace App.WebService
 			ReadyToSign,
 			Rejected,
 			Completed,
-			DeliveredToThirdParty
+			DeliveredToThirdParty,
+			DownloadedFromThirdParty
 		}
 
 		public enum Types
 		{
 			SAR,
 			SmartReport,
-			NotKnown
+			NotKnown,
+			SendClinicalData
 		}
 
 		public string ExtraMetadata
@@ -1720,6 +1722,8 @@ namespace App.WebService
 					return Request.States.DeliveredToPractice;
 				case "DeliveredToThirdParty":
 					return Request.States.DeliveredToThirdParty;
+				case "DownloadedFromThirdParty":
+					return Request.States.DownloadedFromThirdParty;
 				case "Completed":
 					return Request.States.Completed;
 				case "ReadyToSign":
@@ -1919,7 +1923,7 @@ namespace App.WebService
 			if (aReason.Code == 4 && this.ThirdPartyId == "DordaLin" && ResourceManager.GetResourceInt("prepayment_dlg_dordalin_use_state6", 1) == 1)
 			{
 				RejectionReason rejectionReason = RejectionReason.FromCode(6);
-				if (IGPRConfig.GetInstance("").EnableDordaLinOtherPaymentDetails)
+				if (IGPRConfig.GetInstance("").EnableLandGOtherPaymentDetails)
 				{
 					rejectionReason.SendPaymentDetails = true;
 					rejectionReason.FreeText = aReason.FreeText + " " + ResourceManager.GetResourceString("rejections_dordalin_other_text", "").Replace("%fee%", fee.ToString());

@@ -9,11 +9,8 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Xml;
 using System.Xml.Serialization;
-using App.LiteDb;
-using App.RWeb;
 using App.WebService;
 using ExtractCore.Utility;
-using Atalasoft.dotImage;
 using Microsoft.Win32;
 using Exception = System.Exception;
 
@@ -305,7 +302,7 @@ namespace App.WebService
                     {
                         // Kept in its own try so a failed folder cleanup above does not prevent
                         // the success event from being recorded.
-                        App.LiteDb.PracticeConfig.LogEventMeta(EventType.Update, "Success", "", null, null);
+                        PracticeConfig.LogEventMeta(EventType.Update, "Success", "", (System.Xml.Linq.XElement)null, null);
                     }
                     catch (Exception)
                     {
@@ -369,7 +366,7 @@ namespace App.WebService
 
                 // The mismatch is recorded with the URL and both checksums so it can be traced
                 // after the method returns an error.
-                PracticeConfig.LogEventMeta(EventType.Update, "ChecksumMismatch", "", null, new[] {
+                PracticeConfig.LogEventMeta(EventType.Update, "ChecksumMismatch", "", (System.Xml.Linq.XElement)null, new[] {
                         new Tuple<string, string>("Url", aUrl),
                         new Tuple<string, string>("ExpectedChecksum", expected),
                         new Tuple<string, string>("ActualChecksum", hash)

@@ -1,6 +1,6 @@
 namespace iGPRWpf
 {
-    using global::App.NotificationManager;
+    using static global::App.NotificationManager;
     using System;
     using System.Collections.Generic;
     using System.Windows;                

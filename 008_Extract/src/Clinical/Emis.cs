@@ -11,7 +11,6 @@ using ExtractCore.Patient;
 using ExtractCore.Clinical;
 using System.Xml;
 using System.Data.Common;
-using WWSessionContext;
 using WebWrapper;
 using QuasaVo;
 using System.ServiceModel;
@@ -214,6 +213,14 @@ namespace Extract.Clinical {
         }
 
         /// <summary>
+        /// Attachments come back as base64 data through GetAttachmentData; there are no files to
+        /// hand over.
+        /// </summary>
+        public override System.Collections.Generic.List<string> GetAttachmentStreams(string patientId, string documentId) {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Runs a full Login on every call; Active is added only when Login reports autologin
         /// success.
         /// </summary>
@@ -252,6 +259,15 @@ namespace Extract.Clinical {
             p.Inflate(GetPatientXml(id, false), demographicsOnly);
 
             return p;
+        }
+
+        /// <summary>
+        /// Searches by the NHS number, then loads the matching patient's record.
+        /// </summary>
+        public override ExtractCore.Patient.Patient GetPatientByNhsNumber(string nhsNumber) {
+            RLog.Debug("GetPatientByNhsNumber");
+            var plist = GetPatientListByDetails(new PatientSearchOptions() { NHSNumber = nhsNumber });
+            return GetPatient(plist.First(p => p.NHSNumber.Value == nhsNumber).Id);
         }
 
         public override PatientList GetPatientList(PatientSearchOptions searchOptions) {

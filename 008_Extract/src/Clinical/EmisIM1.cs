@@ -277,6 +277,15 @@ namespace Extract.Clinical
         }
 
         /// <summary>
+        /// Attachments come back as base64 data through GetAttachmentData; there are no files to
+        /// hand over.
+        /// </summary>
+        public override List<string> GetAttachmentStreams(string patientId, string documentId)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Gets the attachment data
         /// </summary>
         /// <param name="patientId">The patient identifier.</param>
@@ -322,7 +331,7 @@ namespace Extract.Clinical
         /// <returns>The patient details</returns>
 		public override ExtractCore.Patient.Patient GetPatient(string id, bool demographicsOnly = false)
 		{
-            var patient = new PatientEmis(id);
+            var patient = new PatientEmis(id, this);
             var xml = GetPatientXml(id);
             patient.Inflate(xml, demographicsOnly);
             // The patient id is replaced by the NHS number read from the record, whatever id was
@@ -365,7 +374,7 @@ namespace Extract.Clinical
             {
                 return null;
             }
-            var listEmis = new PatientListEmis(payloadNode.InnerXml);            
+            var listEmis = new PatientListEmis(payloadNode.InnerXml, this);            
             listEmis.Inflate();
             foreach (ExtractCore.Patient.Patient emisPatient in listEmis)
             {

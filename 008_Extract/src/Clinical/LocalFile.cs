@@ -257,6 +257,17 @@ namespace Extract.Clinical
 		}
 
         /// <summary>
+        /// Finds the patient with this NHS number in the patient list, then loads its record.
+        /// </summary>
+        public override ExtractCore.Patient.Patient GetPatientByNhsNumber(string nhsNumber)
+        {
+			var listXml = File.ReadAllText(_baseDirectory + _fileMaps["GetPatientList"]);
+			var patientList = new PatientListExtract(listXml);
+			patientList.Inflate();
+			return GetPatient(patientList.First(p => p.NHSNumber.Value == nhsNumber).Id);
+        }
+
+        /// <summary>
         /// Gets the patient list by details
         /// </summary>
         /// <param name="searchOptions">The search options</param>

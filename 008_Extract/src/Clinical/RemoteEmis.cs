@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml;
@@ -176,6 +177,15 @@ namespace Extract.Clinical
 			}
 		}
 
+		/// <summary>
+		/// Searches the practice by the NHS number, then loads the matching patient's record.
+		/// </summary>
+		public override ExtractCore.Patient.Patient GetPatientByNhsNumber(string nhsNumber)
+		{
+			var p = GetPatientList(new PatientSearchOptions() { SearchString = nhsNumber });
+			return GetPatient(p.First(patient => patient.NHSNumber.Value == nhsNumber).Id);
+		}
+
 		public override ExtractCore.Clinical.Practice GetPracticeDetails()
 		{
 			try
@@ -219,6 +229,14 @@ namespace Extract.Clinical
 			string attachmentFreetext, byte[] data)
 		{
 			return _client.ClinicalWriteback(practiceId, PatientId, code, term, freetext, attachmentFreetext, data);
+		}
+		/// <summary>
+		/// The practice service files coded entries only (WritebackDetails); it takes no record
+		/// XML, so this files nothing.
+		/// </summary>
+		public override bool Writeback(string patientId, string xml, string attachmentDir)
+		{
+			return false;
 		}
 		#endregion Implementing ClinicalSystem
 

@@ -303,6 +303,15 @@ namespace Extract.Clinical
 		#endregion Constructors
 
 		#region Public Methods
+		/// <summary>
+		/// SystmOne is signed into by its own user; this only reads whether that user is in.
+		/// </summary>
+		public override bool Login()
+		{
+			GetCurrentStatus();
+			return IsLoggedIn();
+		}
+
 		public override List<string> GetAttachmentStreams(string patientId, string documentId)
 		{
 			string res = GetAttachmentDataResponse(patientId, documentId);

@@ -2466,7 +2466,7 @@ namespace Extract.Clinical
             }
         }
 
-        public override Practice GetPracticeDetails()
+        public override ExtractCore.Clinical.Practice GetPracticeDetails()
         {
             string practiceQuery = @"SELECT         practice.practnum as practnum,
                                             practice.name as name,
@@ -2510,7 +2510,7 @@ namespace Extract.Clinical
                     builder.Append(@"</Practice>");
 
                     reader.Close();
-                    Practice ret = new ExtractCore.Clinical.PracticeExtract(builder.ToString());
+                    ExtractCore.Clinical.Practice ret = new ExtractCore.Clinical.PracticeExtract(builder.ToString());
                     ret.Inflate();
                     return ret;
                 }

@@ -19,7 +19,7 @@ namespace ExtractCore.Patient.Extract
         /// </summary>
         /// <param name="id"></param>
         /// <param name="clinicalSystem"></param>
-        public PatientExtract(String id, ClinicalSystem clinicalSystem)
+        public PatientExtract(String id, ClinicalSystem clinicalSystem = null)
             : base(id, clinicalSystem)
         {
         }

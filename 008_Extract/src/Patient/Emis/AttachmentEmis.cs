@@ -28,7 +28,7 @@ namespace Extract.Patient.Emis
         {
             PatientEmis emisPatient = (PatientEmis)patient;
             
-            _id = Xml.GetValue(node, "RefID");
+            _id = ExtractCore.Utility.Xml.GetValue(node, "RefID");
 
             // check the type of attachment - for some reason Emis store an additional
             // note for each transcribed document and this isn't stored anywhere else.
@@ -37,13 +37,13 @@ namespace Extract.Patient.Emis
                 emisPatient.InflateBasicDetails(this, node);
 
                 // populate data common to attachment and note                
-                _documentId = Xml.GetValue(node, "DDSIdentifier");
+                _documentId = ExtractCore.Utility.Xml.GetValue(node, "DDSIdentifier");
                 // Address stands in for the document id when DDSIdentifier is absent.
                 if (string.IsNullOrEmpty(_documentId))
                 {
-                    _documentId = Xml.GetValue(node, "Address");
+                    _documentId = ExtractCore.Utility.Xml.GetValue(node, "Address");
                 }
-                _filename.Value = Xml.GetValue(node, "Title");
+                _filename.Value = ExtractCore.Utility.Xml.GetValue(node, "Title");
                 // Invalid file name characters include path separators, so a title containing a
                 // path is flattened into one name, e.g. "a\b.pdf" becomes "a_b.pdf".
                 foreach (char c in System.IO.Path.GetInvalidFileNameChars())
@@ -88,7 +88,7 @@ namespace Extract.Patient.Emis
                         try
                         {
                             // if we can't get the extension try the address
-                            string address = Xml.GetValue(node, "Address");
+                            string address = ExtractCore.Utility.Xml.GetValue(node, "Address");
                             foreach (char c in System.IO.Path.GetInvalidPathChars())
                             {
                                 address = address.Replace(c, '_');
@@ -131,9 +131,9 @@ namespace Extract.Patient.Emis
             else if (node.Name.Equals("Note", System.StringComparison.InvariantCultureIgnoreCase))
             {
                 // use author id
-                _user.Value = emisPatient.LookupPerson(Xml.GetValue(node, "AuthorID/RefID"));
+                _user.Value = emisPatient.LookupPerson(ExtractCore.Utility.Xml.GetValue(node, "AuthorID/RefID"));
 
-                _date.Value = Xml.GetDate(node, "AssignedDate", "Time", false);
+                _date.Value = ExtractCore.Utility.Xml.GetDate(node, "AssignedDate", "Time", false);
              
                 emisPatient.ParseProblemLinkages(this, node);
    

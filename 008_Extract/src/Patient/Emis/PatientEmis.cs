@@ -6,10 +6,12 @@ using ExtractCore.Utility;
 using ExtractCore.Patient;
 using ExtractCore.Clinical;
 using Extract.Clinical;
-using Utility = ExtractCore.Utility;
 
 namespace Extract.Patient.Emis
 {
+    // Inside the namespace, so that it wins over the namespace Extract.Utility.
+    using Utility = ExtractCore.Utility;
+
     public class PatientEmis : ExtractCore.Patient.Patient
     {
         #region Properties

@@ -1,10 +1,12 @@
 using System.Xml;
 using ExtractCore.Utility;
 using ExtractCore.Patient;
-using Utility = ExtractCore.Utility;
 
 namespace Extract.Patient.Emis
 {
+    // Inside the namespace, so that it wins over the namespace Extract.Utility.
+    using Utility = ExtractCore.Utility;
+
     public class PatientListEmis : PatientList
     {
         public PatientListEmis(string xml, ExtractCore.ClinicalSystem system) :

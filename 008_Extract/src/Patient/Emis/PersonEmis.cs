@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using System.Xml;
 using ExtractCore.Patient;
-using Utility = ExtractCore.Utility;
 
 namespace Extract.Patient.Emis
 {
+    // Inside the namespace, so that it wins over the namespace Extract.Utility.
+    using Utility = ExtractCore.Utility;
+
     public class PersonEmis : Item
     {
          #region Fields

@@ -1,10 +1,12 @@
 using System;
 using System.Xml;
 using ExtractCore.Patient;
-using Utility = ExtractCore.Utility;
 
 namespace Extract.Patient.Emis
 {
+    // Inside the namespace, so that it wins over the namespace Extract.Utility.
+    using Utility = ExtractCore.Utility;
+
     public class ProblemEmis : Problem
     {
         /// <summary>

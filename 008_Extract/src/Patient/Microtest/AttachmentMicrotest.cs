@@ -20,12 +20,12 @@ namespace Extract.Patient.Microtest
         {
             // When the record number is missing, a braced GUID keeps the document identifier
             // non-empty.
-            _documentId = Xml.TryGetAttributeValue(node, "record_number");
+            _documentId = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "record_number");
             if (string.IsNullOrEmpty(_documentId))
             {
                 _documentId = System.Guid.NewGuid().ToString("B");
             }
-            string location = Xml.TryGetAttributeValue(node, "location");
+            string location = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "location");
             if (!string.IsNullOrEmpty(location))
             {
                 // The location is split into a file name and a folder, so "C:\docs\a.pdf" gives
@@ -33,24 +33,24 @@ namespace Extract.Patient.Microtest
                 _filename.Value = Path.GetFileName(location);
                 _filepath.Value = Path.GetDirectoryName(location);
             }
-            _date.Value = Xml.TryGetAttributeDate(node, "date_added");
+            _date.Value = ExtractCore.Utility.Xml.TryGetAttributeDate(node, "date_added");
             // User, term and comment are XML-escaped here, so "A & B" is stored as "A &amp; B".
-            _user.Value = SecurityElement.Escape(Xml.TryGetAttributeValue(node, "user_fullname"));
-            _code.Value = Xml.TryGetAttributeValue(node, "readcode");
+            _user.Value = SecurityElement.Escape(ExtractCore.Utility.Xml.TryGetAttributeValue(node, "user_fullname"));
+            _code.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "readcode");
             if (!string.IsNullOrEmpty(_code.Value))
             {
                 // The scheme is set only when a code is present, so an uncoded attachment has no
                 // scheme.
                 _scheme = "READ2";
             }
-            _term.Value = SecurityElement.Escape(Xml.TryGetAttributeValue(node, "rubric"));
-            _freeText.Value = SecurityElement.Escape(Xml.TryGetAttributeValue(node, "comment"));
+            _term.Value = SecurityElement.Escape(ExtractCore.Utility.Xml.TryGetAttributeValue(node, "rubric"));
+            _freeText.Value = SecurityElement.Escape(ExtractCore.Utility.Xml.TryGetAttributeValue(node, "comment"));
             // With no rubric, the term falls back to a generic label, and it is "Scanned
             // Attachment" when either the document type or doc_type 11 marks a scan.
             if (string.IsNullOrEmpty(_term.Value))
             {
-                string documentType = Xml.TryGetAttributeValue(node, "documentType");
-                int docType = Xml.TryGetAttributeInt(node, "doc_type");
+                string documentType = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "documentType");
+                int docType = ExtractCore.Utility.Xml.TryGetAttributeInt(node, "doc_type");
                 if ((!string.IsNullOrEmpty(documentType) && documentType == "Scanned") ||
                     (docType == 11))
                 {

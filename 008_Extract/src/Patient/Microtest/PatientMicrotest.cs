@@ -36,18 +36,18 @@ namespace Extract.Patient.Microtest
         /// <param name="node">Node that represents the item.</param>
         public void InflateStub(XmlNode node)
         {
-            NHSNumber.Value = Xml.TryGetAttributeValue(node, "nhsNo");
-            Title.Value = Xml.TryGetAttributeValue(node, "title");
-            Firstname.Value = Xml.TryGetAttributeValue(node, "forenames1");
-            Middlenames.Value = Xml.TryGetAttributeValue(node, "forenames2");
-            Surname.Value = Xml.TryGetAttributeValue(node, "surname");
+            NHSNumber.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "nhsNo");
+            Title.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "title");
+            Firstname.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "forenames1");
+            Middlenames.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "forenames2");
+            Surname.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "surname");
             // The dob attribute is required in yyyy-MM-dd form; a missing attribute or another
             // format throws instead of being skipped.
             DOB = DateTime.ParseExact(node.Attributes["dob"].Value.ToString(), "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            _registrationstatus = Xml.TryGetAttributeValue(node, "regTypes");
+            _registrationstatus = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "regTypes");
             _address = new Address();
-            _address.Road.Value = Xml.TryGetAttributeValue(node, "firstLineOfAddress");
-            _address.PostCode.Value = Xml.TryGetAttributeValue(node, "postcode");
+            _address.Road.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "firstLineOfAddress");
+            _address.PostCode.Value = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "postcode");
         }
         
         /// <summary>
@@ -62,30 +62,39 @@ namespace Extract.Patient.Microtest
             {
                 return;
             }
-            Title.Value = Xml.GetValue(demographicsNode, "title");
-            Surname.Value = Xml.GetValue(demographicsNode, "surname");
-            Firstname.Value = Xml.GetValue(demographicsNode, "forenames1");
-            Middlenames.Value = Xml.GetValue(demographicsNode, "forenames2");
+            Title.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "title");
+            Surname.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "surname");
+            Firstname.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "forenames1");
+            Middlenames.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "forenames2");
 
-            string dob = Xml.GetValue(demographicsNode, "dob");
+            string dob = ExtractCore.Utility.Xml.GetValue(demographicsNode, "dob");
             // The date of birth must be in yyyy-MM-dd form, for example "1970-01-31", or parsing
             // throws.
             DOB = DateTime.ParseExact(dob, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            _sex = Xml.GetValue(demographicsNode, "sex");
-            NHSNumber.Value = Xml.GetValue(demographicsNode, "nhs");
+            _sex = ExtractCore.Utility.Xml.GetValue(demographicsNode, "sex");
+            NHSNumber.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "nhs");
             _address = new Address();
-            _address.HouseName.Value = Xml.GetValue(demographicsNode, "housename");
-            _address.Road.Value = Xml.GetValue(demographicsNode, "roadname");
-            _address.Village.Value = Xml.GetValue(demographicsNode, "locality");
-            _address.Town.Value = Xml.GetValue(demographicsNode, "post_town");
-            _address.County.Value = Xml.GetValue(demographicsNode, "county");
-            _address.PostCode.Value = Xml.GetValue(demographicsNode, "postcode");
+            _address.HouseName.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "housename");
+            _address.Road.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "roadname");
+            _address.Village.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "locality");
+            _address.Town.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "post_town");
+            _address.County.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "county");
+            _address.PostCode.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "postcode");
 
-            _telephoneNumHome.Value = Xml.GetValue(demographicsNode, "telephone1");
-            _telephoneNumMobile.Value = Xml.GetValue(demographicsNode, "telephone2");
-            _usualgp = Xml.GetValue(demographicsNode, "usual_gp");
-            _registeredgp = Xml.GetValue(demographicsNode, "assigned_gp");
-            _registrationstatus = Xml.GetValue(demographicsNode, "reg_types");
+            _telephoneNumHome.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "telephone1");
+            _telephoneNumMobile.Value = ExtractCore.Utility.Xml.GetValue(demographicsNode, "telephone2");
+            _usualgp = ExtractCore.Utility.Xml.GetValue(demographicsNode, "usual_gp");
+            _registeredgp = ExtractCore.Utility.Xml.GetValue(demographicsNode, "assigned_gp");
+            _registrationstatus = ExtractCore.Utility.Xml.GetValue(demographicsNode, "reg_types");
+        }
+
+        /// <summary>
+        /// The record is put together from the separate RPC tables by the Inflate methods above
+        /// and ConnectEncounters, not parsed from a single node.
+        /// </summary>
+        public override void Parse(XmlNode node, bool demographicsOnly)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>
@@ -245,7 +254,7 @@ namespace Extract.Patient.Microtest
         public static ExtractCore.Patient.Patient ParseSearchStub(ClinicalSystem system, XmlNode node)
         {
             // Create new patient object
-            string tppId = Xml.TryGetAttributeValue(node, "patient_id");
+            string tppId = ExtractCore.Utility.Xml.TryGetAttributeValue(node, "patient_id");
             PatientMicrotest patient = new PatientMicrotest(tppId, system);
             patient.InflateStub(node);
             return patient;

@@ -1,4 +1,5 @@
 using ExtractCore;
+using ExtractCore.Patient;
 using ExtractCore.Utility;
 using Extract.Clinical;
 using System;

@@ -68,43 +68,43 @@ namespace Extract.Patient.SystmOne
 
         private void ParseDemographics(XmlNode node)
         {
-            Title.Value = Xml.GetValue(node, "Title");
-            Firstname.Value = Xml.GetValue(node, "FirstName");
-            Middlenames.Value = Xml.GetValue(node, "MiddleNames");
-            Surname.Value = Xml.GetValue(node, "Surname");
-            Alias.Value = Xml.GetValue(node, "KnownAs");
-            DOB = Xml.GetDate(node, "DateOfBirth");
+            Title.Value = ExtractCore.Utility.Xml.GetValue(node, "Title");
+            Firstname.Value = ExtractCore.Utility.Xml.GetValue(node, "FirstName");
+            Middlenames.Value = ExtractCore.Utility.Xml.GetValue(node, "MiddleNames");
+            Surname.Value = ExtractCore.Utility.Xml.GetValue(node, "Surname");
+            Alias.Value = ExtractCore.Utility.Xml.GetValue(node, "KnownAs");
+            DOB = ExtractCore.Utility.Xml.GetDate(node, "DateOfBirth");
 
             // Looks first beside the demographics node, then under it. As a last resort the number
             // comes from an "NHS"-prefixed patient id.
-            NHSNumber.Value = Xml.GetValue(node, "../Identity/NHSNumber");
+            NHSNumber.Value = ExtractCore.Utility.Xml.GetValue(node, "../Identity/NHSNumber");
             if (string.IsNullOrEmpty(NHSNumber.Value))
             {
-                NHSNumber.Value = Xml.GetValue(node, "Identity/NHSNumber");
+                NHSNumber.Value = ExtractCore.Utility.Xml.GetValue(node, "Identity/NHSNumber");
                 if (string.IsNullOrEmpty(NHSNumber.Value) && Id.StartsWith("NHS"))
                 {
                     // Replace removes every occurrence of "NHS", not just the prefix.
                     NHSNumber.Value = Id.Replace("NHS", "");
                 }
             }
-            Sex = Xml.GetValue(node, "Sex");
+            Sex = ExtractCore.Utility.Xml.GetValue(node, "Sex");
 
-            RegisteredGp = Xml.GetValue(node, "RegisteredGp");
-            UsualGp = Xml.GetValue(node, "UsualGPUserName");
-            RegistrationDate = Xml.GetDate(node, "CareStartDate");
-            _registrationstatus = Xml.GetValue(node, "RegistrationType");
+            RegisteredGp = ExtractCore.Utility.Xml.GetValue(node, "RegisteredGp");
+            UsualGp = ExtractCore.Utility.Xml.GetValue(node, "UsualGPUserName");
+            RegistrationDate = ExtractCore.Utility.Xml.GetDate(node, "CareStartDate");
+            _registrationstatus = ExtractCore.Utility.Xml.GetValue(node, "RegistrationType");
 
-            TelephoneNumHome.Value = Xml.GetValue(node, "HomeTelephone");
-            TelephoneNumWork.Value = Xml.GetValue(node, "WorkTelephone");
-            TelephoneNumMobile.Value = Xml.GetValue(node, "MobileTelephone");
-            Email.Value = Xml.GetValue(node, "EmailAddress");
-            _address.HouseName.Value = Xml.GetValue(node, "Address/HouseName");
-            _address.HouseNo.Value = Xml.GetValue(node, "Address/HouseNumber");
-            _address.Road.Value = Xml.GetValue(node, "Address/Road");
-            _address.Village.Value = Xml.GetValue(node, "Address/Locality");
-            _address.Town.Value = Xml.GetValue(node, "Address/Town");
-            _address.County.Value = Xml.GetValue(node, "Address/County");
-            _address.PostCode.Value = Xml.GetValue(node, "Address/Postcode");
+            TelephoneNumHome.Value = ExtractCore.Utility.Xml.GetValue(node, "HomeTelephone");
+            TelephoneNumWork.Value = ExtractCore.Utility.Xml.GetValue(node, "WorkTelephone");
+            TelephoneNumMobile.Value = ExtractCore.Utility.Xml.GetValue(node, "MobileTelephone");
+            Email.Value = ExtractCore.Utility.Xml.GetValue(node, "EmailAddress");
+            _address.HouseName.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/HouseName");
+            _address.HouseNo.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/HouseNumber");
+            _address.Road.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/Road");
+            _address.Village.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/Locality");
+            _address.Town.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/Town");
+            _address.County.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/County");
+            _address.PostCode.Value = ExtractCore.Utility.Xml.GetValue(node, "Address/Postcode");
         }
 
         /// <summary>
@@ -131,18 +131,18 @@ namespace Extract.Patient.SystmOne
         public static void InflateBasicDetails(Item item, XmlNode node)
         {
             item.Id = Guid.NewGuid().ToString();
-            item.User.Value = Clinical.SystmOne.ExtractUser(Xml.GetValue(node, @"../@DoneBy"));
-            item.Date.Value = Xml.GetDate(node, @"../@DateTime");
+            item.User.Value = Clinical.SystmOne.ExtractUser(ExtractCore.Utility.Xml.GetValue(node, @"../@DoneBy"));
+            item.Date.Value = ExtractCore.Utility.Xml.GetDate(node, @"../@DateTime");
             item.DateEntered = item.Date;
         }
 
         public static void InflateCodeDetails(Item item, XmlNode node)
         {
-            item.Code.Value = Xml.GetValue(node, "Code/@Code");
-            item.Term.Value = Xml.GetValue(node, "Code/@Term");
-            item.Scheme = Xml.GetValue(node, "Code/@Scheme");
+            item.Code.Value = ExtractCore.Utility.Xml.GetValue(node, "Code/@Code");
+            item.Term.Value = ExtractCore.Utility.Xml.GetValue(node, "Code/@Term");
+            item.Scheme = ExtractCore.Utility.Xml.GetValue(node, "Code/@Scheme");
             // Only "\r\n" and "\n" are replaced, so a lone "\r" stays in the text.
-            item.FreeText.Value = Xml.GetValue(node, "FreeText").Replace("\r\n", " ").Replace("\n", " "); // Simplify freetext
+            item.FreeText.Value = ExtractCore.Utility.Xml.GetValue(node, "FreeText").Replace("\r\n", " ").Replace("\n", " "); // Simplify freetext
         }
 
         public override void Parse(XmlNode node, bool demographicsOnly)

@@ -1,0 +1,10 @@
+namespace App
+{
+    /// <summary>
+    /// Colour handling when redactions are burnt into attachment pages.
+    /// </summary>
+    public enum ColourMode
+    {
+        Retain
+    }
+}

@@ -1,0 +1,24 @@
+namespace App.PracticePublic {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="AddPracticeEmail", WrapperNamespace="http://schemas.talvevo.co.uk/Practice", IsWrapped=true)]
+    public class AddPracticeEmailRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public string PracticeId;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public string Email;
+        
+        public AddPracticeEmailRequest() {
+        }
+        
+        public AddPracticeEmailRequest(string PracticeId, string Email) {
+            this.PracticeId = PracticeId;
+            this.Email = Email;
+        }
+    }
+}

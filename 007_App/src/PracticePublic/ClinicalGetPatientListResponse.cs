@@ -1,0 +1,19 @@
+namespace App.PracticePublic {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ClinicalGetPatientListResponse", WrapperNamespace="http://schemas.talvevo.co.uk/Practice", IsWrapped=true)]
+    public class ClinicalGetPatientListResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public string ClinicalGetPatientListResult;
+        
+        public ClinicalGetPatientListResponse() {
+        }
+        
+        public ClinicalGetPatientListResponse(string ClinicalGetPatientListResult) {
+            this.ClinicalGetPatientListResult = ClinicalGetPatientListResult;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+namespace App.PracticePublic {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPracticeCurrentSubscription", WrapperNamespace="http://schemas.talvevo.co.uk/Practice", IsWrapped=true)]
+    public class GetPracticeCurrentSubscriptionRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public string PracticeId;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
+        public string CustomerId;
+        
+        public GetPracticeCurrentSubscriptionRequest() {
+        }
+        
+        public GetPracticeCurrentSubscriptionRequest(string PracticeId, string CustomerId) {
+            this.PracticeId = PracticeId;
+            this.CustomerId = CustomerId;
+        }
+    }
+}

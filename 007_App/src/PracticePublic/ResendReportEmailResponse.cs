@@ -1,0 +1,18 @@
+namespace App.PracticePublic {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="ResendReportEmailResponse", WrapperNamespace="http://schemas.talvevo.co.uk/Practice", IsWrapped=true)]
+    public class ResendReportEmailResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://schemas.talvevo.co.uk/Practice", Order=0)]
+        public bool ResendReportEmailResult;
+        
+        public ResendReportEmailResponse() {
+        }
+        
+        public ResendReportEmailResponse(bool ResendReportEmailResult) {
+            this.ResendReportEmailResult = ResendReportEmailResult;
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ExtractCore.Patient;
+using ExtractCore.Patient.Extract;
+using ExtractCore.Utility;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.ExtractCore
+{
+    /// <summary>
+    /// A patient record in the Extract XML form, parsed by PatientExtract and written back with
+    /// ToXml and WriteJson, as the helper and the App hand records to each other.
+    /// </summary>
+    public class PatientExtractTests
+    {
+        const string RecordXml =
+            "<Patient>" +
+            "<Demographics><ID>P1</ID><Title>Mrs</Title><Firstname>Ann</Firstname><Surname>Smith</Surname>" +
+            "<DOB>1970-05-01T00:00:00</DOB><NHSNumber>9434765919</NHSNumber><Sex>F</Sex>" +
+            "<Address><Road>1 High St</Road><PostCode>AB1 2CD</PostCode></Address>" +
+            "<RegistrationStatus>Registered</RegistrationStatus></Demographics>" +
+            "<Consultation><Id>C1</Id><Date>2020-03-04T09:05:00</Date><Term>Surgery</Term><Location>Main</Location>" +
+            "<ReadCode><Id>R1</Id><Date>2020-03-04T09:05:00</Date><Code>H33</Code><Term>Asthma</Term></ReadCode>" +
+            "<ReadCode><Id>R2</Id><Date>2020-03-04T09:05:00</Date><Code>1B1</Code><Term>Low mood</Term><Included>False</Included></ReadCode>" +
+            "</Consultation>" +
+            "<ReadCode><Id>R3</Id><Date>2019-06-01T00:00:00</Date><DateFormat>MonthYearOnly</DateFormat><Code>22K</Code><Term>BMI</Term>" +
+            "<NumericValue>24</NumericValue></ReadCode>" +
+            "<ReadCode><Id>R4</Id><Date>2018-01-01T00:00:00</Date><Code>X99</Code><Term>Removed entry</Term><Removed>True</Removed></ReadCode>" +
+            "<ReadCode><Id>R5</Id><Date>2017-01-01T00:00:00</Date><Code>SECRET</Code><Term>Code the practice removes</Term></ReadCode>" +
+            "</Patient>";
+
+        static PatientExtract Parse(string xml)
+        {
+            var patient = new PatientExtract(null, null);
+            patient.Inflate(xml, false);
+            return patient;
+        }
+
+        [Fact]
+        public void RecordSurvivesXmlAndJsonExport()
+        {
+            var patient = Parse(RecordXml);
+            Assert.True(patient.Inflated);
+
+            var again = Parse(patient.ToXml(null, null));
+
+            Assert.True(again.Inflated);
+            Assert.Equal("P1", again.Id);
+            Assert.Equal("Ann", again.Firstname.Value);
+            Assert.Equal("9434765919", again.NHSNumber.Value);
+            Assert.Equal("AB1 2CD", again.Address.PostCode.Value);
+            Assert.True(again.IsRegistered());
+            var consultation = again.Consultations.Dictionary()["C1"];
+            Assert.Equal(new[] { "R1", "R2" }, consultation.Items.Dictionary().Keys.OrderBy(k => k));
+            Assert.False(again.ReadCodes.Dictionary()["R2"].Included);
+            Assert.True(again.ReadCodes.Dictionary()["R4"].Removed);
+            var bmi = again.ReadCodes.Dictionary()["R3"];
+            Assert.Equal("24", bmi.NumericValue.Value);
+            Assert.Equal(DateFormat.MonthYear, bmi.DateFormat);
+
+            var text = new StringWriter();
+            using (var writer = new JsonTextWriter(text))
+            {
+                again.WriteJson(writer);
+            }
+            var json = JObject.Parse(text.ToString());
+            Assert.Equal("Smith", (string)json["Demographics"]["Surname"]["Value"]);
+            Assert.Equal("C1", (string)json["Consultations"].Single()["Id"]);
+            var unlinked = json["Unlinked"].ToDictionary(i => (string)i["Id"]);
+            Assert.Equal(new[] { "R3", "R4", "R5" }, unlinked.Keys.OrderBy(k => k));
+            Assert.Equal("MonthYearOnly", (string)unlinked["R3"]["DateFormat"]);
+        }
+
+        [Fact]
+        public void RedactedExportGoesThroughTheRedactor()
+        {
+            var patient = Parse(RecordXml);
+
+            var redacted = patient.ToXml(new MaskingRedactor(), null);
+
+            var doc = new XmlDocument();
+            doc.LoadXml(redacted);
+            Assert.Equal("XXXXX", doc.SelectSingleNode("/Patient/Demographics/Surname").InnerText);
+            Assert.Equal("XXXXXXXXXX", doc.SelectSingleNode("/Patient/Demographics/NHSNumber").InnerText);
+            Assert.Null(doc.SelectSingleNode("/Patient/Demographics/RegistrationStatus"));
+            Assert.Equal("Asthma", doc.SelectSingleNode("//ReadCode[Id='R1']/Term").InnerText);
+            Assert.Equal("XXXXXXXX", doc.SelectSingleNode("//ReadCode[Id='R2']/Term").InnerText);
+            Assert.Null(doc.SelectSingleNode("//ReadCode[Id='R4']"));
+            Assert.Null(doc.SelectSingleNode("//ReadCode[Id='R5']"));
+            Assert.Contains("Smith", patient.ToXml(null, null));
+        }
+
+        [Theory]
+        [InlineData("<Patient><ReadCode><Id>R1</Id></ReadCode></Patient>")]
+        [InlineData("<Patient><Demographics>")]
+        public void RecordWithoutDemographicsIsNotInflated(string xml)
+        {
+            var patient = Parse(xml);
+
+            Assert.False(patient.Inflated);
+        }
+
+        /// <summary>
+        /// Stands where the program hands in its Redacter: masks the demographics and any item the
+        /// user excluded, and removes the code "SECRET".
+        /// </summary>
+        class MaskingRedactor : IRedactionInterface
+        {
+            static string Mask(string value, Item item)
+            {
+                return item == null || !item.Included ? new string('X', value.Length) : value;
+            }
+
+            public bool IsComplianceMode() { return false; }
+            public string InsurerRedacted(RedactableStringValue highlighted, Item item) { return Mask(highlighted.Value, item); }
+            public string InsurerRedacted(RedactableIntValue highlighted, Item item) { return Mask(highlighted.Value.ToString(), item); }
+            public string InsurerRedacted(RedactableDateTimeValue highlighted, Item item) { return Mask(highlighted.ToString("s"), item); }
+            public bool EntireItemRedacted(Item item) { return !item.Included; }
+            public string ForceInsurerRedaction(RedactableStringValue normal, Item item) { return new string('X', normal.Value.Length); }
+            public string ForceInsurerRedaction(RedactableIntValue normal, Item item) { return "X"; }
+            public string ForceInsurerRedaction(RedactableDateTimeValue normal, Item item) { return "X"; }
+            public string ForceInsurerRedaction(bool normal, Item item) { return "X"; }
+            public bool IsCodeRemoved(Item item) { return item.Code.Value == "SECRET"; }
+            public bool ShouldIncludeUntickedAttachments() { return false; }
+        }
+    }
+}
