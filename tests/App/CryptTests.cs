@@ -32,7 +32,7 @@ namespace Tests.Shell
                 Assert.Equal("https://127.0.0.1/", Config.GetStringFromXml("Trip.Server", doc));
                 Assert.Equal("A81001", Config.GetStringFromXml("Trip.PracticeId", doc));
 
-                var otherKey = key.Reverse().ToArray();
+                var otherKey = Enumerable.Reverse(key).ToArray();
                 Assert.ThrowsAny<Exception>(() => Config.LoadDirect(path, otherKey));
             }
             finally

@@ -5,7 +5,8 @@ namespace Extract.Practice.Microtest
 {
     /// <summary>
     /// The practice as the pmsystems.practice.load reply describes it. Like reg.load, the
-    /// reply carries its fields as child elements.
+    /// reply carries its fields as child elements; a reply without a practice element leaves
+    /// them empty.
     /// </summary>
     public class PracticeMicrotest : ExtractCore.Clinical.Practice
     {
@@ -13,32 +14,18 @@ namespace Extract.Practice.Microtest
 
         public override void Inflate()
         {
-            try
-            {
-                XmlDocument doc = Xml.ParseDocument(_xml, "");
-                XmlNode node = doc.SelectSingleNode("//practice");
-                if (node == null)
-                {
-                    throw new ExtractCore.Clinical.MicrotestException("Missing practice node");
-                }
+            XmlDocument doc = Xml.ParseDocument(_xml, "");
 
-                // The id is the practice NACS code, as session.create reports it.
-                _id = Xml.GetValue(node, "nacs");
-                _name = Xml.GetValue(node, "name");
-
-                _address.HouseName.Value = Xml.GetValue(node, "housename");
-                _address.Road.Value = Xml.GetValue(node, "roadname");
-                _address.Village.Value = Xml.GetValue(node, "locality");
-                _address.Town.Value = Xml.GetValue(node, "post_town");
-                _address.County.Value = Xml.GetValue(node, "county");
-                _address.PostCode.Value = Xml.GetValue(node, "postcode");
-
-                _inflated = true;
-            }
-            catch (ExtractCore.ExtractException ee)
-            {
-                throw new ExtractCore.Clinical.PracticeInflationException(ee);
-            }
+            // The id is the practice NACS code, as session.create reports it.
+            _id = Xml.GetValue(doc, "//practice/nacs");
+            _name = Xml.GetValue(doc, "//practice/name");
+            _address.HouseName.Value = Xml.GetValue(doc, "//practice/housename");
+            _address.Road.Value = Xml.GetValue(doc, "//practice/roadname");
+            _address.Village.Value = Xml.GetValue(doc, "//practice/locality");
+            _address.Town.Value = Xml.GetValue(doc, "//practice/post_town");
+            _address.County.Value = Xml.GetValue(doc, "//practice/county");
+            _address.PostCode.Value = Xml.GetValue(doc, "//practice/postcode");
+            _inflated = true;
         }
     }
 }
