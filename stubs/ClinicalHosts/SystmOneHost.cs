@@ -27,6 +27,7 @@ namespace ClinicalHosts
 
         private readonly string _folder;
         private TcpListener _listener;
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
 
         public SystmOneHost(string folder)
         {
@@ -36,6 +37,8 @@ namespace ClinicalHosts
         public void Start()
         {
             _listener = new TcpListener(IPAddress.Loopback, Port);
+            // A host started again at once may find the port's last connections still closing.
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
             var thread = new Thread(Accept) { IsBackground = true };
             thread.Start();
@@ -44,6 +47,10 @@ namespace ClinicalHosts
         public void Dispose()
         {
             _listener.Stop();
+            lock (_clients)
+            {
+                _clients.ForEach(c => c.Close());
+            }
         }
 
         private void Accept()
@@ -53,6 +60,10 @@ namespace ClinicalHosts
                 while (true)
                 {
                     TcpClient client = _listener.AcceptTcpClient();
+                    lock (_clients)
+                    {
+                        _clients.Add(client);
+                    }
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
@@ -91,6 +102,10 @@ namespace ClinicalHosts
                 catch (IOException)
                 {
                     // The driver closed the connection.
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The host was stopped.
                 }
             }
         }

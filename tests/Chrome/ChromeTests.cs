@@ -94,12 +94,16 @@ namespace Tests.Chrome
         [Fact]
         public void AutoSizeWidensTheButtonToItsText()
         {
-            using (var button = new SuperRoundedButton { Size = new Size(40, 45), Font = new Font(FontFamily.GenericSansSerif, 12f) })
+            using (var dialog = new System.Windows.Forms.Panel { Size = new Size(720, 200) })
             {
+                var button = new SuperRoundedButton { Size = new Size(40, 45), Font = new Font(FontFamily.GenericSansSerif, 12f) };
+                dialog.Controls.Add(button);
+
                 button.Text = "Continue without sending";
                 button.AutoSize = true;
 
                 Assert.True(button.Width > 40);
+                Assert.Equal(45, button.Height);
             }
         }
     }

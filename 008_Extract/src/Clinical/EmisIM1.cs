@@ -447,7 +447,9 @@ namespace Extract.Clinical
 		public override ExtractCore.Clinical.Practice GetPracticeDetails()
 		{
 			var xml = "<Surgery><Id>" + _odsCode + "</Id></Surgery>";
-			return new ExtractCore.Clinical.PracticeExtract(xml);
+			var practice = new ExtractCore.Clinical.PracticeExtract(xml);
+			practice.Inflate();
+			return practice;
 		}
 
         /// <summary>

@@ -17,6 +17,8 @@ namespace Atalasoft.Imaging.Codec
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
+            // tesseract's OpenMP threads contend badly on a small machine: one thread is many times faster.
+            info.EnvironmentVariables["OMP_THREAD_LIMIT"] = "1";
             using (var process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();
