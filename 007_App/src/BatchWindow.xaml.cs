@@ -46,7 +46,12 @@ namespace App
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             var tripServer = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.TripServer, "");
-            var url = ResourceManager.GetResourceString("batchview_root_url", Config.W3TripUrl + "igpr_batchview");
+            // As the inbox and report pages: without HSCN access the page loads from the W3 server.
+            var url = ResourceManager.GetResourceString("batchview_root_url", "");
+            if (!Config.HSCNAccess)
+            {
+                url = Config.W3TripUrl + "igpr_batchview";
+            }
 
             var page = new EmbeddedPageChrome(url, null, null, null, null, EmbeddedPageChrome.PageMode.Inbox, null,
                 () => Dispatcher.Invoke(new Action(Close)),

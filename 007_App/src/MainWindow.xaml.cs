@@ -721,6 +721,7 @@ namespace App
                     }
                     if (dialogResult == true)
                     {
+                        Config.IsFederated = true;
                         Config.CurrentPractice = federatedWindow.SelectedPractice.PracticeId;
                         Config.Instance.SetString(Config.CurrentPractice, ConfigKeys.ClinicalSystem, federatedWindow.SelectedPractice.System);
                         Config.Instance.SetString(Config.CurrentPractice, ConfigKeys.TripPracticeId, federatedWindow.SelectedPractice.PracticeId);

@@ -334,6 +334,7 @@ namespace App
         ///   100-199    Application-level exceptions
         ///   200-299    File handling errors
         ///   300-399    Dialog handling errors
+        ///   400-499    User account errors
         /// Clinical system handling:
         ///  1000-1999   Generic clinical system errors
         ///  2000-2999   Emis-specific errors

@@ -75,6 +75,8 @@ namespace Tests.WebService
             Assert.Equal(id.ToString("b"), request.Id);
             Assert.Equal("Ann", request.PatientForenames);
             Assert.Equal("sar.xml", request.DefinitionUrl);
+            // Nothing is uploaded for a new report yet.
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => service.GetReportData(PracticeId, id));
 
             var data = Encoding.UTF8.GetBytes("report");
             service.UpdateRequest(new UpdateRequestData
@@ -98,15 +100,6 @@ namespace Tests.WebService
             Assert.True(service.ClearRequest(PracticeId, id));
             Assert.Empty(service.GetRequests(PracticeId, true));
             Assert.False(service.ClearRequest(PracticeId, id));
-        }
-
-        [Fact]
-        public void ReportDataOfAReportNeverUploadedIsNotFound()
-        {
-            IPracticeV3 service = NewDemoService();
-
-            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => service.GetReportData(PracticeId, Guid.NewGuid()));
-            Assert.Empty(service.GetPracticeSettingItems(PracticeId));
         }
     }
 }

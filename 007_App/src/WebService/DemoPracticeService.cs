@@ -736,9 +736,12 @@ namespace App.WebService
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Off, as the demo practice has no settings.
+        /// </summary>
         public bool HomeWorkingEnabled(string PracticeId)
         {
-            throw new NotImplementedException();
+            return false;
         }
 
         public PracticeV3.DefinitionCount[] GetDefinitionCounts(string PracticeId)
