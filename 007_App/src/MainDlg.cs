@@ -1514,7 +1514,8 @@ namespace App {
 
         private void RunNotificationCheck(Action<bool> completedCallback = null)
         {
-            var newNotifications = new List<NotificationEvent>();
+            // The server's notification rules, applied to the inbox the last update fetched.
+            var newNotifications = IGPRConfig.GetInstance().DisplayNotifications(TripThread.RequestList);
             if (newNotifications.Any())
             {
                 var notification = newNotifications.First();

@@ -322,6 +322,10 @@ namespace App
                         RLog.Initialise(@"iGPR\log.txt");
                     }
 
+                    // Runs before the settings are first opened: the Config constructor picks the
+                    // trip server by HSCNAccess.
+                    CheckHSCNAccess();
+
                     // Runs before the update check because it can set Config.CurrentPractice and
                     // the practice keys that the Updater reads.
                     bool shouldClose;
@@ -1278,6 +1282,9 @@ namespace App
             
 
             _mainDlg = new MainDlg(arguments.ToArray());
+            // MainDlg is never shown (only its browser is hosted), so its Load, which starts the
+            // inbox update timer, does not run: start the timer here.
+            _mainDlg.ConfigureTimer();
 
             IGPRConfig.TryGetRemoteSettingsValue("DebugLog", (res) =>
             {

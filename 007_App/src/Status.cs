@@ -50,6 +50,7 @@ namespace App
 
         public Status(Exception aEx) : this(Results.Error, Codes.Exception, 1)
         {
+            iException = aEx;
             Details.Add(aEx.GetType().ToString());
             Details.Add(aEx.Message);
             RLog.Debug("StatusException: " + aEx.ToString());
@@ -57,6 +58,7 @@ namespace App
 
         public Status(Exception aEx, Codes aCode) : this(Results.Error, aCode, 1)
         {
+            iException = aEx;
             Details.Add(aEx.GetType().ToString());
             Details.Add(aEx.Message);
             RLog.Debug("StatusException: " + aEx.ToString());

@@ -28,8 +28,9 @@ namespace Tests.Chrome
             Assert.StartsWith("https://", ResourceManager.GetResourceString("reportview_root_url", ""));
             Assert.StartsWith("https://", ResourceManager.GetResourceString("inboxview_root_url", ""));
             Assert.Equal("Sending part %part% of %total%", ResourceManager.GetResourceString("email_part_progress", ""));
-            // "." stands for a deliberately empty value; integers read back as numbers.
-            Assert.Equal("", ResourceManager.GetResourceString("nhs_mail_server_override", "x"));
+            // No default mail server override: NHSMail takes any override that exists, so the
+            // sender's domain picks the server. Integers read back as numbers.
+            Assert.False(ResourceManager.ResourceExists("nhs_mail_server_override"));
             Assert.Equal(6, ResourceManager.GetResourceInt("nhs_mail_dlg_min_total_limit", 0));
             Assert.Equal(42, ResourceManager.GetResourceInt("no_such_resource", 42));
         }

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
+using App;
+using App.Utility;
+using App.WebService;
+using Atalasoft.Imaging;
+using Atalasoft.Imaging.Codec.Tiff;
+using ExtractCore.Patient.Extract;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using Xunit;
+
+namespace Tests.Render
+{
+    /// <summary>
+    /// The .igpr container (talveVoFormat), written with Save and read back as "open .igpr" does.
+    /// Save and Load reach MainDlg (LowSpecMode, Instance), whose type Mono cannot load (WPF-typed
+    /// fields, user32 in its static initializer), so these run only on Windows.
+    /// </summary>
+    public class TalveVoFormatTests : IDisposable
+    {
+        private const string WINDOWS_ONLY = "MainDlg, which Save and Load use, cannot be loaded under Mono (WPF types, user32)";
+
+        private readonly string iFile = Path.Combine(Path.GetTempPath(), "render_" + Guid.NewGuid().ToString("N") + ".igpr");
+
+        public void Dispose()
+        {
+            try { File.Delete(iFile); } catch { }
+        }
+
+        // Load rebuilds the request through MainDlg.Instance().LoadRequestFromXml, which uses no
+        // state of the window; a bare instance stands in when no window was made. In engineer mode
+        // the imported report is not offered to the browser page (there is none here).
+        private static void EnsureMainDlgInstance()
+        {
+            if (MainDlg.Instance() == null)
+            {
+                FieldInfo lInstance = typeof(MainDlg).GetField("iInstance", BindingFlags.NonPublic | BindingFlags.Static);
+                lInstance.SetValue(null, FormatterServices.GetUninitializedObject(typeof(MainDlg)));
+            }
+            MainDlg.Instance().EngineerAccess = true;
+        }
+
+        private void SaveRequest(string password)
+        {
+            var patient = new PatientExtract(null, null);
+            patient.Inflate("<Patient><Demographics><ID>P1</ID><Title>Mrs</Title><Firstname>Ann</Firstname><Surname>Smith</Surname>" +
+                "<DOB>1970-05-01T00:00:00</DOB><NHSNumber>9434765919</NHSNumber><Sex>F</Sex></Demographics>" +
+                "<ReadCode><Id>R1</Id><Date>2020-03-04T09:05:00</Date><Code>H33</Code><Term>Asthma</Term></ReadCode></Patient>", false);
+            var request = new Request { Id = "REQ1", Patient = patient };
+
+            talveVoFormat.Save(request, password, null, new Dictionary<string, string>(), iFile);
+        }
+
+        [Fact(Skip = WINDOWS_ONLY)]
+        public void SaveThenLoad_GivesBackThePatient()
+        {
+            SaveRequest("pw-1");
+            EnsureMainDlgInstance();
+
+            Assert.Equal("TALV", Encoding.ASCII.GetString(File.ReadAllBytes(iFile), 0, 4));
+            Assert.True(talveVoFormat.VerifyFile(iFile, "pw-1"));
+
+            Exception error;
+            LoadedRequestData loaded = talveVoFormat.Load(iFile, "pw-1", new AttachmentCache("render_test_" + Guid.NewGuid().ToString("N")), null, out error);
+
+            Assert.Null(error);
+            Assert.Equal("Ann", loaded.Request.Patient.Firstname.Value);
+            Assert.Equal("Smith", loaded.Request.Patient.Surname.Value);
+            Assert.True(loaded.Request.Patient.ReadCodes.Dictionary().ContainsKey("R1"));
+        }
+
+        [Fact(Skip = WINDOWS_ONLY)]
+        public void WrongPassword_FailsVerifyAndLoad()
+        {
+            SaveRequest("pw-1");
+            EnsureMainDlgInstance();
+
+            Assert.False(talveVoFormat.VerifyFile(iFile, "pw-2"));
+
+            Exception error;
+            LoadedRequestData loaded = talveVoFormat.Load(iFile, "pw-2", new AttachmentCache("render_test_" + Guid.NewGuid().ToString("N")), null, out error);
+            Assert.Null(loaded);
+            Assert.NotNull(error);
+        }
+    }
+
+    /// <summary>
+    /// Pages the App puts into its render cache are read by lorneNix.exe's render-cache mode: same
+    /// folder, and lorneNix's decryption opens what Helpers.Encrypt wrote.
+    /// </summary>
+    public class RenderCacheTests
+    {
+        [Fact]
+        public void CachedPage_IsReadBackByLorneNix()
+        {
+            byte[] lPage = Encoding.UTF8.GetBytes("%PDF-1.4 a page of the report " + new string('x', 2000));
+            // The folder lorneNix's render-cache mode lists.
+            string lFolder = Path.Combine(Path.GetTempPath(), "Niche", "talveVo", "RenderCache");
+
+            using (RenderCache lCache = new RenderCache())
+            {
+                Assert.True(lCache.AddToCache(lPage));
+
+                byte[] lStored;
+                using (FileStream lFile = new FileStream(Path.Combine(lFolder, lCache.Filename + "_0.bin"), FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete))
+                using (MemoryStream lCopy = new MemoryStream())
+                {
+                    lFile.CopyTo(lCopy);
+                    lStored = lCopy.ToArray();
+                }
+                Assert.NotEqual(lPage, lStored);
+
+                Assembly lLorneNix = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lorneNix.exe"));
+                MethodInfo lDecrypt = lLorneNix.GetType("lorneNix.Program").GetMethod("Decrypt", BindingFlags.NonPublic | BindingFlags.Static);
+                byte[] lRead = (byte[])lDecrypt.Invoke(null, new object[] { lStored, lCache.Key, lStored.Length });
+
+                Assert.Equal(lPage, lRead);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The compliance report's XML keeps each attachment's pages as one multi-page TIFF with the
+    /// original page numbers in FileData/@Pages; ConvertMultipageTiffsCompliance turns it into one
+    /// PNG FileData per page, numbered as in the attachment, for the report's HTML.
+    /// </summary>
+    public class ComplianceTiffTests
+    {
+        [Fact]
+        public void MultipageTiff_BecomesOnePngPerKeptPage()
+        {
+            // Written as the compliance XML holds it (Ocr.DiscardNonRedactedPages keeps pages 0 and 2).
+            string lTiff;
+            TiffFile lFile = new TiffFile();
+            using (AtalaImage lFirst = new AtalaImage(100, 50, Atalasoft.Imaging.PixelFormat.Pixel24bppBgr))
+            using (AtalaImage lSecond = new AtalaImage(120, 50, Atalasoft.Imaging.PixelFormat.Pixel24bppBgr))
+            using (MemoryStream lStream = new MemoryStream())
+            {
+                lFile.Images.Add(new TiffDirectory(lFirst));
+                lFile.Images.Add(new TiffDirectory(lSecond));
+                lFile.Save(lStream);
+                lTiff = Convert.ToBase64String(lStream.ToArray());
+            }
+
+            // No redaction pages: the pages are converted and left as they are.
+            XmlDocument lDoc = new XmlDocument();
+            lDoc.LoadXml("<Patient><Attachment><Id>A1</Id><RedactionXml>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("<Pages></Pages>")) +
+                "</RedactionXml><FileData Pages=\"0,2\">" + lTiff + "</FileData></Attachment></Patient>");
+
+            ReportRenderer.ConvertMultipageTiffsCompliance(lDoc, new Request());
+
+            XmlNodeList lPages = lDoc.SelectNodes("//Attachment/FileData");
+            Assert.Equal(2, lPages.Count);
+            Assert.Equal(new[] { "0", "2" }, lPages.Cast<XmlElement>().Select(e => e.GetAttribute("Page")));
+            Assert.Equal(new[] { 100, 120 }, lPages.Cast<XmlElement>().Select(e =>
+            {
+                byte[] lPng = Convert.FromBase64String(e.InnerText);
+                Assert.Equal(0x89, lPng[0]);
+                using (Image lImage = Image.FromStream(new MemoryStream(lPng)))
+                    return lImage.Width;
+            }));
+        }
+    }
+
+    /// <summary>
+    /// PdfEncryptor (qpdf's C library, mapped to libqpdf by iGPR.exe.config) protects the
+    /// encrypted compliance report with the export's password.
+    /// </summary>
+    public class PdfEncryptorTests
+    {
+        [Fact]
+        public void EncryptPdfBytes_OpensOnlyWithThePassword()
+        {
+            byte[] lPdf;
+            using (PdfDocument lDoc = new PdfDocument())
+            using (MemoryStream lStream = new MemoryStream())
+            {
+                lDoc.AddPage();
+                lDoc.Save(lStream);
+                lPdf = lStream.ToArray();
+            }
+
+            byte[] lEncrypted;
+            Assert.True(PdfEncryptor.EncryptPdfBytes(lPdf, out lEncrypted, "s3cret"));
+
+            using (PdfDocument lOpened = PdfReader.Open(new MemoryStream(lEncrypted), "s3cret", PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(1, lOpened.PageCount);
+            }
+            Assert.ThrowsAny<Exception>(() => PdfReader.Open(new MemoryStream(lEncrypted), PdfDocumentOpenMode.Import).Dispose());
+            Assert.ThrowsAny<Exception>(() => PdfReader.Open(new MemoryStream(lEncrypted), "wrong", PdfDocumentOpenMode.Import).Dispose());
+        }
+    }
+}
