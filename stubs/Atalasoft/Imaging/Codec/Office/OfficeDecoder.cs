@@ -128,8 +128,17 @@ namespace Atalasoft.Imaging.Codec.Office
 
         internal static string Extract(byte[] data)
         {
-            // RTF is 7-bit; \'hh escapes are in the document's code page (Windows-1252 here).
-            string rtf = Encoding.GetEncoding(1252).GetString(data).TrimEnd('\0');
+            // RTF is 7-bit, with \'hh escapes in the document's code page (Windows-1252 here); text
+            // that Ocr wrapped in RTF keeps its source encoding, so valid UTF-8 is read as UTF-8.
+            string rtf;
+            try
+            {
+                rtf = new UTF8Encoding(false, true).GetString(data).TrimStart('\uFEFF').TrimEnd('\0');
+            }
+            catch (DecoderFallbackException)
+            {
+                rtf = Encoding.GetEncoding(1252).GetString(data).TrimEnd('\0');
+            }
             var output = new StringBuilder();
             var skipStack = new Stack<bool>();
             bool skip = false;

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using App;
+using ExtractCore.Utility;
+using Xunit;
+
+namespace Tests.Processing
+{
+    /// <summary>Dictionary redaction of record text (MultiWordTextRedactor, Redacter.GetRedactions).</summary>
+    public class RedactionTests
+    {
+        public RedactionTests()
+        {
+            // Redactions record the signed-in clinical user, which the clinical subprocess fills in at start.
+            if (TripThread.OrgDetails.CurrentUser == null)
+            {
+                typeof(OrganizationDetails).GetProperty("CurrentUser").SetValue(TripThread.OrgDetails, new global::ExtractCore.Patient.Extract.UserExtract());
+            }
+        }
+
+        private static RedactionDictionary FreeText(string name, RedactionDictionaryCategory category, params string[] words)
+        {
+            var dictionary = new RedactionDictionary(name, name + ".txt", name, RedactionDictionary.RedactionDictionaryType.Freetext, category, "iREDACT_" + name.ToUpper(), "#");
+            dictionary.SetContents(new HashSet<string>(words));
+            return dictionary;
+        }
+
+        private static List<string> Spans(RedactableStringValue value)
+        {
+            return value.Redactions.OrderBy(r => r.GetStartIndex()).Select(r => value.Value.Substring(r.GetStartIndex(), r.GetEndIndex() - r.GetStartIndex())).ToList();
+        }
+
+        [Fact]
+        public void FreeTextDictionaryRedactsRecordText()
+        {
+            var relations = FreeText("3rel", RedactionDictionaryCategory.ThirdParty, "wife", "mary smith", "smith");
+            var value = new RedactableStringValue("Seen with his wife Mary Smith. Blacksmith SMITH called about chest pain.");
+
+            var redactor = new MultiWordTextRedactor();
+            redactor.Redact(new[] { relations }, value, null);
+
+            Assert.Equal(new[] { "wife", "Mary Smith", "SMITH" }, Spans(value));
+            Assert.All(value.Redactions, r => Assert.Same(relations, r.Dictionary));
+            Assert.Empty(redactor.MissedRedactions);
+        }
+
+        [Fact]
+        public void RedactionRules()
+        {
+            // A term seen only inside a longer word is reported as missed, not redacted.
+            var clinical = FreeText("sens", RedactionDictionaryCategory.Sensitive, "cardio");
+            var value = new RedactableStringValue("Referred to cardiology");
+            var redactor = new MultiWordTextRedactor();
+            redactor.Redact(new[] { clinical }, value, null);
+            Assert.Empty(value.Redactions);
+            Assert.Equal(new[] { "cardio" }, redactor.MissedRedactions);
+
+            // A value that is not included is not scanned.
+            var excluded = new RedactableStringValue("cardio") { Included = false };
+            redactor.Redact(new[] { clinical }, excluded, null);
+            Assert.Empty(excluded.Redactions);
+
+            // Names dictionaries are skipped when asked to.
+            var names = FreeText("name", RedactionDictionaryCategory.Names, "smith");
+            var named = new RedactableStringValue("Mr Smith cardio");
+            redactor.Redact(new[] { names, clinical }, named, null, true);
+            Assert.Equal(new[] { "cardio" }, Spans(named));
+        }
+
+        [Fact]
+        public void RedacterFindsSpansOfRequestedCategoriesInFoundOrder()
+        {
+            var redacter = new Redacter();
+            redacter.RedactionDictionaries = new Dictionary<string, RedactionDictionary>
+            {
+                { "names", FreeText("name", RedactionDictionaryCategory.Names, "jones") },
+                { "3rel", FreeText("3rel", RedactionDictionaryCategory.ThirdParty, "husband", "brother") },
+            };
+
+            List<RedactionResult> found = redacter.GetRedactions("Jones came with her brother and husband",
+                new HashSet<RedactionDictionaryCategory> { RedactionDictionaryCategory.ThirdParty });
+
+            Assert.Equal(new[] { 32, 20 }, found.Select(r => r.StartIndex));
+            Assert.Equal(new[] { 39, 27 }, found.Select(r => r.EndIndex));
+            Assert.All(found, r => Assert.Equal(RedactionDictionaryCategory.ThirdParty, r.Dictionary.Category));
+        }
+    }
+}
