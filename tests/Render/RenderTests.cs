@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using App;
@@ -19,79 +18,6 @@ using Xunit;
 
 namespace Tests.Render
 {
-    /// <summary>
-    /// The .igpr container (talveVoFormat), written with Save and read back as "open .igpr" does.
-    /// Save and Load reach MainDlg (LowSpecMode, Instance), whose type Mono cannot load (WPF-typed
-    /// fields, user32 in its static initializer), so these run only on Windows.
-    /// </summary>
-    public class TalveVoFormatTests : IDisposable
-    {
-        private const string WINDOWS_ONLY = "MainDlg, which Save and Load use, cannot be loaded under Mono (WPF types, user32)";
-
-        private readonly string iFile = Path.Combine(Path.GetTempPath(), "render_" + Guid.NewGuid().ToString("N") + ".igpr");
-
-        public void Dispose()
-        {
-            try { File.Delete(iFile); } catch { }
-        }
-
-        // Load rebuilds the request through MainDlg.Instance().LoadRequestFromXml, which uses no
-        // state of the window; a bare instance stands in when no window was made. In engineer mode
-        // the imported report is not offered to the browser page (there is none here).
-        private static void EnsureMainDlgInstance()
-        {
-            if (MainDlg.Instance() == null)
-            {
-                FieldInfo lInstance = typeof(MainDlg).GetField("iInstance", BindingFlags.NonPublic | BindingFlags.Static);
-                lInstance.SetValue(null, FormatterServices.GetUninitializedObject(typeof(MainDlg)));
-            }
-            MainDlg.Instance().EngineerAccess = true;
-        }
-
-        private void SaveRequest(string password)
-        {
-            var patient = new PatientExtract(null, null);
-            patient.Inflate("<Patient><Demographics><ID>P1</ID><Title>Mrs</Title><Firstname>Ann</Firstname><Surname>Smith</Surname>" +
-                "<DOB>1970-05-01T00:00:00</DOB><NHSNumber>9434765919</NHSNumber><Sex>F</Sex></Demographics>" +
-                "<ReadCode><Id>R1</Id><Date>2020-03-04T09:05:00</Date><Code>H33</Code><Term>Asthma</Term></ReadCode></Patient>", false);
-            var request = new Request { Id = "REQ1", Patient = patient };
-
-            talveVoFormat.Save(request, password, null, new Dictionary<string, string>(), iFile);
-        }
-
-        [Fact(Skip = WINDOWS_ONLY)]
-        public void SaveThenLoad_GivesBackThePatient()
-        {
-            SaveRequest("pw-1");
-            EnsureMainDlgInstance();
-
-            Assert.Equal("TALV", Encoding.ASCII.GetString(File.ReadAllBytes(iFile), 0, 4));
-            Assert.True(talveVoFormat.VerifyFile(iFile, "pw-1"));
-
-            Exception error;
-            LoadedRequestData loaded = talveVoFormat.Load(iFile, "pw-1", new AttachmentCache("render_test_" + Guid.NewGuid().ToString("N")), null, out error);
-
-            Assert.Null(error);
-            Assert.Equal("Ann", loaded.Request.Patient.Firstname.Value);
-            Assert.Equal("Smith", loaded.Request.Patient.Surname.Value);
-            Assert.True(loaded.Request.Patient.ReadCodes.Dictionary().ContainsKey("R1"));
-        }
-
-        [Fact(Skip = WINDOWS_ONLY)]
-        public void WrongPassword_FailsVerifyAndLoad()
-        {
-            SaveRequest("pw-1");
-            EnsureMainDlgInstance();
-
-            Assert.False(talveVoFormat.VerifyFile(iFile, "pw-2"));
-
-            Exception error;
-            LoadedRequestData loaded = talveVoFormat.Load(iFile, "pw-2", new AttachmentCache("render_test_" + Guid.NewGuid().ToString("N")), null, out error);
-            Assert.Null(loaded);
-            Assert.NotNull(error);
-        }
-    }
-
     /// <summary>
     /// Pages the App puts into its render cache are read by lorneNix.exe's render-cache mode: same
     /// folder, and lorneNix's decryption opens what Helpers.Encrypt wrote.

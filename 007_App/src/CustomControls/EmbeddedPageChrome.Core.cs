@@ -122,22 +122,6 @@ namespace App.CustomControls
             _attachmentCache = cache;
         }
 
-        /// <summary>
-        /// Tells the page which mode its host opened it in (e.g. "Setup" or "Request").
-        /// </summary>
-        public string GetPageMode()
-        {
-            return new JsonResult<string> { ResultData = _pageMode.ToString() }.ToJson();
-        }
-
-        /// <summary>
-        /// Hands the page's title to its host; like GetTitle, this runs on the UI thread.
-        /// </summary>
-        public void SetTitle(string title)
-        {
-            MainWindow.Instance.Dispatcher.Invoke(() => _setTitleAction?.Invoke(title));
-        }
-
         #region Window List
         public static void AddReportWindow(ReportWindowWpf window)
         {
