@@ -89,28 +89,17 @@ namespace App
 
         /// <summary>
         /// Encrypts the bytes with the RSA public key of aKey (PKCS#1 v1.5, block by block). aKey is
-        /// a base64 X.509 certificate or an RSAKeyValue XML; the placeholders "ThirdPartyKey" and
-        /// "0" stand for the certificate shipped in the resources.
+        /// a base64 X.509 certificate; as in ThirdPartyEncrypt.GetCert, the placeholders
+        /// "ThirdPartyKey" and "0" stand for the certificate shipped in the resources.
         /// </summary>
         public static Status RsaEncrypt(string aKey, byte[] aData, out byte[] aEncrypted)
         {
             aEncrypted = null;
             try
             {
-                RSA rsa;
-                if (aKey != null && aKey.TrimStart().StartsWith("<RSAKeyValue"))
-                {
-                    var csp = new RSACryptoServiceProvider();
-                    csp.FromXmlString(aKey);
-                    rsa = csp;
-                }
-                else
-                {
-                    byte[] encoded = (aKey == "ThirdPartyKey" || aKey == "0") ? Properties.Resources.Niche_Certificate : Convert.FromBase64String(aKey);
-                    rsa = new X509Certificate2(encoded).GetRSAPublicKey();
-                }
+                byte[] encoded = (aKey == "ThirdPartyKey" || aKey == "0") ? Properties.Resources.Niche_Certificate : Convert.FromBase64String(aKey);
 
-                using (rsa)
+                using (var rsa = new X509Certificate2(encoded).GetRSAPublicKey())
                 using (var ms = new MemoryStream())
                 {
                     int blockSize = rsa.KeySize / 8 - 11;

@@ -7,7 +7,6 @@ using System.Xml;
 using Atalasoft.Annotate.UI;
 using ExtractCore.Patient;
 using System.Text;
-using Atalasoft.Imaging.UI;
 using Atalasoft.Imaging.Codec;
 using ExtractCore.Utility;
 using Atalasoft.Imaging;

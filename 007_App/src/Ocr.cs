@@ -18,7 +18,6 @@ using System.Drawing;
 using App.Niche;
 using App.Dialogs;
 using App.Utility;
-using Atalasoft.Imaging.ColorManagement;
 using Atalasoft.Imaging.ImageProcessing;
 using Atalasoft.Imaging.Drawing;
 using App.CustomControls;

@@ -8,7 +8,6 @@ using ExtractCore.Utility;
 using System.Windows;
 using System.Globalization;
 using System.Net;
-using Atalasoft.dotImage.Lib;
 
 namespace App
 {

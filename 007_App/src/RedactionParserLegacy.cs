@@ -16,9 +16,6 @@ namespace App
 
         public List<RedactionTag> Redactions { get; private set; } = new List<RedactionTag>();
 
-        /// <summary>The text without tags.</summary>
-        public string Text { get; private set; } = string.Empty;
-
         /// <summary>True when the spans cover every word of the text.</summary>
         public bool CompletelyRedacted { get; private set; }
 
@@ -67,7 +64,6 @@ namespace App
                 Close(open, openWords, length, null);
             }
 
-            Text = string.Join(" ", words);
             CompletelyRedacted = words.Count > 0 && covered.All(c => c);
         }
 

@@ -9,7 +9,6 @@ using ExtractCore.Patient.Extract;
 using ExtractCore.Utility;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Dialogs.Controls;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -13,9 +13,7 @@ namespace ActiveUp.Net.Mail
 {
     public enum SaslMechanism
     {
-        CramMd5,
-        Login,
-        Plain
+        CramMd5
     }
 
     public class SmtpClient
@@ -32,21 +30,7 @@ namespace ActiveUp.Net.Mail
 
         public void Authenticate(string username, string password, SaslMechanism mechanism)
         {
-            var credentials = new NetworkCredential(username, password);
-            MailKit.Security.SaslMechanism sasl;
-            switch (mechanism)
-            {
-                case SaslMechanism.CramMd5:
-                    sasl = new SaslMechanismCramMd5(credentials);
-                    break;
-                case SaslMechanism.Plain:
-                    sasl = new SaslMechanismPlain(credentials);
-                    break;
-                default:
-                    sasl = new SaslMechanismLogin(credentials);
-                    break;
-            }
-            iClient.Authenticate(sasl);
+            iClient.Authenticate(new SaslMechanismCramMd5(new NetworkCredential(username, password)));
         }
 
         public void MailFrom(Address address)

@@ -1,37 +1,10 @@
-// Stand-in for Atalasoft namespaces that the program names only in using lines.
-namespace Atalasoft.Imaging.ColorManagement
-{
-    internal static class NamespaceHolder { }
-}
-
-namespace Atalasoft.Imaging.UI
-{
-    internal static class NamespaceHolder { }
-}
-
-namespace Atalasoft.dotImage
-{
-    internal static class NamespaceHolder { }
-}
-
-namespace Atalasoft.dotImage.PdfReader
-{
-    internal static class NamespaceHolder { }
-}
-
-namespace Atalasoft.dotImage.Lib
-{
-    internal static class NamespaceHolder { }
-}
-
+// Stand-in for Atalasoft.Imaging.ImageProcessing.Document (Atalasoft DotImage), of which the program
+// names only the resampling method type (TiffDecoder.ScaledResampleMethod).
 namespace Atalasoft.Imaging.ImageProcessing.Document
 {
     /// <summary>Resampling method for document images (TiffDecoder.ScaledResampleMethod).</summary>
     public enum ResampleDocumentMethod
     {
-        Default,
-        NearestNeighbor,
-        BiLinear,
-        BiCubic
+        Default
     }
 }

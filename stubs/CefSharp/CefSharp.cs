@@ -131,7 +131,6 @@ namespace CefSharp
         IJavascriptNameConverter NameConverter { get; set; }
         void Register(string name, object objectToBind, bool isAsync = false, BindingOptions options = null);
         bool UnRegister(string name);
-        bool IsBound(string name);
     }
 
     /// <summary>Keeps the objects registered for the page by name.</summary>
@@ -151,16 +150,6 @@ namespace CefSharp
         public bool UnRegister(string name)
         {
             return objects.Remove(name);
-        }
-
-        public bool IsBound(string name)
-        {
-            return objects.ContainsKey(name);
-        }
-
-        public object this[string name]
-        {
-            get { object o; return objects.TryGetValue(name, out o) ? o : null; }
         }
     }
 
@@ -207,11 +196,6 @@ namespace CefSharp
         {
             whitelist.Add(sourceOrigin + "|" + targetProtocol + "|" + targetDomain + "|" + allowTargetSubdomains);
             return true;
-        }
-
-        public static void Shutdown()
-        {
-            IsInitialized = false;
         }
     }
 }

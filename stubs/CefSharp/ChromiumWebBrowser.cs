@@ -43,19 +43,6 @@ namespace CefSharp.WinForms
             }
         }
 
-        public void Load(string url)
-        {
-            Address = url;
-        }
-
-        /// <summary>Passes a console line to the listeners, as the page would.</summary>
-        public void OnConsoleMessage(ConsoleMessageEventArgs args)
-        {
-            var handler = ConsoleMessage;
-            if (handler != null)
-                handler(this, args);
-        }
-
         public IBrowser GetBrowser()
         {
             return this;

@@ -182,21 +182,3 @@ namespace Microsoft.WindowsAPICodePack.Dialogs.Controls
         }
     }
 }
-
-namespace Microsoft.WindowsAPICodePack.Taskbar
-{
-    public class TaskbarManager
-    {
-        private static readonly TaskbarManager instance = new TaskbarManager();
-
-        public static TaskbarManager Instance
-        {
-            get { return instance; }
-        }
-
-        public static bool IsPlatformSupported
-        {
-            get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 1); }
-        }
-    }
-}

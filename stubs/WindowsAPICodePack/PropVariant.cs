@@ -17,26 +17,12 @@ namespace MS.WindowsAPICodePack.Internal
         [FieldOffset(8)]
         private IntPtr ptr;
 
-        public PropVariant()
-        {
-        }
-
         public PropVariant(string value)
         {
             if (value == null)
                 throw new ArgumentException("Value cannot be null", "value");
             valueType = VT_LPWSTR;
             ptr = Marshal.StringToCoTaskMemUni(value);
-        }
-
-        public bool IsNullOrEmpty
-        {
-            get { return valueType == VT_EMPTY; }
-        }
-
-        public object Value
-        {
-            get { return valueType == VT_LPWSTR ? Marshal.PtrToStringUni(ptr) : null; }
         }
 
         public void Dispose()

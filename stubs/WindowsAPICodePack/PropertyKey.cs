@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
 {
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    public struct PropertyKey : IEquatable<PropertyKey>
+    public struct PropertyKey
     {
         private Guid formatId;
         private int propertyId;
@@ -15,25 +15,6 @@ namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
         {
             this.formatId = formatId;
             this.propertyId = propertyId;
-        }
-
-        public Guid FormatId { get { return formatId; } }
-
-        public int PropertyId { get { return propertyId; } }
-
-        public bool Equals(PropertyKey other)
-        {
-            return other.formatId == formatId && other.propertyId == propertyId;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is PropertyKey && Equals((PropertyKey)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return formatId.GetHashCode() ^ propertyId;
         }
     }
 

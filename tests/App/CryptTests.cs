@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using App;
 using Xunit;
@@ -70,19 +71,48 @@ namespace Tests.Shell
             Assert.Null(decrypted);
         }
 
+        /// <summary>
+        /// A third party's certificate with its private key (RSA 1024, PKCS#12, password "test"),
+        /// made for this test.
+        /// </summary>
+        private const string ThirdPartyPfx =
+            "MIIGDQIBAzCCBdcGCSqGSIb3DQEHAaCCBcgEggXEMIIFwDCCAr8GCSqGSIb3DQEHBqCCArAwggKsAgEAMIICpQYJKoZIhvcN"
+            + "AQcBMBwGCiqGSIb3DQEMAQMwDgQIMApIgHdDOjMCAggAgIICeLlcJ/NZIcinpJyoL/p+srY5iUu8J39bcjidooXKXYCiUJtJ"
+            + "K+H9lvIYYlZpBY76HLg64+WD+jzKauFBmhUkKmBwWkCCd4YqJ8VaK6rtAokmxy8r/UUZn0va/fOy6HDYNCZZ1ZtUe4MSE8f8"
+            + "CqAQEeABWoS4oWdvsN6JpAOAWzVUtXZuho8kgzr6zcyMOToZ8r45oJAo4uDMnF+RgVB9WSkVQNpaxopO2r4E/ZhS773+zV4N"
+            + "gy4vWTY+hxStruLGj+JxcBR3l5/0w58L4xytXZ66v82ACGH5pC4eMbVj+4dvN5ekScCrdmFF/bjqgtxITZvcK1QTcWJhyw9x"
+            + "iCvijZ3JzhAcSmzWSNANIlbuSjSZAJN3yf0ON/jm0XQ08VMUEFSgSNugfNDVpruJtC+Gx0dpKlJPa2PZugkmrOUqdYa5zRVv"
+            + "wjtiQKcg97hF6il+uOCn93hpJ3hUWYx2eHvU9uWv/gIAivdd6FhenX53c/frkPoBcrkksCalBHtkj1V/ULCMDg6TKhpmZel8"
+            + "pmfnkOZ2cM1ImIlZGOR5b/MZURLZbPXrpp7AZtlkaQgpEMPREAoqwBTNSeC8N4f3I1GwSGOofPxqp5i5s185VdzNEbP5U4l+"
+            + "pKFQxEy8xr51moyO+1ZptJSqL08W8mhRdocFD53enBTQXQndhM7pTksj/qGK6eer/zQntTLiXPC7N7CFWgCEPrR9b+FAmr15"
+            + "mD6XdrHPL1GmZ5dY4/pHrLbkd1n/MBwGOTv35Hc0X+NL0cvf7/4PPGrjOprFUxkzYpFqXUCTc/Cwv/IwwcHpaNe6RrvAbjeW"
+            + "Ml3VtWEd506JGmEmQZa2Pqc6ZxJHMIIC+QYJKoZIhvcNAQcBoIIC6gSCAuYwggLiMIIC3gYLKoZIhvcNAQwKAQKgggKmMIIC"
+            + "ojAcBgoqhkiG9w0BDAEDMA4ECMQJ/8t8e0ahAgIIAASCAoCt6RSh8DKgHOmXUPC2kAgvvR4CXaDM17x0OKKRJAQhtQEoPNtg"
+            + "VSqdVcDM/7gv0tlk38IOr7CobCR0J5zk8rNBCnB4SiB37+e4gKgBkPza2JOmJazrIM/GADWWNSiFRlE0r4mnYZy8eTQ7Ytvp"
+            + "orUcoFKb+B6Eh9mCtyMNo/RQCK35oPyD6QkeV6WXCFWMEzbAV6BE0YE32JpH1oSa0agkNrDB/gzVrYMpDrkJ2UbGsDYm+IM3"
+            + "Y+zROVKSooD//tJB7pvhFHCuMAKSxGbkOOHr+lNnGbwEXeeUbQXOAVjkHz99qSUgQEvUKqFy4+FgvI9fUevTC4bcneQcTxaz"
+            + "E7grum6NPS2/Leq5bQrbiVTE/7psfcwsWokXuFi34aP/TmEjSlm/CWm7+i+96CM/ckD7ncUkoydERFMk+xc/lDZWgbnT0uYx"
+            + "UpQfaaC582ja0Kem8/HUzndGmKbtJ4w9yxtO6ewUx/0Oc24fs2Pmd4Dk6pbn1qgRsVUaqlc3KcnuiHwRKQCdH0zTHZqw/XO+"
+            + "djbIzXsHNgKmSkxULEaFcZWJRKNcjhETomb7c84Xq/WFR0/gyaAlh4N2CTjeQXH0Byui0TtrYWLuu31rbCv3j39DeXb8stZV"
+            + "ygnDmELDGg0u3uC1DSf/FCyRVAnQolqLoMwq/H/co9EIelQ6zhegCntZSY4QkjPf3qex3G0mHQHoXURh+5mZWj4ZGXjr/RvB"
+            + "GY6sPMKLcCarEFpGxmBQftQmQwDQYWkZzn+MnyY4Q5aAT88fTJavcFK+K6Mr/Ubcnqg+tUeexlwtVv9xRX8/90BttzOLag+/"
+            + "pXblogm9TWaKqL69oHT4D3ARBTOOUfS5OVLHMSUwIwYJKoZIhvcNAQkVMRYEFELvu8OtTb6pr98cB79pudQCnnW7MC0wITAJ"
+            + "BgUrDgMCGgUABBT0paW4i+W/aHv1rzpY6QncbTRtawQIF2QZbkEK1aM=";
+
         [Fact]
         public void ThirdPartyReportDecryptsWithTheThirdPartysPrivateKey()
         {
-            using (var rsa = new RSACryptoServiceProvider(2048))
+            var pfx = new X509Certificate2(Convert.FromBase64String(ThirdPartyPfx), "test");
+            var report = new byte[1000];
+            new Random(3).NextBytes(report);
+            byte[] encrypted;
+
+            Assert.True(Crypt.RsaEncrypt(Convert.ToBase64String(pfx.Export(X509ContentType.Cert)), report, out encrypted).IsSuccess());
+
+            using (var rsa = pfx.GetRSAPrivateKey())
             {
-                var report = new byte[1000];
-                new Random(3).NextBytes(report);
-                byte[] encrypted;
-
-                Assert.True(Crypt.RsaEncrypt(rsa.ToXmlString(false), report, out encrypted).IsSuccess());
-
-                var decrypted = Enumerable.Range(0, encrypted.Length / 256)
-                    .SelectMany(i => rsa.Decrypt(encrypted.Skip(i * 256).Take(256).ToArray(), false))
+                var decrypted = Enumerable.Range(0, encrypted.Length / 128)
+                    .SelectMany(i => rsa.Decrypt(encrypted.Skip(i * 128).Take(128).ToArray(), RSAEncryptionPadding.Pkcs1))
                     .ToArray();
                 Assert.Equal(report, decrypted);
             }

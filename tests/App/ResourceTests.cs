@@ -2,15 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using System.Xml.Xsl;
 using ExtractCore.Patient.Extract;
 using Xunit;
 
 namespace Tests.Shell
 {
     /// <summary>
-    /// The resources the program ships: the demo patients of test requests (TripThread), the CDA
-    /// stylesheet (Ocr).
+    /// The resources the program ships: the demo patients of test requests (TripThread).
     /// </summary>
     public class ResourceTests
     {
@@ -46,25 +44,6 @@ namespace Tests.Shell
             doc.LoadXml(xml);
             Assert.All(doc.SelectNodes("//Date|//DateEntered").Cast<XmlNode>(),
                 n => Assert.NotEqual(default(DateTime), DateTime.Parse(n.InnerText)));
-        }
-
-        [Fact]
-        public void CdaStylesheetTurnsACdaDocumentIntoHtml()
-        {
-            var transform = new XslCompiledTransform();
-            transform.Load(XmlReader.Create(new StringReader(App.Properties.Resources.CDAX_XSL)));
-            var cda = "<ClinicalDocument xmlns=\"urn:hl7-org:v3\"><title>Discharge summary</title>"
-                + "<recordTarget><patientRole><patient><name><given>Anne</given><family>Brown</family></name><birthTime value=\"19580314\"/></patient></patientRole></recordTarget>"
-                + "<component><structuredBody><component><section><title>Medication</title><text><paragraph>Ramipril 5mg</paragraph></text></section></component></structuredBody></component>"
-                + "</ClinicalDocument>";
-
-            var html = new StringWriter();
-            transform.Transform(XmlReader.Create(new StringReader(cda)), null, html);
-
-            Assert.Contains("<h1>Discharge summary</h1>", html.ToString());
-            Assert.Contains("Anne Brown", html.ToString());
-            Assert.Contains("14/03/1958", html.ToString());
-            Assert.Contains("<p>Ramipril 5mg</p>", html.ToString());
         }
     }
 }

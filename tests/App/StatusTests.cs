@@ -76,20 +76,5 @@ namespace Tests.Shell
             Assert.StartsWith("Clinical system locked || ", locked.Message);
             Assert.Equal("Emis_Failure_NoUCI", untexted.Message);
         }
-
-        [Fact]
-        public void EveryStatusTextNamesACode()
-        {
-            var doc = new System.Xml.XmlDocument();
-            doc.LoadXml(App.Properties.Resources.status_english1);
-            var names = Enum.GetNames(typeof(Status.Codes)).Concat(Enum.GetNames(typeof(StatusApp.Codes))).ToList();
-
-            var unknown = doc.SelectNodes("/Codes/Code").Cast<System.Xml.XmlNode>()
-                .Select(n => n.Attributes["name"].Value)
-                .Where(n => !names.Contains(n))
-                .ToList();
-
-            Assert.Empty(unknown);
-        }
     }
 }

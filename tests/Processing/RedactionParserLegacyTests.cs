@@ -12,15 +12,16 @@ namespace Tests.Processing
         {
             var parser = new RedactionParserLegacy();
             parser.Load("seen by " + Redacter.RedactFieldManual("mr smith", "iREDACT_3REL_ON") + " today iREDACT_GREEN_ON ok iREDACT_OFF");
+            // Indices are into the text without its tags.
+            const string text = "seen by mr smith today ok";
 
-            Assert.Equal("seen by mr smith today ok", parser.Text);
             Assert.Equal(2, parser.Redactions.Count);
             var first = parser.Redactions[0];
             Assert.Equal("iREDACT_3REL_ON", first.TagOn);
             Assert.Equal("iREDACT_OFF", first.TagOff);
             Assert.Equal("mr smith", first.Text);
-            Assert.Equal("mr smith", parser.Text.Substring(first.StartIndex, first.EndIndex - first.StartIndex));
-            Assert.Equal("ok", parser.Text.Substring(parser.Redactions[1].StartIndex, parser.Redactions[1].EndIndex - parser.Redactions[1].StartIndex));
+            Assert.Equal("mr smith", text.Substring(first.StartIndex, first.EndIndex - first.StartIndex));
+            Assert.Equal("ok", text.Substring(parser.Redactions[1].StartIndex, parser.Redactions[1].EndIndex - parser.Redactions[1].StartIndex));
             Assert.False(parser.CompletelyRedacted);
         }
 

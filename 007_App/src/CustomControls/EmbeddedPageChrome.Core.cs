@@ -33,8 +33,6 @@ namespace App.CustomControls
             Federated
         }
 
-        private string _url;
-
         private Request _request;
 
         private ReportDefinition _definition;
@@ -43,13 +41,9 @@ namespace App.CustomControls
 
         private AttachmentThread _attachmentThread;
 
-        private PageMode _pageMode;
-
         private Action<bool> _initReportAction;
 
         private Action _closeReportAction;
-
-        private Action<string> _setTitleAction;
 
         private Func<Request, bool> _reinitializeAction;
 
@@ -83,21 +77,19 @@ namespace App.CustomControls
 
         /// <summary>
         /// The hosts pass null for what their page does not use: the inbox and federated pages
-        /// have no request, cache or thread, and only the federated window sets a practice.
+        /// have no request, cache or thread, and only the federated window sets a practice. The
+        /// url, mode and title action are not read by any page method.
         /// </summary>
         public EmbeddedPageChrome(string url, Request request, ReportDefinition definition, AttachmentCache cache, AttachmentThread thread, PageMode mode,
             Action<bool> initReport, Action closeReport, Action<string> setTitle, Func<Request, bool> reinitialize, object unused,
             Action<string> setFederatedPractice, string igprFilename)
         {
-            _url = url;
             _request = request;
             _definition = definition;
             _attachmentCache = cache;
             _attachmentThread = thread;
-            _pageMode = mode;
             _initReportAction = initReport;
             _closeReportAction = closeReport;
-            _setTitleAction = setTitle;
             _reinitializeAction = reinitialize;
             _setFederatedAction = setFederatedPractice;
             _igprFilename = igprFilename;

@@ -198,7 +198,7 @@ namespace App.WebService
                 lArgs.AppendFormat(" -passlength={0}", lPassword.Length);
             if (lWatermark.Length > 0)
                 lArgs.AppendFormat(" -watermarklength={0}", lWatermark.Length);
-            if (aData.PagesPerPdf > 0)
+            if (aData.UseSplitRendering && aData.PagesPerPdf > 0)
                 lArgs.AppendFormat(" -maxpagesperpdf={0}", aData.PagesPerPdf);
             if (aData.DeferRender)
                 lArgs.Append(" -deferrender=1");

@@ -1,5 +1,5 @@
 // Stand-in for Atalasoft.Ocr (Atalasoft DotImage OCR): the recognised page structure
-// (regions, lines, words with pixel bounds) and the engine events.
+// (regions, lines, words with pixel bounds) and the engine's event arguments.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -11,12 +11,10 @@ namespace Atalasoft.Ocr
     {
         public string Text { get; internal set; }
         public Rectangle Bounds { get; internal set; }
-        public int Confidence { get; internal set; }
     }
 
     public class OcrLine
     {
-        public Rectangle Bounds { get; internal set; }
         public List<OcrWord> Words { get; } = new List<OcrWord>();
     }
 
@@ -28,7 +26,6 @@ namespace Atalasoft.Ocr
 
     public class OcrPage
     {
-        public Size Size { get; internal set; }
         public List<OcrTextRegion> Regions { get; } = new List<OcrTextRegion>();
     }
 
@@ -51,16 +48,5 @@ namespace Atalasoft.Ocr
 
     public class OcrPageProgressEventArgs : EventArgs
     {
-        public int PageIndex { get; internal set; }
-        public int Progress { get; internal set; }
-    }
-
-    public delegate void OcrPageProgressEventHandler(object sender, OcrPageProgressEventArgs e);
-
-    public class OcrException : Exception
-    {
-        public OcrException(string message) : base(message)
-        {
-        }
     }
 }

@@ -12,9 +12,6 @@ namespace Atalasoft.Imaging.Codec
     public class ImageInfo
     {
         public int FrameCount { get; internal set; }
-        public Size Size { get; internal set; }
-        public int ColorDepth { get; internal set; }
-        public PixelFormat PixelFormat { get; internal set; }
     }
 
     public abstract class ImageDecoder
@@ -119,7 +116,7 @@ namespace Atalasoft.Imaging.Codec
         {
             using (var image = Load(stream))
             {
-                return new ImageInfo { FrameCount = 1, Size = image.Size, ColorDepth = AtalaImage.DepthOf(image.PixelFormat), PixelFormat = image.PixelFormat };
+                return new ImageInfo { FrameCount = 1 };
             }
         }
 

@@ -25,16 +25,7 @@ namespace Atalasoft.Imaging.Codec
         {
             using (var tif = Open(data))
             {
-                int count = tif.NumberOfDirectories();
-                tif.SetDirectory(0);
-                PixelFormat format = FormatOf(tif);
-                return new ImageInfo
-                {
-                    FrameCount = count,
-                    Size = new Size(tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt()),
-                    PixelFormat = format,
-                    ColorDepth = AtalaImage.DepthOf(format)
-                };
+                return new ImageInfo { FrameCount = tif.NumberOfDirectories() };
             }
         }
 

@@ -5,26 +5,20 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using Atalasoft.Imaging;
 using Atalasoft.Imaging.Codec;
 
 namespace Atalasoft.Ocr.Tesseract
 {
-    public class Tesseract3Engine : IDisposable
+    public class Tesseract3Engine
     {
+        private bool iInitialized;
         private bool iAvailable;
-
-        public string Language { get; set; } = "eng";
 
         public OcrPreprocessingOptions PreprocessingOptions { get; } = new OcrPreprocessingOptions();
 
         public event OcrImagePreprocessingEventHandler ImageTransformation;
-
-        public event OcrPageProgressEventHandler PageProgress;
-
-        public bool IsInitialized { get; private set; }
 
         public void Initialize()
         {
@@ -37,21 +31,21 @@ namespace Atalasoft.Ocr.Tesseract
             {
                 iAvailable = false;
             }
-            IsInitialized = true;
+            iInitialized = true;
         }
 
         public OcrPage Recognize(AtalaImage image)
         {
-            if (!IsInitialized)
+            if (!iInitialized)
             {
-                throw new OcrException("The OCR engine is not initialized");
+                throw new InvalidOperationException("The OCR engine is not initialized");
             }
 
             var args = new OcrImagePreprocessingEventArgs { ImageIn = image };
             ImageTransformation?.Invoke(this, args);
             AtalaImage source = args.ImageOut ?? image;
 
-            var page = new OcrPage { Size = source.Size };
+            var page = new OcrPage();
             if (iAvailable)
             {
                 string png = ExternalTool.TempPath(".png");
@@ -66,7 +60,7 @@ namespace Atalasoft.Ocr.Tesseract
                     {
                         dpi = 150;
                     }
-                    string tsv = ExternalTool.Run("tesseract", $"\"{png}\" stdout -l {Language} --dpi {dpi} tsv");
+                    string tsv = ExternalTool.Run("tesseract", $"\"{png}\" stdout -l eng --dpi {dpi} tsv");
                     Fill(page, tsv);
                 }
                 finally
@@ -74,7 +68,6 @@ namespace Atalasoft.Ocr.Tesseract
                     ExternalTool.Delete(png);
                 }
             }
-            PageProgress?.Invoke(this, new OcrPageProgressEventArgs { PageIndex = 0, Progress = 100 });
             return page;
         }
 
@@ -101,7 +94,7 @@ namespace Atalasoft.Ocr.Tesseract
                         page.Regions.Add(region);
                         break;
                     case 4:
-                        var ocrLine = new OcrLine { Bounds = bounds };
+                        var ocrLine = new OcrLine();
                         lines[line] = ocrLine;
                         if (regions.TryGetValue(block, out OcrTextRegion owner))
                         {
@@ -112,8 +105,7 @@ namespace Atalasoft.Ocr.Tesseract
                         string text = cols.Length > 11 ? cols[11].Trim() : string.Empty;
                         if (text.Length > 0 && lines.TryGetValue(line, out OcrLine wordLine))
                         {
-                            float.TryParse(cols[10], NumberStyles.Float, CultureInfo.InvariantCulture, out float conf);
-                            wordLine.Words.Add(new OcrWord { Text = text, Bounds = bounds, Confidence = (int)conf });
+                            wordLine.Words.Add(new OcrWord { Text = text, Bounds = bounds });
                         }
                         break;
                 }
@@ -124,10 +116,6 @@ namespace Atalasoft.Ocr.Tesseract
                 region.Lines.RemoveAll(l => l.Words.Count == 0);
             }
             page.Regions.RemoveAll(r => r.Lines.Count == 0);
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

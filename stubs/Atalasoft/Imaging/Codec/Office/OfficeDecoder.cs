@@ -28,7 +28,7 @@ namespace Atalasoft.Imaging.Codec.Office
         public override ImageInfo GetImageInfo(Stream stream)
         {
             List<List<string>> pages = Layout(ReadAll(stream));
-            return new ImageInfo { FrameCount = pages.Count, Size = PageSize(), ColorDepth = 1, PixelFormat = PixelFormat.Pixel1bppIndexed };
+            return new ImageInfo { FrameCount = pages.Count };
         }
 
         public override AtalaImage Read(Stream stream, int frameIndex, object progress)

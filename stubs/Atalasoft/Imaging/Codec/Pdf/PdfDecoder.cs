@@ -24,18 +24,11 @@ namespace Atalasoft.Imaging.Codec.Pdf
                 File.WriteAllBytes(pdf, ReadAll(stream));
                 string output = ExternalTool.Run("pdfinfo", "\"" + pdf + "\"");
                 Match pages = Regex.Match(output, @"^Pages:\s+(\d+)", RegexOptions.Multiline);
-                Match size = Regex.Match(output, @"^Page size:\s+([\d.]+) x ([\d.]+) pts", RegexOptions.Multiline);
                 if (!pages.Success)
                 {
                     throw new ImageLoadException("Unable to read the PDF page count");
                 }
-                var info = new ImageInfo { FrameCount = int.Parse(pages.Groups[1].Value), ColorDepth = 24, PixelFormat = PixelFormat.Pixel24bppBgr };
-                if (size.Success)
-                {
-                    info.Size = new Size((int)(double.Parse(size.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) * Resolution / 72),
-                        (int)(double.Parse(size.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) * Resolution / 72));
-                }
-                return info;
+                return new ImageInfo { FrameCount = int.Parse(pages.Groups[1].Value) };
             }
             finally
             {
