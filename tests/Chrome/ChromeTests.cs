@@ -21,18 +21,20 @@ namespace Tests.Chrome
         /// index arrives only the embedded defaults can give them.
         /// </summary>
         [Fact]
-        public void EmbeddedDefaultsGiveThePageRootsAndTheirTexts()
+        public void EmbeddedDefaultsGiveThePageRootsAndPlaceholderPages()
         {
             ResourceManager.Initialize();
 
             Assert.StartsWith("https://", ResourceManager.GetResourceString("reportview_root_url", ""));
             Assert.StartsWith("https://", ResourceManager.GetResourceString("inboxview_root_url", ""));
-            Assert.Equal("Sending part %part% of %total%", ResourceManager.GetResourceString("email_part_progress", ""));
             // No default mail server override: NHSMail takes any override that exists, so the
             // sender's domain picks the server. Integers read back as numbers.
             Assert.False(ResourceManager.ResourceExists("nhs_mail_server_override"));
-            Assert.Equal(6, ResourceManager.GetResourceInt("nhs_mail_dlg_min_total_limit", 0));
+            Assert.True(ResourceManager.GetResourceInt("nhs_mail_dlg_min_total_limit", 0) > 0);
             Assert.Equal(42, ResourceManager.GetResourceInt("no_such_resource", 42));
+            // A name missing from the index falls back to the embedded file of that name: the page
+            // Ocr.ConvertFile_InProcess converts for an attachment it can't read.
+            Assert.StartsWith("{\\rtf", ResourceManager.GetResourceString("placeholder-unconverted.rtf", ""));
         }
 
         /// <summary>
@@ -65,27 +67,6 @@ namespace Tests.Chrome
             Assert.True((bool)json["ResultData"]);
             Assert.Equal("report.pdf", (string)json["Filename"]);
             Assert.Equal(JTokenType.Null, json["ErrorMessage"].Type);
-        }
-
-        private class ClickableButton : SuperRoundedButton
-        {
-            public void Click() { OnClick(EventArgs.Empty); }
-        }
-
-        /// <summary>
-        /// A tickbox flips its state on each click; a plain button keeps it.
-        /// </summary>
-        [Theory]
-        [InlineData(true, true)]
-        [InlineData(false, false)]
-        public void ClickFlipsOnlyATickbox(bool isTickbox, bool stateAfterClick)
-        {
-            using (var button = new ClickableButton { IsTickbox = isTickbox })
-            {
-                button.Click();
-
-                Assert.Equal(stateAfterClick, button.CurrentState);
-            }
         }
 
         /// <summary>

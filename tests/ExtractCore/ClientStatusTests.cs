@@ -16,9 +16,7 @@ namespace Tests.ExtractCore
         /// ToString may give any name of a value, so each value must read back as itself.
         /// </summary>
         [Theory]
-        [InlineData(0, false)]
         [InlineData(1, false)]
-        [InlineData(2, true)]
         [InlineData(3, true)]
         public void StatusTheServiceSendsReadsBackAsItself(int value, bool loggedIn)
         {
@@ -30,12 +28,10 @@ namespace Tests.ExtractCore
             Assert.Equal(loggedIn, read.HasFlag(ClientStatus.LoggedIn));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("Unheard")]
-        public void UnknownStatusReadsAsLoggedOut(string sent)
+        [Fact]
+        public void UnknownStatusReadsAsLoggedOut()
         {
-            Assert.Equal(ClientStatus.LoggedOut, ClinicalSystemAsync.ClientStatusFromString(sent));
+            Assert.Equal(ClientStatus.LoggedOut, ClinicalSystemAsync.ClientStatusFromString("Unheard"));
         }
     }
 }

@@ -93,6 +93,22 @@ namespace Tests.ExtractCore
             Assert.Contains("Smith", patient.ToXml(null, null));
         }
 
+        /// <summary>
+        /// The compliance record holds only what was redacted or removed: the excluded entry
+        /// under its consultation, and the removed one.
+        /// </summary>
+        [Fact]
+        public void ComplianceExportHoldsOnlyRedactedAndRemovedItems()
+        {
+            var patient = Parse(RecordXml);
+
+            var doc = new XmlDocument();
+            doc.LoadXml(patient.ToComplianceXml(new MaskingRedactor(), null));
+
+            Assert.Equal(new[] { "R2" }, doc.SelectNodes("/Patient/Consultation[Id='C1']/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal(new[] { "R4" }, doc.SelectNodes("/Patient/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
         [Theory]
         [InlineData("<Patient><ReadCode><Id>R1</Id></ReadCode></Patient>")]
         [InlineData("<Patient><Demographics>")]

@@ -17,11 +17,10 @@ namespace ExtractCore.Utility
     public class LogData : Attribute
     {
         string MethodName = String.Empty;
-        public LogData() : this(String.Empty)
-        {
-        }
-
-        public LogData(string method)
+        /// <summary>
+        /// Without a name, the tag is the name of the method the attribute is on.
+        /// </summary>
+        public LogData([System.Runtime.CompilerServices.CallerMemberName] string method = "")
         {
             MethodName = method;
         }

@@ -633,7 +633,9 @@ namespace App.CustomControls
             {
                 string statusText;
 
-                var createResult = request.InflatePatient(out statusText);
+                // A request the inbox has just downloaded (TripThread.Update) already holds its
+                // patient; the others are inflated from the data uploaded to the service.
+                var createResult = request.Patient != null ? Status.SuccessStatus() : request.InflatePatient(out statusText);
 
                 if (!createResult.IsSuccess())
                 {

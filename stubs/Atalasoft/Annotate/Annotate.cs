@@ -18,10 +18,6 @@ namespace Atalasoft.Annotate
     {
         public Color Color { get; set; }
 
-        public AnnotationBrush()
-        {
-        }
-
         public AnnotationBrush(Color color)
         {
             Color = color;

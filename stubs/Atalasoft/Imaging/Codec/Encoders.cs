@@ -6,16 +6,11 @@ using System.IO;
 
 namespace Atalasoft.Imaging.Codec
 {
+    // The program asks for Lzw (also as the cast value 6) or the default; both are written as LZW.
     public enum TiffCompression
     {
         Default = 0,
-        NoCompression = 1,
-        Group3FaxEncoding = 2,
-        Group4FaxEncoding = 4,
-        JpegCompression = 5,
-        Lzw = 6,
-        Deflate = 7,
-        PackBits = 8
+        Lzw = 6
     }
 
     public abstract class ImageEncoder
@@ -33,10 +28,8 @@ namespace Atalasoft.Imaging.Codec
 
     public class TiffEncoder : ImageEncoder
     {
-        public TiffCompression Compression { get; set; }
-
         /// <summary>When true, each Save adds a page to the TIFF already in the stream.</summary>
-        public bool Append { get; set; }
+        private readonly bool iAppend;
 
         public TiffEncoder() : this(TiffCompression.Default, false)
         {
@@ -48,14 +41,13 @@ namespace Atalasoft.Imaging.Codec
 
         public TiffEncoder(TiffCompression compression, bool append)
         {
-            Compression = compression;
-            Append = append;
+            iAppend = append;
         }
 
         public override void Save(Stream stream, AtalaImage image, object progress)
         {
             var pages = new List<Tiff.TiffDirectory>();
-            if (Append && stream.CanSeek && stream.Length > 0)
+            if (iAppend && stream.CanSeek && stream.Length > 0)
             {
                 stream.Seek(0, SeekOrigin.Begin);
                 var existing = new Tiff.TiffFile();
@@ -63,7 +55,7 @@ namespace Atalasoft.Imaging.Codec
                 pages.AddRange(existing.Images);
                 stream.SetLength(0);
             }
-            pages.Add(new Tiff.TiffDirectory(image, Compression));
+            pages.Add(new Tiff.TiffDirectory(image));
             byte[] data = TiffCodec.Write(pages);
             stream.Write(data, 0, data.Length);
         }

@@ -108,7 +108,7 @@ namespace Atalasoft.Imaging.Codec
             {
                 for (int p = 0; p < pages.Count; p++)
                 {
-                    WritePage(tif, pages[p].Image, pages[p].Compression, p, pages.Count);
+                    WritePage(tif, pages[p].Image, p, pages.Count);
                     tif.WriteDirectory();
                 }
                 tif.Flush();
@@ -116,7 +116,7 @@ namespace Atalasoft.Imaging.Codec
             }
         }
 
-        private static void WritePage(BitMiracle.LibTiff.Classic.Tiff tif, AtalaImage image, TiffCompression compression, int page, int pageCount)
+        private static void WritePage(BitMiracle.LibTiff.Classic.Tiff tif, AtalaImage image, int page, int pageCount)
         {
             int width = image.Width, height = image.Height;
             int depth = image.ColorDepth;
@@ -146,7 +146,7 @@ namespace Atalasoft.Imaging.Codec
                 tif.SetField(TiffTag.SAMPLESPERPIXEL, 1);
                 tif.SetField(TiffTag.PHOTOMETRIC, depth == 1 ? Photometric.MINISWHITE : Photometric.MINISBLACK);
             }
-            tif.SetField(TiffTag.COMPRESSION, CompressionOf(compression, depth));
+            tif.SetField(TiffTag.COMPRESSION, Compression.LZW);
             tif.SetField(TiffTag.ROWSPERSTRIP, tif.DefaultStripSize(0));
 
             int[] pixels = image.GetPixels();
@@ -185,25 +185,6 @@ namespace Atalasoft.Imaging.Codec
                 {
                     throw new IOException("Unable to write TIFF row");
                 }
-            }
-        }
-
-        private static Compression CompressionOf(TiffCompression compression, int depth)
-        {
-            switch (compression)
-            {
-                case TiffCompression.NoCompression:
-                    return Compression.NONE;
-                case TiffCompression.Group3FaxEncoding:
-                    return depth == 1 ? Compression.CCITTFAX3 : Compression.LZW;
-                case TiffCompression.Group4FaxEncoding:
-                    return depth == 1 ? Compression.CCITTFAX4 : Compression.LZW;
-                case TiffCompression.Deflate:
-                    return Compression.DEFLATE;
-                case TiffCompression.PackBits:
-                    return Compression.PACKBITS;
-                default:
-                    return Compression.LZW;
             }
         }
     }

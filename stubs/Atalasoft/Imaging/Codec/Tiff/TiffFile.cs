@@ -9,17 +9,15 @@ namespace Atalasoft.Imaging.Codec.Tiff
     public class TiffDirectory : IDisposable
     {
         internal AtalaImage Image { get; private set; }
-        internal TiffCompression Compression { get; private set; }
 
         public TiffDirectory(AtalaImage image) : this(image, TiffCompression.Lzw)
         {
         }
 
-        // The page keeps its own copy, so the caller may dispose the image.
+        // The page keeps its own copy, so the caller may dispose the image. Pages are written LZW.
         public TiffDirectory(AtalaImage image, TiffCompression compression)
         {
             Image = image.Clone();
-            Compression = compression;
         }
 
         public void Dispose()
@@ -42,7 +40,7 @@ namespace Atalasoft.Imaging.Codec.Tiff
             stream.CopyTo(ms);
             foreach (AtalaImage image in TiffCodec.ReadAll(ms.ToArray()))
             {
-                Images.Add(new TiffDirectory(image, TiffCompression.Lzw));
+                Images.Add(new TiffDirectory(image));
                 image.Dispose();
             }
         }
