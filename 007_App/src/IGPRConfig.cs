@@ -430,9 +430,7 @@ namespace App
                     this.EmisWebIm1Certificate = doc.GetSafeText("//EmisWebIm1Certificate");
                     this.EmisWebIm1Password = doc.GetSafeText("//EmisWebIm1Password");
 
-                    // This path has no leading slash, so it is resolved relative to the document
-                    // node rather than searched for anywhere in the document.
-                    _pagesPerPdf = doc.GetSafeInt("PagesPerPdf", 150);
+                    _pagesPerPdf = doc.GetSafeInt("//iGPRConfig/PagesPerPdf", 150);
 
                     var thirdPartiesNode = doc.SelectSingleNode("//iGPRConfig/ThirdParties");
                     if (thirdPartiesNode != null)

@@ -244,6 +244,7 @@ namespace App {
 
             iBatchWorker = new BackgroundWorker();
             iBatchWorker.WorkerReportsProgress = true;
+            iBatchWorker.WorkerSupportsCancellation = true;
             iBatchWorker.DoWork += BatchProcessDoWork;
             iBatchWorker.ProgressChanged += BatchProcessProgressChange;
             iBatchWorker.RunWorkerCompleted += BatchProcessCompleted;
@@ -295,20 +296,22 @@ namespace App {
             }
         }
 
+        // Pausing stops the batch after the current report; StartBatchProcess goes on with the rest.
         public static void PauseBatchProcess()
         {
-
+            iBatchWorker?.CancelAsync();
         }
 
         public static void CancelBatchProcess()
         {
-
+            iBatchWorker?.CancelAsync();
+            iBatchReports.RemoveAll(i => i.Status == EmbeddedPageChrome.BatchReportData.BatchReportStatus.NotStarted);
         }
 
         [LogData("BatchProcessDoWork")]
         static void BatchProcessDoWork(object sender, EventArgs args)
         {
-            while (iBatchReports.Any(i => i.Status == EmbeddedPageChrome.BatchReportData.BatchReportStatus.NotStarted))
+            while (!iBatchWorker.CancellationPending && iBatchReports.Any(i => i.Status == EmbeddedPageChrome.BatchReportData.BatchReportStatus.NotStarted))
             {
                 iCurrentBatchReport = iBatchReports.First(i => i.Status == EmbeddedPageChrome.BatchReportData.BatchReportStatus.NotStarted);
                 if (iCurrentBatchReport == null)
@@ -368,7 +371,7 @@ namespace App {
                 atThread.SetRedacter(redacter);
                 iCurrentBatchReport.Request.Cache = cache;
 
-                foreach (var att in iCurrentBatchReport.Request.Patient.Attachments.Values)
+                foreach (var att in iCurrentBatchReport.Request.Patient.Attachments.Values.Where(a => a.DownloadStatus != AttachmentDownloadStatus.Downloaded && a.DownloadStatus != AttachmentDownloadStatus.NotRequired))
                 {
                     att.DownloadStatus = AttachmentDownloadStatus.WAITING_TO_DOWNLOAD;
                 }
@@ -1125,13 +1128,13 @@ namespace App {
 
         public LoadedRequestData LoadRequestFromXml(String aXml)
         {
-            Patient answer = new PatientExtract("", null);
+            Patient answer = new PatientExtract("");
 
             var loadedRequest = new LoadedRequestData();
 
             try
             {
-                answer.Inflate(aXml, false);
+                answer.Inflate(aXml);
 
                 if (InteractiveReport.IsInteractiveReport(aXml))
                 {

@@ -308,8 +308,9 @@ namespace App
                     DateTime lParsedDateTime;
 
                     // Any line that parses as a date is skipped, the timestamp included, so a word
-                    // that reads as a date cannot be stored. Duplicates keep their first copy.
-                    if (!DateTime.TryParse(lEntry, out lParsedDateTime) && !_entries.ContainsKey(lEntry))
+                    // that reads as a date cannot be stored. Blank lines are skipped. Duplicates keep
+                    // their first copy.
+                    if (!String.IsNullOrWhiteSpace(lEntry) && !DateTime.TryParse(lEntry, out lParsedDateTime) && !_entries.ContainsKey(lEntry))
                     {
                         _entries.Add(lEntry, new RequestDictionaryEntry { Value = lEntry });
                     }

@@ -249,6 +249,13 @@ namespace App
                 }
             }
 
+            // Remote EMIS files the coded entry and attachment through the practice service
+            // (WritebackDetails) rather than a record XML.
+            bool remoteEmis = clinical == Config.ClinicalSystemType.RemoteEmis;
+            Action<string, string, string, Action<bool>, Action<Exception>> lWriteback = lClinicalSystem.Writeback;
+            if (remoteEmis)
+                lWriteback = (id, xml, dir, done, failed) => lClinicalSystem.WritebackDetails(id, Code, Term, code, attachmentFreeText, AttachmentData, done, failed);
+
             // Write data back
             try
             {
@@ -258,7 +265,7 @@ namespace App
                     // In the asynchronous path, cleanup and reporting both happen inside the
                     // callbacks, and the method returns success once the call has been handed
                     // over.
-                    lClinicalSystem.Writeback(aPatient.Id, lDataXml,
+                    lWriteback(aPatient.Id, lDataXml,
                         writebackTmpDir,
                         delegate (bool a)
                         {
@@ -319,7 +326,7 @@ namespace App
                 else
                 {
                     // Sync
-                    if (lClinicalSystem.WritebackSync(aPatient.Id, lDataXml, writebackTmpDir))
+                    if (remoteEmis ? lClinicalSystem.WritebackDetailsSync(aPatient.Id, Code, Term, code, attachmentFreeText, AttachmentData) : lClinicalSystem.WritebackSync(aPatient.Id, lDataXml, writebackTmpDir))
                     {
                         return Status.SuccessStatus();
                     }

@@ -11,8 +11,6 @@ namespace CefSharp
 {
     public class JavascriptResponse
     {
-        public bool Success { get; set; }
-        public string Message { get; set; }
         public object Result { get; set; }
     }
 
@@ -51,12 +49,10 @@ namespace CefSharp
     public interface ICallback : IDisposable
     {
         void Continue();
-        void Cancel();
     }
 
     public interface IFrame
     {
-        string Url { get; }
     }
 
     public interface IBrowserHost
@@ -88,13 +84,11 @@ namespace CefSharp
             MimeType = mimeType;
             Stream = stream;
             AutoDisposeStream = autoDisposeStream;
-            Charset = charset == null ? null : charset.WebName;
         }
 
         public string MimeType { get; set; }
         public Stream Stream { get; set; }
         public bool AutoDisposeStream { get; set; }
-        public string Charset { get; set; }
 
         public virtual CefReturnValue ProcessRequestAsync(IRequest request, ICallback callback)
         {
@@ -177,24 +171,18 @@ namespace CefSharp
 
     public static class Cef
     {
-        private static readonly List<string> whitelist = new List<string>();
-
         public static bool IsInitialized { get; private set; }
-
-        public static IList<CefCustomScheme> Schemes { get; private set; }
 
         public static bool Initialize(CefSettingsBase settings)
         {
             if (IsInitialized)
                 throw new InvalidOperationException("Cef can only be initialized once per process.");
-            Schemes = settings.CefCustomSchemes;
             IsInitialized = true;
             return true;
         }
 
         public static bool AddCrossOriginWhitelistEntry(string sourceOrigin, string targetProtocol, string targetDomain, bool allowTargetSubdomains)
         {
-            whitelist.Add(sourceOrigin + "|" + targetProtocol + "|" + targetDomain + "|" + allowTargetSubdomains);
             return true;
         }
     }

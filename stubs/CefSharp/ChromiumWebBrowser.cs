@@ -1,5 +1,5 @@
 // Stand-in for CefSharp.WinForms (the WinForms host of the Chromium browser). The control keeps its
-// address, its registered objects and its events; it renders nothing.
+// registered objects and its events; it renders nothing.
 using System;
 using System.Windows.Forms;
 
@@ -15,11 +15,8 @@ namespace CefSharp.WinForms
 
         public ChromiumWebBrowser(string address)
         {
-            Address = address;
             JavascriptObjectRepository = new JavascriptObjectRepository();
         }
-
-        public string Address { get; private set; }
 
         public IJavascriptObjectRepository JavascriptObjectRepository { get; private set; }
 

@@ -134,13 +134,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs.Controls
             Name = name;
             Text = text;
             Visible = true;
-            Enabled = true;
         }
 
         public string Name { get; private set; }
         public virtual string Text { get; set; }
         public bool Visible { get; set; }
-        public bool Enabled { get; set; }
         public bool IsProminent { get; set; }
     }
 

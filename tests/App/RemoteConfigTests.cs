@@ -32,6 +32,7 @@ namespace Tests.Shell
   <DisableConsultRedactions />
   <ThirdParties><ThirdParty><Id>TP1</Id><Name>Example Insurance</Name></ThirdParty></ThirdParties>
   <DeceasedCode><Code>22J..</Code><Scheme>READ2</Scheme><Term>Died</Term></DeceasedCode>
+  <PagesPerPdf>60</PagesPerPdf>
 </iGPRConfig>";
 
         private static IGPRConfig LoadFromLocalServer(string xml)
@@ -100,7 +101,7 @@ namespace Tests.Shell
             Assert.Equal("Example Insurance", config.GetThirdPartyName("TP1"));
             Assert.Equal("TP2", config.GetThirdPartyName("TP2"));
             Assert.Equal("22J..", config.DeceasedCodes.Single().Code);
-            Assert.Equal(150, config.PagesPerPdf);
+            Assert.Equal(60, config.PagesPerPdf);
         }
 
         [Fact]

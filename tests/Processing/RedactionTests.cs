@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using App;
+using App.WebService;
 using ExtractCore.Utility;
 using Xunit;
 
@@ -83,6 +87,27 @@ namespace Tests.Processing
             Assert.Equal(new[] { 32, 20 }, found.Select(r => r.StartIndex));
             Assert.Equal(new[] { 39, 27 }, found.Select(r => r.EndIndex));
             Assert.All(found, r => Assert.Equal(RedactionDictionaryCategory.ThirdParty, r.Dictionary.Category));
+        }
+
+        [Fact]
+        public void PracticeWordListSkipsBlankLines()
+        {
+            string previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var service = new DemoPracticeService();
+            Environment.CurrentDirectory = previous;
+            service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\r\nSMITH\r\n\r\nJONES\r\n");
+
+            // The constructor reads the practice settings (Config, which needs WPF); set the client it would make.
+            var dictionary = (PracticeDictionary)FormatterServices.GetUninitializedObject(typeof(PracticeDictionary));
+            typeof(RequestDictionary).GetField("_entries", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, new Dictionary<string, RequestDictionaryEntry>());
+            typeof(PracticeDictionary).GetField("iClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, service);
+            typeof(PracticeDictionary).GetField("iPracticeId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, "28824");
+
+            dictionary.GetDictionary(out Dictionary<string, RequestDictionaryEntry> entries);
+
+            // A blank word would match at zero length and the redaction lookup would never end.
+            Assert.Equal(new[] { "SMITH", "JONES" }, entries.Keys);
         }
     }
 }

@@ -101,5 +101,25 @@ namespace Tests.WebService
             Assert.Empty(service.GetRequests(PracticeId, true));
             Assert.False(service.ClearRequest(PracticeId, id));
         }
+
+        [Fact]
+        public void NoteOnlyUpdateKeepsTheSavedData()
+        {
+            var service = (IPractice)NewDemoService();
+            string id = service.GetRequestList(PracticeId, 0, 7, DateTime.MinValue)[0].Id;
+            var data = Encoding.UTF8.GetBytes("patient");
+            service.UpdateRequest(new RequestUpdate("<m>1</m>", "1", PracticeId, id, true, true, new MemoryStream(data)));
+
+            // Request.UpdateInternalMessage (notes, assignment) sends the message and no data.
+            service.UpdateRequest(new RequestUpdate("<m>2</m>", "1", PracticeId, id, false, true, new MemoryStream()));
+            service.UpdateRequest(new RequestUpdate("", "2", PracticeId, id, false, false, new MemoryStream()));
+
+            using (var stored = new MemoryStream())
+            {
+                service.GetRequestData(PracticeId, id, "Patient").CopyTo(stored);
+                Assert.Equal(data, stored.ToArray());
+            }
+            Assert.Equal("<m>2</m>", service.GetRequestList(PracticeId, 0, 7, DateTime.MinValue)[0].InternalMessage);
+        }
     }
 }

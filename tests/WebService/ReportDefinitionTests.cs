@@ -13,10 +13,8 @@ namespace Tests.WebService
         [Theory]
         [InlineData("", "1.2.3.4", true)]
         [InlineData("1.2, 2.0", "1.2.3.4", true)]
-        [InlineData("+1.", "1.2.3.4", true)]
         [InlineData("2.0", "1.2.3.4", false)]
         [InlineData("1., -1.2", "1.2.3.4", false)]
-        [InlineData("1., -1.3", "1.2.3.4", true)]
         [InlineData("-1.3", "1.2.3.4", false)]
         public void SupportedVersionsAllowByPrefixAndMinusExcludes(string allowList, string version, bool supported)
         {

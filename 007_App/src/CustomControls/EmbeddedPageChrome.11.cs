@@ -548,7 +548,7 @@ namespace App.CustomControls {
 
                 byte[] data;
                 var renderer = new ReportRenderer(wpfRequest.Redacter) { Request = wpfRequest };
-                renderer.RenderToHtmlPreview(wpfRequest, wpfRequest.Patient.ToXml(wpfRequest.Redacter, ""), filename, false, out data, null, wpfRequest.ExtraPreviewArguments);
+                renderer.RenderToHtmlPreview(wpfRequest, wpfRequest.Patient.ToXml(wpfRequest.Redacter), filename, false, out data, null, wpfRequest.ExtraPreviewArguments);
                 return new MemoryStream(data);
             }
 

@@ -97,9 +97,9 @@ namespace App.CustomControls
                             attachment.Id = newId;
                             attachment.Date.Value = DateTime.Now;
                             attachment.DateEntered.Value = attachment.Date.Value;
-                            // The "_TALVEVO_" prefix marks imported extra documents, and
+                            // The "_IGPR_" prefix marks imported extra documents, and
                             // GetExtraDocuments filters on it.
-                            attachment.Code.Value = "_TALVEVO_" + code;
+                            attachment.Code.Value = "_IGPR_" + code;
                             attachment.Term.Value = term;
                             attachment.Filename.Value = Path.GetFileName(dlg.FileName);
                             attachment.Extension.Value = Path.GetExtension(dlg.FileName);
@@ -108,7 +108,7 @@ namespace App.CustomControls
 
                             // Conversion sets the page count, which is used below to tick every
                             // page.
-                            var convertResult = Ocr.ConvertFile_InProcess(attachment, _request.Cache, aSetPageCount: true, worker: worker, request: _request);
+                            var convertResult = Ocr.ConvertFile_InProcess(attachment, _request.Cache, aAddToCache: true, worker: worker, request: _request);
 
                             attachment.IsCached = true;
                             attachment.Ticked = true;
@@ -174,7 +174,7 @@ namespace App.CustomControls
             {
                 // Any failure while reading attachments, such as a null patient, yields an empty
                 // list instead of an error.
-                var matchingDocuments = _request.Patient.Attachments.Values.Where(a => a.Code.Value.StartsWith("_TALVEVO_")).ToList();
+                var matchingDocuments = _request.Patient.Attachments.Values.Where(a => a.Code.Value.StartsWith("_IGPR_")).ToList();
                 return new JsonResult<IEnumerable<Attachment>> { ResultData = matchingDocuments }.ToJson();
             }
             catch
@@ -634,8 +634,9 @@ namespace App.CustomControls
                 string statusText;
 
                 // A request the inbox has just downloaded (TripThread.Update) already holds its
-                // patient; the others are inflated from the data uploaded to the service.
-                var createResult = request.Patient != null ? Status.SuccessStatus() : request.InflatePatient(out statusText);
+                // patient; one with data on the service is inflated from it; the others (an
+                // unmatched patient) open without a patient.
+                var createResult = request.Patient != null || !(request.DataUploaded || request.WasGenerated) ? Status.SuccessStatus() : request.InflatePatient(out statusText);
 
                 if (!createResult.IsSuccess())
                 {

@@ -286,7 +286,7 @@ namespace App.CustomControls
         [LogData("SetAutoPollTimeMinutes")]
         public void SetAutoPollTimeMinutes(int minutes)
         {
-            MainDlg.Instance().SetUpdateTimerInterval(minutes);
+            MainDlg.Instance().SetUpdateTimerInterval(minutes * 60 * 1000);
         }
 
         public void ClearNotifications(string reportId)

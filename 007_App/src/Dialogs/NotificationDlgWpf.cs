@@ -21,7 +21,7 @@ namespace App.Dialogs
         {
             iCallback = aCallback;
 
-            Title = "iGPR";
+            Title = "Notification";
             Width = 380;
             SizeToContent = SizeToContent.Height;
             WindowStyle = WindowStyle.ToolWindow;

@@ -276,19 +276,23 @@ namespace App.WebService
         }
 
         /// <summary>
-        /// Reads the whole upload into memory and replaces the request's saved data, so the next
-        /// "Patient" GetRequestData returns this upload. The incoming stream is read to its end but
-        /// not disposed here.
+        /// With UpdateData, reads the whole upload into memory and replaces the request's saved
+        /// data, so the next "Patient" GetRequestData returns this upload; with
+        /// UpdateInternalMessage, replaces the message. The incoming stream is not disposed here.
         /// </summary>
         public UpdateRequestResponse UpdateRequest(RequestUpdate request)
         {
             Request r = GetRequestById(request.RequestId);
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
-                request.Data.CopyTo(ms);
-                r.DemoData = ms.ToArray();
+                if (request.UpdateData)
+                {
+                    request.Data.CopyTo(ms);
+                    r.DemoData = ms.ToArray();
+                }
                 r.State = request.NewState;
-                r.InternalMessage = request.InternalMessage;
+                if (request.UpdateInternalMessage)
+                    r.InternalMessage = request.InternalMessage;
             }
             return new UpdateRequestResponse();
         }

@@ -89,7 +89,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
+                return new RemoteService();
             }
 
             Service service = Service.GetService();
@@ -106,7 +106,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
+                return new RemoteService();
             }
 
             Service service = Service.GetService("V2");
@@ -123,7 +123,7 @@ namespace App.WebService
             }
             else if (Config.UsingRemote())
             {
-                return new RemoteService(aIncreaseSendTimeout, aIncreaseReceiveTimeout);
+                return new RemoteService();
             }
 
             Service service = Service.GetService("V3");
@@ -175,7 +175,7 @@ namespace App.WebService
         {
             if (Config.UsingRemote())
             {
-                IReportService svc = new RemoteService(true, true);
+                IReportService svc = new RemoteService();
                 return svc;
             }
 

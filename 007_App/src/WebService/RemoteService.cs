@@ -12,20 +12,12 @@ namespace App.WebService
     /// <summary>
     /// Remote mode: the practice, V2, V3 and upload contracts served by the one public practice
     /// service (App.PracticePublic). Ids the contracts type as Guid travel as strings there, and
-    /// its data types are copied into the contracts' own. Operations the public service does not
-    /// offer throw NotSupportedException, which callers catch as any other service failure.
+    /// its data types are copied into the contracts' own. SSO login and ResendReportEmailNew go
+    /// to the V3 contract (GetV3Client). Other operations the public service does not offer throw
+    /// NotSupportedException, which callers catch as any other service failure.
     /// </summary>
     public class RemoteService : IPractice, IPracticeV2, IPracticeV3, IReportService
     {
-        private readonly bool iIncreaseSendTimeout;
-        private readonly bool iIncreaseReceiveTimeout;
-
-        public RemoteService(bool aIncreaseSendTimeout = false, bool aIncreaseReceiveTimeout = false)
-        {
-            iIncreaseSendTimeout = aIncreaseSendTimeout;
-            iIncreaseReceiveTimeout = aIncreaseReceiveTimeout;
-        }
-
         /// <summary>
         /// The public service address, the same one Service.GetService gives in remote mode.
         /// </summary>
@@ -43,7 +35,16 @@ namespace App.WebService
 
         private App.PracticePublic.PracticeClient GetClient()
         {
-            return GetClient(iIncreaseSendTimeout, iIncreaseReceiveTimeout);
+            return GetClient(false, false);
+        }
+
+        /// <summary>
+        /// A V3 client built as Service.GetPracticeClientV3 builds it outside remote mode.
+        /// </summary>
+        private static App.PracticeV3.PracticeV3Client GetV3Client()
+        {
+            Service service = Service.GetService("V3");
+            return new App.PracticeV3.PracticeV3Client(RequestList.GetBinding(false, false, service.Server), new EndpointAddress(service.Server));
         }
 
         private static Exception NotOffered(string aOperation)
@@ -357,12 +358,12 @@ namespace App.WebService
 
         public Guid RequestSSOLogin()
         {
-            throw NotOffered("RequestSSOLogin");
+            return GetV3Client().RequestSSOLogin();
         }
 
         public SSOLoginDetails GetSSOLoginToken(Guid loginToken)
         {
-            throw NotOffered("GetSSOLoginToken");
+            return GetV3Client().GetSSOLoginToken(loginToken);
         }
 
         public string PracticeEmailConfigured(string PracticeId)
@@ -427,7 +428,7 @@ namespace App.WebService
 
         public bool ResendReportEmailNew(string PracticeId, string ExistingUploadTokenStr, string newEmail, string newPhone)
         {
-            throw NotOffered("ResendReportEmailNew");
+            return GetV3Client().ResendReportEmailNew(PracticeId, ExistingUploadTokenStr, newEmail, newPhone);
         }
 
         #endregion

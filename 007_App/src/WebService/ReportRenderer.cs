@@ -330,6 +330,10 @@ namespace App.WebService
                 Attachment lAttachment;
                 aRequest.Patient.Attachments.Dictionary().TryGetValue(XmlUtil.GetValue(lNode, "Id"), out lAttachment);
 
+                // A background report has a new, empty cache: put in the ticked attachments that still hold their data.
+                if (aRealiseAttachments && lAttachment != null && lAttachment.Ticked && aRequest.Cache != null && !string.IsNullOrEmpty(lAttachment.FileData) && !aRequest.Cache.AttachmentExistsInCache(lAttachment))
+                    aRequest.Cache.AddAttachmentToCache(lAttachment);
+
                 if (aRealiseAttachments && lAttachment != null && lAttachment.Ticked && aRequest.Cache != null && aRequest.Cache.AttachmentExistsInCache(lAttachment))
                 {
                     XmlDocument lAttachmentDoc = new XmlDocument();
