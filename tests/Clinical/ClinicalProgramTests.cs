@@ -54,5 +54,21 @@ namespace Tests.Clinical
                 }
             }
         }
+
+        [Fact]
+        public void ExitsOnceTheGivenParentHasEnded()
+        {
+            using (var parent = Process.Start(new ProcessStartInfo("sleep", "4") { UseShellExecute = false }))
+            using (var process = Start("console clinical_test_" + Guid.NewGuid().ToString("N") + " " + parent.Id))
+            {
+                parent.WaitForExit();
+                bool exited = process.WaitForExit(20000);
+                if (!exited)
+                {
+                    process.Kill();
+                }
+                Assert.True(exited);
+            }
+        }
     }
 }

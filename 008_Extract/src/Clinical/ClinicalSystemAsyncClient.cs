@@ -170,8 +170,9 @@ namespace Extract.Clinical
                         try
                         {
                             // GetProcessById throws once the parent has exited, and that ends the
-                            // loop.
-                            Process.GetProcessById(parentProcessId);
+                            // loop. The Process is disposed each time: under Mono an open one keeps the
+                            // lookup answering after the parent is gone.
+                            Process.GetProcessById(parentProcessId).Dispose();
                         }
                         catch (Exception e)
                         {
