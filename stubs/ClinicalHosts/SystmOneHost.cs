@@ -1,6 +1,6 @@
 // Stand-in for the SystmOne client-integration host: the service a running SystmOne client offers
-// on TCP 127.0.0.1:40700 (the address the SystmOne driver connects to). Each request is one line
-// of <ClientIntegrationRequest> XML ended by CRLF; each reply is one line of
+// on TCP 127.0.0.1:40700 (the address the SystmOne driver connects to). Each request is
+// <ClientIntegrationRequest> XML ended by CRLF (its payload may hold line ends); each reply is one line of
 // <ClientIntegrationResponse> XML ended by CRLF. It answers from the files of a folder:
 //   Session.xml          <Session><UserName/><Activity/></Session>: who is signed in, what they do
 //   Organisation.xml     <Organisation> (ODSCode, Name, Address) with <Users><User>...</User></Users>
@@ -90,8 +90,9 @@ namespace ClinicalHosts
                     {
                         received.Append(Encoding.ASCII.GetString(buffer, 0, read));
                         int end;
-                        while ((end = received.ToString().IndexOf("\r\n", StringComparison.Ordinal)) >= 0)
+                        while ((end = received.ToString().IndexOf("</ClientIntegrationRequest>\r\n", StringComparison.Ordinal)) >= 0)
                         {
+                            end += "</ClientIntegrationRequest>".Length;
                             string request = received.ToString(0, end);
                             received.Remove(0, end + 2);
                             byte[] reply = Encoding.ASCII.GetBytes(Answer(request) + "\r\n");

@@ -91,7 +91,7 @@ namespace Tests.Clinical
                 Assert.Contains(problem.Items.Dictionary().Values, i => i.Id == attachment.Id);
 
                 Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(_folder, "Documents", "D1"))), service.GetAttachment("NHS9434765919", "D1"));
-                Assert.True(service.Writeback("NHS9434765919", "<Identity><NhsNumber>9434765919</NhsNumber></Identity><Clinical/>", ""));
+                Assert.True(service.Writeback("NHS9434765919", "<Identity>\r\n<NhsNumber>9434765919</NhsNumber>\r\n</Identity>\r\n<Clinical/>\r\n", ""));
                 Assert.Single(Directory.GetFiles(Path.Combine(_folder, "Filed")));
             }
         }
