@@ -222,8 +222,9 @@ namespace ClinicalHosts
         }
 
         /// <summary>
-        /// A search word is a date of birth (dd-MM-yyyy), an NHS number (digits) or the start of
-        /// a forename, calling name or family name; case is ignored.
+        /// A search word is a date of birth (dd-MM-yyyy, matched to the record's EMIS dd/MM/yyyy or
+        /// another invariant form), an NHS number (digits) or the start of a forename, calling name
+        /// or family name; case is ignored.
         /// </summary>
         private static bool Matches(XmlElement registration, string word)
         {
@@ -231,7 +232,9 @@ namespace ClinicalHosts
             if (DateTime.TryParseExact(word, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
             {
                 DateTime dob;
-                return DateTime.TryParse(Value(registration, "DateOfBirth"), CultureInfo.InvariantCulture, DateTimeStyles.None, out dob)
+                string birth = Value(registration, "DateOfBirth");
+                return (DateTime.TryParseExact(birth, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dob)
+                    || DateTime.TryParse(birth, CultureInfo.InvariantCulture, DateTimeStyles.None, out dob))
                     && dob.Date == date.Date;
             }
             if (word.All(char.IsDigit))

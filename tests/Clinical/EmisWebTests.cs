@@ -31,7 +31,7 @@ namespace Tests.Clinical
                 "<User><GUID>U2</GUID><Mnemonic>GONE</Mnemonic><ActiveEMISUser>N</ActiveEMISUser></User></UserList></Organisation>");
             File.WriteAllText(Path.Combine(_folder, "MedicalRecord_501.xml"),
                 "<MedicalRecord " + Ns + "><Registration><RefID>501</RefID><FirstNames>Jane Ann</FirstNames><FamilyName>Smith</FamilyName>" +
-                "<DateOfBirth>1980-03-05</DateOfBirth><Sex>F</Sex><NhsNumber>9434765919</NhsNumber></Registration>" +
+                "<DateOfBirth>05/03/1980</DateOfBirth><Sex>F</Sex><NhsNumber>9434765919</NhsNumber></Registration>" +
                 "<ConsultationList><Consultation><RefID>10</RefID><AssignedDate>2021-02-03</AssignedDate><ElementList><ConsultationElement>" +
                 "<Event><RefID>11</RefID><EventType>1</EventType><AssignedDate>2021-02-03</AssignedDate><Code><Value>H33</Value><Scheme>READ2</Scheme></Code>" +
                 "<DisplayTerm>Asthma</DisplayTerm><Problem><ProblemStatus>1</ProblemStatus><Significance>1</Significance></Problem></Event>" +
