@@ -111,11 +111,11 @@ namespace Tests.Pdf
         [Fact]
         public void Split_WithOpenPassword_OpensTheInputAndPartsOpenOnlyWithIt()
         {
-            string lInput = MakeInput("s3cret");
+            string lInput = MakeInput("s3=cret");
 
-            RunLorneNix("-split=" + lInput, "-limit=" + LIMIT, "-splitoutput=" + Path.Combine(iFolder, "out"), "-openpassword=s3cret");
+            RunLorneNix("-split=" + lInput, "-limit=" + LIMIT, "-splitoutput=" + Path.Combine(iFolder, "out"), "-openpassword=s3=cret");
 
-            Assert.Equal(EXPECTED_WIDTHS, ReadParts("s3cret"));
+            Assert.Equal(EXPECTED_WIDTHS, ReadParts("s3=cret"));
             string lFirst = Directory.GetFiles(Path.Combine(iFolder, "out")).First();
             Assert.ThrowsAny<Exception>(() => PdfReader.Open(lFirst, PdfDocumentOpenMode.Import).Dispose());
             Assert.ThrowsAny<Exception>(() => PdfReader.Open(lFirst, "wrong", PdfDocumentOpenMode.Import).Dispose());

@@ -1418,7 +1418,7 @@ namespace lorneNix
             {
                 Parameter ret = new Parameter();
 
-                string[] parsed = value.Split('=');
+                string[] parsed = value.Split(new[] { '=' }, 2);
                 ret.Name = parsed[0].ToLower();
 
                 // Pull the value out and parse it as an int.
