@@ -31,15 +31,21 @@ namespace Syncfusion.Pdf.Graphics
         }
 
         /// <summary>
-        /// Draws the text with its top at point.Y; centred on point.X when the format says Center.
+        /// Draws the text with its top at point.Y, each line of it below the one before; each line centred on
+        /// point.X when the format says Center.
         /// </summary>
         public void DrawString(string s, PdfFont font, PdfBrush brush, PointF point, PdfStringFormat format)
         {
-            double lX = point.X;
-            if (format != null && format.Alignment == PdfTextAlignment.Center)
-                lX -= iGraphics.MeasureString(s, font.iFont).Width / 2;
             XColor lColor = XColor.FromArgb((int)(iAlpha * 255), brush.iColor);
-            iGraphics.DrawString(s, font.iFont, new XSolidBrush(lColor), lX, point.Y, XStringFormats.TopLeft);
+            double lY = point.Y;
+            foreach (string lLine in s.Split('\n'))
+            {
+                double lX = point.X;
+                if (format != null && format.Alignment == PdfTextAlignment.Center)
+                    lX -= iGraphics.MeasureString(lLine, font.iFont).Width / 2;
+                iGraphics.DrawString(lLine, font.iFont, new XSolidBrush(lColor), lX, lY, XStringFormats.TopLeft);
+                lY += font.iFont.GetHeight();
+            }
         }
 
         internal void Close()
