@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -92,10 +91,7 @@ namespace Tests.Processing
         [Fact]
         public void PracticeWordListSkipsBlankLines()
         {
-            string previous = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            var service = new DemoPracticeService();
-            Environment.CurrentDirectory = previous;
+            var service = (IPractice)Tests.WebService.DemoPracticeServiceTests.NewDemoService();
             service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\r\nSMITH\r\n\r\nJONES\r\n");
 
             // The constructor reads the practice settings (Config, which needs WPF); set the client it would make.

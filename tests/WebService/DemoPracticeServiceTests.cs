@@ -22,7 +22,7 @@ namespace Tests.WebService
         /// The demo files are read from the working directory; the build copies them beside the
         /// program and the tests.
         /// </summary>
-        private static IPracticeV3 NewDemoService()
+        internal static IPracticeV3 NewDemoService()
         {
             string previous = Environment.CurrentDirectory;
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;

@@ -330,11 +330,14 @@ namespace App.WebService
                 Attachment lAttachment;
                 aRequest.Patient.Attachments.Dictionary().TryGetValue(XmlUtil.GetValue(lNode, "Id"), out lAttachment);
 
-                // A background report has a new, empty cache: put in the ticked attachments that still hold their data.
-                if (aRealiseAttachments && lAttachment != null && lAttachment.Ticked && aRequest.Cache != null && !string.IsNullOrEmpty(lAttachment.FileData) && !aRequest.Cache.AttachmentExistsInCache(lAttachment))
+                bool lRealise = aRealiseAttachments && lAttachment != null && lAttachment.Ticked && aRequest.Cache != null;
+
+                // A background report has a new, empty cache: put in the ticked attachments that still
+                // hold their data (AddAttachmentToCache skips one already cached).
+                if (lRealise && !string.IsNullOrEmpty(lAttachment.FileData))
                     aRequest.Cache.AddAttachmentToCache(lAttachment);
 
-                if (aRealiseAttachments && lAttachment != null && lAttachment.Ticked && aRequest.Cache != null && aRequest.Cache.AttachmentExistsInCache(lAttachment))
+                if (lRealise && aRequest.Cache.AttachmentExistsInCache(lAttachment))
                 {
                     XmlDocument lAttachmentDoc = new XmlDocument();
                     lAttachmentDoc.LoadXml(lNode.OuterXml);
