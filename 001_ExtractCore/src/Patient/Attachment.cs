@@ -418,8 +418,10 @@ namespace ExtractCore.Patient
 					Filename.WriteXml("FileName", xmlWriter);
 					Filepath.WriteXml("FilePath", xmlWriter);
 				}
-
-				Filename.WriteXml("FileName", xmlWriter);
+				else
+				{
+					Filename.WriteXml("FileName", xmlWriter);
+				}
 
 				xmlWriter.WriteElementString("FileData", FileData);
 
