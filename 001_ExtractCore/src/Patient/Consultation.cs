@@ -146,10 +146,10 @@ namespace ExtractCore.Patient
 		/// <param name="onlyRedactions">If true (default is false), then the redacted and removed items, along with their parents, will be written.</param>
 		public void WriteComplianceXml(XmlWriter xmlWriter, IRedactionInterface redactionInterface, bool onlyRedactions = false)
 		{
-			// In redactions-only mode a consultation whose children carry no redactions is skipped
-			// entirely; redactions on the consultation's own fields or an untick do not by
+			// In redactions-only mode a consultation whose children carry no redactions or removals
+			// is skipped entirely; redactions on the consultation's own fields or an untick do not by
 			// themselves cause it to be written here.
-			if (onlyRedactions && !ChildrenHaveRedactions())
+			if (onlyRedactions && !ChildrenHaveRedactions() && !ChildrenHaveRemovals())
 			{
 				return;
 			}
