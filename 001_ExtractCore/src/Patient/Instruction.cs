@@ -97,9 +97,9 @@ namespace ExtractCore.Patient
 				xmlWriter.WriteElementString("FreeText", RedactString(FreeText, redactionInterface, RedactionMode.InsurerRedacted, this));
 				xmlWriter.WriteElementString("LastCompletedBy", RedactString(LastCompletedBy, redactionInterface, RedactionMode.InsurerRedacted, this));
 			}
-			// LastCompleted is written in sortable ISO form regardless of any redaction interface,
-			// so its own redaction state is not applied in XML export.
-			xmlWriter.WriteElementString("LastCompleted", LastCompleted.ToString("s"));
+			// LastCompleted is written in sortable ISO form; with a redaction interface it goes
+			// through the engine, like the item's Date.
+			xmlWriter.WriteElementString("LastCompleted", (redactionInterface == null) ? LastCompleted.ToString("s") : RedactString(LastCompleted, redactionInterface, RedactionMode.InsurerRedacted, "s", this));
 
 			xmlWriter.WriteEndElement();
 			Exported = true;
