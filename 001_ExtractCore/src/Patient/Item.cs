@@ -324,7 +324,10 @@ namespace ExtractCore.Patient
 
             _user = Utility.Xml.GetRedactableValue(node, "User");
             _date = Utility.Xml.GetRedactableDate(node, "Date", false);
-            _dateEntered = Utility.Xml.GetRedactableDate(node, "DateEntered", false);
+            if (Utility.Xml.HasNode(node, "DateEntered"))
+                _dateEntered = Utility.Xml.GetRedactableDate(node, "DateEntered", false);
+            else
+                _dateEntered = Utility.Xml.GetRedactableDate(node, "Date", false);
             string format = Utility.Xml.GetValue(node, "DateFormat");
             // The format is parsed from the DateFormat element through the current value's
             // FromString. An absent element yields whatever FromString returns for that input.
@@ -414,9 +417,9 @@ namespace ExtractCore.Patient
         /// </summary>
         public string RedactString(RedactableDateTimeValue original, IRedactionInterface redactor, RedactionMode mode, string format, Item i)
         {
-            // A date without redactions skips the engine entirely, so a null engine is tolerated
-            // in that case.
-            if (!original.HasRedactions)
+            // A date without redactions on an included item skips the engine entirely, so a null
+            // engine is tolerated in that case.
+            if (!original.HasRedactions && ((i == null) || i.Included || (redactor == null)))
             {
                 // The "s" format used by the writers produces sortable ISO 8601 text without a
                 // time zone, for example 2021-03-04T09:05:00.
@@ -494,10 +497,9 @@ namespace ExtractCore.Patient
                 }
                 else
                 {
-                    // In the redacted path DateEntered is written as plain text without going
-                    // through the engine, unlike Date.
-                    xmlWriter.WriteElementString("DateEntered",
-                        DateEntered.ToString("s"));
+                    // In the redacted path DateEntered goes through the engine, like Date.
+                    xmlWriter.WriteElementString("DateEntered", RedactString(DateEntered,
+                        redactionInterface, RedactionMode.InsurerRedacted, "s", this));
                 }
             }
 
@@ -543,7 +545,7 @@ namespace ExtractCore.Patient
                 xmlWriter.WriteElementString("Scheme", Scheme);
                 xmlWriter.WriteElementStringIfNotEmpty("MapCode", RedactString(MapCode,
                     redactionInterface, RedactionMode.InsurerRedacted, this));
-                // MapScheme, Header, TermIdScheme and TermIdMapScheme are written as their raw
+                // MapScheme, TermIdScheme and TermIdMapScheme are written as their raw
                 // values, without going through the engine.
                 xmlWriter.WriteElementStringIfNotEmpty("MapScheme", MapScheme.Value);
 
@@ -551,7 +553,8 @@ namespace ExtractCore.Patient
                     redactionInterface, RedactionMode.InsurerRedacted, this));
                 xmlWriter.WriteElementString("FreeText", RedactString(FreeText,
                     redactionInterface, RedactionMode.InsurerRedacted, this));
-                xmlWriter.WriteElementStringIfNotEmpty("Header", Header.Value);
+                xmlWriter.WriteElementStringIfNotEmpty("Header", RedactString(Header,
+                    redactionInterface, RedactionMode.InsurerRedacted, this));
 
                 // The TermId group is written only when TermIdCode has a value. Its other fields
                 // are dropped if TermIdCode is empty.
