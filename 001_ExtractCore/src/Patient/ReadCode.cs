@@ -73,8 +73,8 @@ namespace ExtractCore.Patient
 
         /// <summary>
         /// Three output paths: a redaction interface with the whole item redacted forces insurer
-        /// redaction on every numeric field; an interface without it writes the raw values; no
-        /// interface lets each value write its own element.
+        /// redaction on every numeric field; an interface without it redacts each value on its own;
+        /// no interface lets each value write its own element.
         /// </summary>
         public override void WriteXml(XmlWriter xmlWriter, IRedactionInterface redactionInterface)
         {
@@ -95,13 +95,12 @@ namespace ExtractCore.Patient
             }
             else if (redactionInterface != null)
             {
-                // Here the numeric fields are written as their plain Value, with no per-field
-                // redaction applied, unlike the other item types which pass each field through
-                // RedactString.
-                xmlWriter.WriteElementString("NumericValue", NumericValue.Value);
-                xmlWriter.WriteElementString("NumericUnits", NumericUnits.Value);
-                xmlWriter.WriteElementString("NumericMinimum", NumericMinimum.Value);
-                xmlWriter.WriteElementString("NumericMaximum", NumericMaximum.Value);
+                // Here each numeric field is passed through RedactString, like the other item
+                // types.
+                xmlWriter.WriteElementString("NumericValue", RedactString(NumericValue, redactionInterface, RedactionMode.InsurerRedacted, this));
+                xmlWriter.WriteElementString("NumericUnits", RedactString(NumericUnits, redactionInterface, RedactionMode.InsurerRedacted, this));
+                xmlWriter.WriteElementString("NumericMinimum", RedactString(NumericMinimum, redactionInterface, RedactionMode.InsurerRedacted, this));
+                xmlWriter.WriteElementString("NumericMaximum", RedactString(NumericMaximum, redactionInterface, RedactionMode.InsurerRedacted, this));
             }
             else
             {
