@@ -106,6 +106,7 @@ namespace ExtractCore.Patient
             writer.WriteStartObject();
             writer.WritePropertyNameValue("Type", "Referral");
             base.WriteJson(writer);
+            writer.WritePropertyNameValue("Incoming", Incoming);
             Recipient.WriteJson("Recipient", writer);
             // In JSON the field is named ReferralType, not Type, because "Type" already holds the
             // item kind written above.
