@@ -77,7 +77,7 @@ namespace ExtractCore.Utility
             if (string.IsNullOrEmpty(elementContents))
                 return;
 
-            xmlWriter.WriteElementString(elementName, SecurityElement.Escape(elementContents));
+            xmlWriter.WriteElementString(elementName, elementContents);
         }
 
         /// <summary>
