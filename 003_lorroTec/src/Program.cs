@@ -30,13 +30,13 @@ namespace lorroTec
                     Argument parsed = Argument.Parse(s);
                     // Add throws on a duplicate name, including two arguments that both parse to
                     // an empty Arg, and the outer catch then logs it and exits.
-                    arglist.Add(parsed.Arg, parsed);
+                    arglist.Add(parsed.Arg.TrimStart('-'), parsed);
                 }
 
                 // Check for required arguments. If one is missing print a message and abort.
                 foreach (string req in args_req)
                 {
-                    // Keys are compared exactly, so the dash given on the command line must match
+                    // Keys are stored without their leading dashes and compared exactly against
                     // these names.
                     if (!arglist.ContainsKey(req))
                     {
