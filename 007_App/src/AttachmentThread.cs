@@ -445,11 +445,11 @@ namespace App
                 var ocrOnDownload = Config.Instance.GetBool(Config.CurrentPractice, ConfigKeys.OcrOnDownload, true);
 
                 // For manual reports the request's own options replace the practice settings. Here
-                // ocrHighRes takes the OcrLowRes option value as it stands.
+                // ocrHighRes takes the inverse of the OcrLowRes option value.
                 if (this._request.ManualDCReport && this._request.ReportOptionsActual != null && this._request.ReportOptionsActual.Options != null)
                 {
                     ocrOnDownload = this._request.ReportOptionsActual.Options.OcrOnDownload;
-                    ocrHighRes = this._request.ReportOptionsActual.Options.OcrLowRes;
+                    ocrHighRes = !this._request.ReportOptionsActual.Options.OcrLowRes;
                 }
 
                 foreach (var a in this._p.Attachments.SortedList().Where(a => a.DownloadStatus == AttachmentDownloadStatus.WAITING_TO_DOWNLOAD))
