@@ -2,6 +2,7 @@ namespace App
 {
     using System;
     using System.Drawing;
+    using System.Globalization;
 
     public static class ColorExtensionMethods
     {
@@ -13,7 +14,7 @@ namespace App
         public static String ToRgbaString(this Color color)
         {
             // Alpha is scaled to the 0 to 1 range, so 128 gives about 0.502.
-            return String.Format("rgba({0}, {1}, {2}, {3})", color.R.ToString(), color.G.ToString(), color.B.ToString(), (float)(color.A / 255.0));
+            return String.Format(CultureInfo.InvariantCulture, "rgba({0}, {1}, {2}, {3})", color.R.ToString(), color.G.ToString(), color.B.ToString(), (float)(color.A / 255.0));
         }
 
         public static String ToHexString(this Color color)
