@@ -343,7 +343,7 @@ namespace App
                     {
                         server = "[" + line.Split('=')[1] + "]";
                     }
-                    if (line.Equals(server, StringComparison.OrdinalIgnoreCase))
+                    if (server != "" && line.Equals(server, StringComparison.OrdinalIgnoreCase))
                     {
                         inServer = true;
                     }
@@ -1049,7 +1049,7 @@ namespace App
             sb.AppendLine("\tString:");
             // Strings are limited to the current practice, but ints and bools are listed for every
             // practice. A key containing "password" in any case has its value masked.
-            var ss = _database.GetCollection<ConfigStringValue>().Find(p => p.Practice == Config.CurrentPractice, 0, int.MaxValue);
+            var ss = _database.GetCollection<ConfigStringValue>("stringValues", BsonAutoId.Int32).Find(p => p.Practice == Config.CurrentPractice, 0, int.MaxValue);
 
             foreach (var s in ss)
             {
@@ -1064,7 +1064,7 @@ namespace App
             }
 
             sb.AppendLine("\tInt:");
-            var ints = _database.GetCollection<ConfigIntValue>().FindAll();
+            var ints = _database.GetCollection<ConfigIntValue>("intValues", BsonAutoId.Int32).FindAll();
 
             foreach (var i in ints)
             {
@@ -1072,7 +1072,7 @@ namespace App
             }
 
             sb.AppendLine("\tBools:");
-            var bools = _database.GetCollection<ConfigBoolValue>().FindAll();
+            var bools = _database.GetCollection<ConfigBoolValue>("boolValues", BsonAutoId.Int32).FindAll();
 
             foreach (var b in bools)
             {

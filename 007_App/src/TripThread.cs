@@ -1902,7 +1902,7 @@ namespace App
 
                     // Once the section is entered the flag stays set, so the first "IP=" line at
                     // or after that header is returned.
-                    if (line.Equals(currentSection, StringComparison.OrdinalIgnoreCase)) {
+                    if (currentSection != "" && line.Equals(currentSection, StringComparison.OrdinalIgnoreCase)) {
                         inCurrentSection = true;
                     }
 
