@@ -1247,25 +1247,41 @@ namespace App.CustomControls
             // whether it succeeded.
             Task.Factory.StartNew(() =>
             {
-                var result = request.UpdateInternalMessage();
-
-                if (!result.IsSuccess())
+                try
                 {
+                    var result = request.UpdateInternalMessage();
+
+                    if (!result.IsSuccess())
+                    {
+                        if (callback.CanExecute)
+                        {
+                            callback.ExecuteAsync(new JsonResult<bool>
+                            {
+                                ErrorMessage = "Unable to update report"
+                            }.ToJson());
+                        }
+                    }
+                    else
+                    {
+                        if (callback.CanExecute)
+                        {
+                            callback.ExecuteAsync(new JsonResult<bool>
+                            {
+                                ResultData = true
+                            }.ToJson());
+                        }
+                    }
+                }
+                catch (Exception exc)
+                {
+                    Logger.LogError("Exception updating report state");
+                    Logger.LogError(exc.ToString());
+
                     if (callback.CanExecute)
                     {
                         callback.ExecuteAsync(new JsonResult<bool>
                         {
                             ErrorMessage = "Unable to update report"
-                        }.ToJson());
-                    }
-                }
-                else
-                {
-                    if (callback.CanExecute)
-                    {
-                        callback.ExecuteAsync(new JsonResult<bool>
-                        {
-                            ResultData = true
                         }.ToJson());
                     }
                 }
