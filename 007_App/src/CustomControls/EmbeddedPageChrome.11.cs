@@ -651,6 +651,7 @@ namespace App.CustomControls {
 
                     stream1.Seek(0, SeekOrigin.Begin);
                     stream1.CopyTo(thumbStream);
+                    thumbStream.Seek(0, SeekOrigin.Begin);
                     
                     Stream = thumbStream;
                     MimeType = "image/png";
@@ -665,7 +666,11 @@ namespace App.CustomControls {
                     var stream    = SchemeHandler.GetHtmlStream(requestId);
 
                     // GetHtmlStream returns null for an unknown request or a failed XSLT download,
-                    // so this line throws in those cases.
+                    // so an empty page is served in those cases.
+                    if (stream == null) {
+                        stream = new MemoryStream();
+                    }
+
                     stream.Seek(0, SeekOrigin.Begin);
 
                     Stream = stream;
@@ -741,6 +746,10 @@ namespace App.CustomControls {
             foreach (var page in ocrData.Pages) {
                 var pageIndex = page.Value.Index;
                 var destPage  = annotationData.Pages.Where(p => p.Index == pageIndex).FirstOrDefault();
+
+                if (destPage == null) {
+                    continue;
+                }
 
                 List<AnnotationRect> newAnnotations = new List<AnnotationRect>();
                 for (int i = 0; i < destPage.Annotations.Count; i++) {
@@ -916,25 +925,33 @@ namespace App.CustomControls {
         /// </summary>
         public void SendSupportRequest(string problem, string details, string email, string contactNo, IJavascriptCallback callback) {
             Task.Factory.StartNew(() => {
-                var service = Service.GetService( "V3" );
-                var client  = Service.GetPracticeClientV3(true, false);
-                // Uses the user's full name, and falls back to the login name when both name parts
-                // are blank.
-                var userName = (TripThread.OrgDetails.CurrentUser.Firstname + " " + TripThread.OrgDetails.CurrentUser.Surname).Trim();
+                try {
+                    var service = Service.GetService( "V3" );
+                    var client  = Service.GetPracticeClientV3(true, false);
+                    // Uses the user's full name, and falls back to the login name when both name
+                    // parts are blank.
+                    var userName = (TripThread.OrgDetails.CurrentUser.Firstname + " " + TripThread.OrgDetails.CurrentUser.Surname).Trim();
 
-                if (string.IsNullOrEmpty(userName) ) {
-                    userName = TripThread.OrgDetails.CurrentUser.Username;
-                }
-
-                var result  = client.SendSupportEmail( service.PracticeId, problem, details, userName, email, contactNo );
-
-                if (result) {
-                    if (callback.CanExecute) {
-                        callback.ExecuteAsync(new JsonResult<bool> {
-                            ResultData = result
-                        }.ToJson());
+                    if (string.IsNullOrEmpty(userName) ) {
+                        userName = TripThread.OrgDetails.CurrentUser.Username;
                     }
-                } else {
+
+                    var result  = client.SendSupportEmail( service.PracticeId, problem, details, userName, email, contactNo );
+
+                    if (result) {
+                        if (callback.CanExecute) {
+                            callback.ExecuteAsync(new JsonResult<bool> {
+                                ResultData = result
+                            }.ToJson());
+                        }
+                    } else {
+                        if (callback.CanExecute) {
+                            callback.ExecuteAsync(new JsonResult<bool> {
+                                ErrorMessage = "Error sending email"
+                            }.ToJson());
+                        }
+                    }
+                } catch {
                     if (callback.CanExecute) {
                         callback.ExecuteAsync(new JsonResult<bool> {
                             ErrorMessage = "Error sending email"
