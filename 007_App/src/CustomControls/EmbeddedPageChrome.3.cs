@@ -38,7 +38,7 @@ namespace App.CustomControls
             // each XML-escaped. Any other fields held on the previous practice object are not
             // carried over.
             TripThread.OrgDetails.Practice = new ExtractCore.Clinical.PracticeExtract(
-                $"<Surgery><Name>{System.Security.SecurityElement.Escape(jsonAddress.Name)}</Name></Surgery><Address><County>{System.Security.SecurityElement.Escape(jsonAddress.County)}</County><PostCode>{System.Security.SecurityElement.Escape(jsonAddress.PostCode)}</PostCode>");
+                $"<Surgery><Name>{System.Security.SecurityElement.Escape(jsonAddress.Name)}</Name><Address><County>{System.Security.SecurityElement.Escape(jsonAddress.County)}</County><PostCode>{System.Security.SecurityElement.Escape(jsonAddress.PostCode)}</PostCode></Address></Surgery>");
             // Inflate is called straight away so the new practice's fields are populated from the
             // XML just supplied.
             TripThread.OrgDetails.Practice.Inflate();// we could probably skip this, as technically line1 -> line4 dont care about type
@@ -216,9 +216,9 @@ namespace App.CustomControls
                 return new JsonResult<bool> { ResultData = false, ErrorMessage = "Request not set when when attempting to get extra data?" }.ToJson();
             }
 
-            // The stored metadata is base64-encoded again as UTF-8 before it is handed to the
-            // page.
-            return new JsonResult<String> { ResultData = Convert.ToBase64String(Encoding.UTF8.GetBytes(_request.ExtraMetadata)) }.ToJson();
+            // The stored metadata is decoded once before it is handed to the page, so the page gets
+            // back the base64 string it set.
+            return new JsonResult<String> { ResultData = Encoding.UTF8.GetString(Convert.FromBase64String(_request.ExtraMetadata)) }.ToJson();
         }
 
         /// <summary>
@@ -235,9 +235,8 @@ namespace App.CustomControls
                 return new JsonResult<bool> { ResultData = false, ErrorMessage = "Request not set when when attempting to get extra data?" }.ToJson();
             }
 
-            // The input is base64-encoded as UTF-8 text before it is stored. GetExtraMetadata
-            // encodes the stored value once more, so a value set here and then read back comes out
-            // encoded twice.
+            // The input is base64-encoded as UTF-8 text before it is stored, and GetExtraMetadata
+            // decodes it once.
             _request.ExtraMetadata = Convert.ToBase64String(Encoding.UTF8.GetBytes(extraData));
 
             return new JsonResult<bool> { ResultData = true }.ToJson();
@@ -756,8 +755,10 @@ namespace App.CustomControls
                     _request.PaymentFeeRejectionAmount = fee;
                     // The rejection amount is recorded and the internal message updated before
                     // Reject is called, in the same order as PerformRequestNewFeeRejection.
-                    _request.UpdateInternalMessage();
-                    _request.Reject(reason, fee, details.SurgeryReference);
+                    Status updateStatus = _request.UpdateInternalMessage();
+                    Status rejectStatus = _request.Reject(reason, fee, details.SurgeryReference);
+                    if (!updateStatus.IsSuccess() || !rejectStatus.IsSuccess())
+                        return new JsonResult<bool> { ResultData = false, ErrorMessage = "Failed to reject request" }.ToJson();
 
                     return new JsonResult<bool> { ResultData = true }.ToJson();
                 }
@@ -774,9 +775,10 @@ namespace App.CustomControls
             {
                 try
                 {
-                    // A plain new-fee rejection always uses code 6 and discards Reject's outcome
-                    // here. Any exception is reported as an invalid fee.
-                    PerformRequestNewFeeRejection(details.Fee, null);
+                    // A plain new-fee rejection always uses code 6, and a failed rejection is
+                    // reported back. Any exception is reported as an invalid fee.
+                    if (!PerformRequestNewFeeRejection(details.Fee, null))
+                        return new JsonResult<bool> { ResultData = false, ErrorMessage = "Failed to reject request" }.ToJson();
                     return new JsonResult<bool> { ResultData = true }.ToJson();
 
                 }
@@ -910,13 +912,14 @@ namespace App.CustomControls
             {
                 try
                 {
-                    if (TripThread.GetRequestById(requestId) == null
-                                  && callback.CanExecute)
+                    if (TripThread.GetRequestById(requestId) == null)
                     {
-                        callback.ExecuteAsync(new JsonResult<bool>
-                        {
-                            ErrorMessage = "Request does not exist"
-                        }.ToJson());
+                        if (callback.CanExecute)
+                            callback.ExecuteAsync(new JsonResult<bool>
+                            {
+                                ErrorMessage = "Request does not exist"
+                            }.ToJson());
+                        return;
                     }
 
                     Service s = Service.GetService("V3");
