@@ -292,9 +292,9 @@ namespace App.CustomControls
                                     // Only "<name>.part1.pdf" existed and it held the whole
                                     // report, so the part suffix is dropped before the splitter
                                     // runs. If "<name>.pdf" is already taken, "(1)", "(2)" and so
-                                    // on are tried until the move succeeds. Any failure of
-                                    // File.Move, not just a name clash, bumps the counter, so a
-                                    // missing source file keeps this loop going.
+                                    // on are tried until the move succeeds. Only a name clash
+                                    // bumps the counter; any other failure of File.Move is
+                                    // rethrown.
                                     if (files.Count == 1)
                                     {
                                         // We need to do a small rename so that further splitting works
@@ -315,6 +315,8 @@ namespace App.CustomControls
                                             }
                                             catch
                                             {
+                                                if (!File.Exists(Path.Combine(directory, partXFileName)))
+                                                    throw;
                                                 dupe += 1;
                                                 tryAgain = true;
                                             }
@@ -417,11 +419,26 @@ namespace App.CustomControls
             catch (Exception ex)
             {
                 Logger.LogError("Error saving report:");
-                Logger.LogError("SaveData: " + options);
+                Logger.LogError("SaveData: " + MaskPassword(options));
                 Logger.LogError(ex.ToString());
                 return new JsonResult<bool> { ErrorMessage = ex.Message }.ToJson();
             }
 
+        }
+
+        private static string MaskPassword(string options)
+        {
+            try
+            {
+                var obj = Newtonsoft.Json.Linq.JObject.Parse(options);
+                foreach (var prop in obj.Properties().Where(p => string.Equals(p.Name, "Password", StringComparison.OrdinalIgnoreCase)).ToList())
+                    prop.Value = "***";
+                return obj.ToString(Newtonsoft.Json.Formatting.None);
+            }
+            catch
+            {
+                return string.Empty;
+            }
         }
 
         public void ClearCurrentReport()
