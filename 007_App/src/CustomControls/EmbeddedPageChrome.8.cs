@@ -664,9 +664,8 @@ namespace App.CustomControls
         {
             Task.Factory.StartNew(() =>
             {
-                // Serves the cached first page when the id matches the loaded request, but
-                // execution does not return here, so the request is then fetched again and the
-                // callback can run a second time.
+                // Serves the cached first page when the id matches the loaded request, and
+                // returns without fetching the request again.
                 if (_request != null && reportId == _request.Id && _consentData != null)
                 {
                     if (callback.CanExecute)
@@ -676,6 +675,7 @@ namespace App.CustomControls
                         ResultData = _consentData
                     }.ToJson());
                     }
+                    return;
                 }
 
                 byte[] consentData;
@@ -716,11 +716,10 @@ namespace App.CustomControls
                         });
                     }
 
-                    if (_request != null)
+                    if (_request != null && reportId == _request.Id && consents.Count == 1)
                     {
-                        // Only the first page is cached, and only while a request is loaded. A
-                        // later cache hit therefore returns a single JsonConsentData object, not
-                        // the list.
+                        // Only a one-page consent of the loaded request is cached, so a later
+                        // cache hit, which returns a single JsonConsentData object, loses no page.
                         _consentData = consents.First();
                     }
 
@@ -753,7 +752,7 @@ namespace App.CustomControls
                             Height = img.Height
                         };
 
-                        if (_request != null)
+                        if (_request != null && reportId == _request.Id)
                         {
                             _consentData = consent;
                         }
@@ -847,8 +846,7 @@ namespace App.CustomControls
 
                 bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender, result) =>
                 {
-                    // If decoding fails, the callback is never invoked, so the page gets no reply
-                    // for that page.
+                    // If decoding fails, the page gets an error reply for that page.
                     if (result.Error == null)
                     {
 
@@ -857,6 +855,17 @@ namespace App.CustomControls
                             // Result is the JSON string that DoWork set, so the cast to string
                             // succeeds on the success path.
                             callback.ExecuteAsync(result.Result as string);
+                        }
+                    }
+                    else
+                    {
+                        Logger.LogError("Error loading attachment page: " + result.Error.ToString());
+                        if (callback.CanExecute)
+                        {
+                            callback.ExecuteAsync(new JsonResult<string>
+                            {
+                                ErrorMessage = result.Error.Message
+                            }.ToJson());
                         }
                     }
                 });
