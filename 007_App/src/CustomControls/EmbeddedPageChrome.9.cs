@@ -612,13 +612,13 @@ namespace App.CustomControls
             var reportDefinition = DefinitionManager.GetDefinitionByUrl(definitionName);
             if (reportDefinition == null)
             {
-                if (_request.Definition != null)
+                if (_request != null && _request.Definition != null)
                 {
                     reportDefinition = _request.Definition;
                 }
             }
 
-            if (!reportDefinition.IsFullyLoaded())
+            if (reportDefinition != null && !reportDefinition.IsFullyLoaded())
             {
                 reportDefinition.LoadFull();
             }
