@@ -792,11 +792,15 @@ namespace App.CustomControls
         {
             bool needsSplit = false;
             var nhsMailLimit = GetNHSMailTotalLimit();
+            if (splitLimit == -1)
+            {
+                splitLimit = nhsMailLimit / (1024 * 1024);
+            }
             if (System.IO.File.Exists(filename))
             {
                 // splitLimit is in megabytes: a limit of 5 means any file above 5,242,880 bytes is
-                // split. A limit of -1 gives a negative threshold, so any existing file is marked
-                // for splitting. A missing file is never split and goes straight to DoSend.
+                // split. A limit of -1 uses the NHS mail total limit, in whole megabytes, instead.
+                // A missing file is never split and goes straight to DoSend.
                 if (new FileInfo(filename).Length > splitLimit * 1024 * 1024)
                 {
                     needsSplit = true;
