@@ -22,6 +22,7 @@ namespace App.Dialogs
 		}
 
 		bool iHasBeenCancelled = false;
+		bool iAllowRetry = true;
 
 		private System.ComponentModel.IContainer components = null;
 		private App.CustomControls.SuperRoundedButton iQuitButtonCtrl;
@@ -35,6 +36,7 @@ namespace App.Dialogs
 		public ClinicalLoginDlg2(bool aAllowRetry, bool aDisplayPermissionError = false)
 		{
 			InitializeComponent();
+			iAllowRetry = aAllowRetry;
 
 			BackColor = Color.White;
 
@@ -119,7 +121,7 @@ namespace App.Dialogs
 		{
 			iOkButtonCtrl.Visible = false;
 			iRetryInProgress.Visible = true;
-			// Success closes the dialog with OK. Failure shows Retry again and re-fades the main
+			// Success closes the dialog with OK. Failure shows Retry again if allowed and re-fades the main
 			// window, unless the user has already cancelled.
 			LoginManagerAsync.CheckLoginRaw((bool success) =>
 			{
@@ -131,7 +133,7 @@ namespace App.Dialogs
 				}
 				else
 				{
-					iOkButtonCtrl.Visible = true;
+					iOkButtonCtrl.Visible = iAllowRetry;
 					iRetryInProgress.Visible = false;
 					// A result that arrives after Cancel must not pull the closed dialog back to
 					// the front.
