@@ -22,6 +22,12 @@ namespace App.Dialogs
                 return;
             }
 
+            if (File.Exists(_path + "\\" + FilenameTxt.Text) &&
+                MessageBox.Show("File already exists. Overwrite?", "Confirm", MessageBoxButtons.YesNo) != DialogResult.Yes)
+            {
+                return;
+            }
+
             if (string.IsNullOrEmpty(ContentsTxt.Text))
             {
                 try
