@@ -134,8 +134,8 @@ namespace App
 
             if (!iDownloadedFiles.ContainsKey(dataUrl))
             {
-                // FileData is a struct, so values set on f later are never written back into the
-                // dictionary and the cache keeps its old text.
+                // FileData is a struct, so values set on f later reach the dictionary only where
+                // f is explicitly written back.
                 f = new FileData { iUrlStem = dataUrl, iData = "" };
                 iDownloadedFiles.Add(dataUrl, f);
             }
@@ -226,8 +226,18 @@ namespace App
                     url = Path.Combine(WebService.DemoPracticeService.DemoBaseDirectory, "Remote", "definitions", f.iUrlStem);
                 }
 
-                outputData = File.ReadAllText(url);
+                try
+                {
+                    outputData = File.ReadAllText(url);
+                }
+                catch (Exception ex)
+                {
+                    var status = new StatusApp(Status.Results.Failure, StatusApp.Codes.Xslt_Failure_UnableToLoadFromFile).Wrap(new Status(ex));
+                    status.Details.Add(url);
+                    return status;
+                }
                 f.iData = outputData;
+                iDownloadedFiles[dataUrl] = f;
 
                 return new Status(Status.Results.Success, Status.Codes.Success);
             }
@@ -236,6 +246,7 @@ namespace App
             {
                 var webService = new WebService.GZipWebClient();
                 f.iData = webService.DownloadString(url);
+                iDownloadedFiles[dataUrl] = f;
 
                 outputData = f.iData;
             }
