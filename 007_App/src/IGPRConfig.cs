@@ -613,7 +613,7 @@ namespace App
                                 {
                                 mfa.MatchingRequests.Add(req);
                                 }
-                            else if (untilExpiry && req.DateToExpire > DateTime.Now && req.DateToExpire.Subtract(DateTime.Now) > hrsTillExpiry)
+                            else if (untilExpiry && req.DateToExpire > DateTime.Now && req.DateToExpire.Subtract(DateTime.Now) < hrsTillExpiry)
                                 {
                                 mfa.MatchingRequests.Add(req);
                                 }
