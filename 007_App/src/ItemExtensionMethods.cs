@@ -52,11 +52,11 @@ namespace App
                 {
                     for (int annotationIndex = 0; annotationIndex < annotationController.Layers[layerIndex].Items.Count; annotationIndex++)
                     {
-                        // The "as" cast yields null for non-rectangle annotations, which throws on
-                        // the Fill access and ends the whole check as false.
+                        // The "as" cast yields null for non-rectangle annotations, which are
+                        // skipped.
                         var rectangle = (annotationController.Layers[layerIndex].Items[annotationIndex] as RectangleAnnotation);
 
-                        if (rectangle.Fill.Color != Ocr.KPatientNameHighlightColor)
+                        if (rectangle != null && rectangle.Fill.Color != Ocr.KPatientNameHighlightColor)
                         {
                             // Rectangles of one unit or less in either direction are not counted,
                             // so only a real area marks a redaction.
