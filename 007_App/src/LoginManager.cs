@@ -37,8 +37,7 @@ namespace App
                 //recursion protection!
                 return new Status(Status.Results.Success, Status.Codes.Success);
             }
-            // This flag blocks re-entry while a check is running, but the ExtractException return
-            // below leaves it set, so later calls then always report success.
+            // This flag blocks re-entry while a check is running.
             iIsCheckingLogin = true;
 
             if (aScheduledCheckOnly)
@@ -104,6 +103,7 @@ namespace App
                     // off for the next ten minutes as well.
                     iLastLoginCheckTime = DateTime.Now;
                     MainDlg.Instance().DontShowClinicalDlgOnNextShow();
+                    iIsCheckingLogin = false;
                     return new Status(ex);
                 }
             }
