@@ -225,6 +225,7 @@ namespace App
                     }
                 }, (Exception e) =>
                 {
+                    _checkInProgress = false;
                     HandleGetCurrentStatusError(e, callback);
 
                 }))
@@ -256,6 +257,7 @@ namespace App
             {
                 if (LoginManager.CheckLockedPCS())
                 {
+                    QueueCallback(callback);
                     ExecuteCallbacks(false);
                     _checkInProgress = false;
                     return;
@@ -310,12 +312,13 @@ namespace App
                     }
                 }, (e) =>
                 {
-                    // On error only this caller hears back. Other queued callbacks stay queued
-                    // until a later ExecuteCallbacks.
-                    HandleGetCurrentStatusError(e, callback);
+                    // On error every queued caller, this one included, hears back with false.
+                    _checkInProgress = false;
+                    HandleGetCurrentStatusError(e, ExecuteCallbacks);
                 }))
                 {
                     _checkInProgress = false;
+                    ExecuteCallbacks(false);
                 }
             }, StatusDlg.Display, false);
 
