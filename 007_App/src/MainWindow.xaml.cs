@@ -291,8 +291,10 @@ namespace App
                     isNewInstance = true;
                 }
 
-                // Only the first instance sets up CEF, logging and the update check. A later
-                // instance only hands its work over and then exits.
+                // Only the first instance, or one that replaced an older copy, sets up CEF,
+                // logging and the update check. Any other later instance hands its work over and
+                // then exits.
+                StartAsMainInstance:
                 if (isNewInstance)
                 {
                     global::App.Language.LoadFromResource(Properties.Resources.status_english1, true);
@@ -438,7 +440,8 @@ namespace App
 
                         if (shouldContinue)
                         {
-                            return;
+                            isNewInstance = true;
+                            goto StartAsMainInstance;
                         }
 
                         Environment.Exit(0);
