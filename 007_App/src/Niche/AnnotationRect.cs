@@ -39,8 +39,8 @@ namespace App.Niche
             {
                 FillColor = ParseColour(node.TryGetAttributeValue("FillColor")),
                 OutlineColor = ParseColour(node.TryGetAttributeValue("OutlineColor")),
-                Opacity = (float)node.GetDouble("Opacity"),
-                Rotation = (float)node.GetDouble("Rotation"),
+                Opacity = node.GetSafeFloat("@Opacity"),
+                Rotation = node.GetSafeFloat("@Rotation"),
                 DictName = node.TryGetAttributeValue("DictName"),
                 When = node.TryGetAttributeDate("When"),
                 Who = node.TryGetAttributeValue("Who"),
@@ -90,6 +90,8 @@ namespace App.Niche
             // Only RGB is written, so alpha is lost when the box is reloaded.
             xmlWriter.WriteAttributeString("FillColor", string.Format("{0},{1},{2}", FillColor.R, FillColor.G, FillColor.B));
             xmlWriter.WriteAttributeString("OutlineColor", string.Format("{0},{1},{2}", OutlineColor.R, OutlineColor.G, OutlineColor.B));
+            xmlWriter.WriteAttributeString("Opacity", XmlConvert.ToString(Opacity));
+            xmlWriter.WriteAttributeString("Rotation", XmlConvert.ToString(Rotation));
             xmlWriter.WriteAttributeString("DictName", DictName);
             // The sortable "s" format, e.g. 2020-01-31T14:05:00, with no time zone.
             xmlWriter.WriteAttributeString("When", When.HasValue ? When.Value.ToString("s") : DateTime.Now.ToString("s"));
