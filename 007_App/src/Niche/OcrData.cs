@@ -4,7 +4,6 @@ using App.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Security;
 using System.Text;
 using System.Xml;
 
@@ -33,10 +32,9 @@ namespace App.Niche
 			xmlWriter.WriteStartElement("Word");
 			base.WriteXml(xmlWriter, redactionInterface);
 
-			// The text is escaped here, and WriteValue escapes again as well. As a result, "&" in
-			// Text is stored as "&amp;amp;", while Load reads back InnerText with only one level
-			// of escaping removed.
-			xmlWriter.WriteValue(SecurityElement.Escape(Text));
+			// WriteValue escapes the text once, and Load reads back InnerText with that escaping
+			// removed.
+			xmlWriter.WriteValue(Text);
 			xmlWriter.WriteEndElement();
 		}
 
