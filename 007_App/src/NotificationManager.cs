@@ -142,11 +142,17 @@ namespace App
 				// Processing of notification files has to happen on a background thread to support having to wait inbetween notifications
 				Task.Factory.StartNew(() =>
 				{
-					foreach (NotificationQueueItem item in items)
+					try
 					{
-						DisplayNotification(item);
+						foreach (NotificationQueueItem item in items)
+						{
+							DisplayNotification(item);
+						}
 					}
-					CanDisplayAgain = true;
+					finally
+					{
+						CanDisplayAgain = true;
+					}
 				});
 			}
 		}
