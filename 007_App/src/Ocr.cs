@@ -490,7 +490,7 @@ namespace App
                         continue;
                     }
 
-                    if(!Xml.TryGetAttributeBool(ticknode.SelectSingleNode($"//Page[@index={i}]"), "included"))
+                    if(!Xml.TryGetAttributeBool(ticknode.SelectSingleNode($".//Page[@index={i}]"), "included"))
                     {
                         pagesToKeep.Add(ticks.Pages[i]);
                         pageNumbersToKeep.Add(i);
@@ -774,6 +774,7 @@ namespace App
                     catch (Exception)
                     {
                         //Was probably a .htm file with .txt data
+                        ok = false;
                     }
                 }
 
@@ -920,6 +921,7 @@ namespace App
             Status status = new Status(Status.Results.Success, Status.Codes.Success);
             AttachmentCacheProgress progress = null;
             bool didCustomPreprocessing = false;
+            bool didECGConversion = false;
             try
             {
                 TryJavascriptConversion(aAttachment);       
@@ -956,14 +958,15 @@ namespace App
                             }
                             
                             // Only the first 10 bytes are compared, so headers longer than 10
-                            // characters cannot match.
+                            // characters are cut to their first 10 characters.
                             string headerStr = Encoding.UTF8.GetString(header_bytes, 0, 10);
                             List<string> additional_headers = GetHtmlHeaders();
                             foreach (string htmlHeader in additional_headers)
                             {
+                                string headerPrefix = htmlHeader;
                                 if (htmlHeader.Length > 10)
-                                    htmlHeader.Substring(0, 10);
-                                if (headerStr.StartsWith(htmlHeader, StringComparison.CurrentCultureIgnoreCase))
+                                    headerPrefix = htmlHeader.Substring(0, 10);
+                                if (headerStr.StartsWith(headerPrefix, StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     htmlHeaderFound = true;
                                     break;//No need to search for more as we know it is a HTML file
@@ -995,9 +998,9 @@ namespace App
                         // Plaintext (and Kettering) fixing runs before ECG loading. Both are
                         // attempted, and each returns false for extensions it does not handle.
                         bool didPlaintextConversion = FixPlaintextAttachment(aAttachment);
-                        bool didECGConversion = LoadECG(aAttachment, true);
+                        didECGConversion = LoadECG(aAttachment, true);
 
-                        if (didPlaintextConversion || didECGConversion)
+                        if (didPlaintextConversion || (didECGConversion && aAttachment.FileDataReal == null))
                         {
                             didCustomPreprocessing = true;
                         }
@@ -1060,17 +1063,24 @@ namespace App
 
                 AtalaPixelFormatChanger changer = new AtalaPixelFormatChanger();
                 // The configured import depth is the default. An active request overrides it
-                // through LoadColourDepth.
+                // through LoadColourDepth, or with the ECG depth for an ECG converted above.
                 int targetColourDepth = Ocr.GetTargetAttachmentBitDepth();
-                if (rorioro != null)
+                if (didECGConversion && rorioro != null)
+                {
+                    targetColourDepth = KColourEcgBitsPerPixel;
+                }
+                else if (rorioro != null)
                 {
                     targetColourDepth = Ocr.LoadColourDepth(rorioro, aAttachment);
                 }
                 PixelFormat targetPixelFormat;
-                // Depth 4 maps to 4-bit indexed and 8 to 8-bit indexed. Anything else, including
-                // 24, becomes 1-bit.
+                // Depth 4 maps to 4-bit indexed, 8 to 8-bit indexed and 24 to 24-bit BGR.
+                // Anything else becomes 1-bit.
                 switch (targetColourDepth)
                 {
+                    case 24:
+                        targetPixelFormat = PixelFormat.Pixel24bppBgr;
+                        break;
                     case KColourEcgBitsPerPixel:
                         targetPixelFormat = PixelFormat.Pixel4bppIndexed;
                         break;
@@ -1600,6 +1610,11 @@ namespace App
                             RLog.Debug($"Page not ticked ({i}), skipping.");
                             OcrPage p = new OcrPage(i);
                             ocrData.Pages.Add(i, p);
+                            if (!MainDlg.LowSpecMode || !aAttachment.IsCached)
+                            {
+                                src_tiff_stream.Seek(0, SeekOrigin.Begin);
+                                newTiff.Images.Add(new TiffDirectory(new AtalaImage(src_tiff_stream, i)));
+                            }
                         }
                         if (worker != null && worker.CancellationPending)
                         {
@@ -1637,8 +1652,8 @@ namespace App
                     src_tiff_stream.Dispose();
 
                     // FileData is replaced by the preprocessed TIFF unless the pages were written
-                    // to the cache instead. Unticked pages fire no preprocessing hook, so they are
-                    // not added to newTiff.
+                    // to the cache instead. Unticked pages fire no preprocessing hook, so their
+                    // source images are added to newTiff directly.
                     if (!MainDlg.LowSpecMode || !aAttachment.IsCached)
                     {
                         using (MemoryStream stream = new MemoryStream())
@@ -1662,9 +1677,10 @@ namespace App
                     {
                         ocrEngine.ImageTransformation -= ocrHandler;
                     }
+                    return new StatusApp(e);
                 }
 
-                // OcrDone is set even after an exception, with whatever OCR data was collected.
+                // OcrDone is set only when OCR completed without an exception.
                 // The OcrXml stream is never written to, so it stays empty here.
                 aAttachment.SetExportTag("OcrDone", "true");
                 aAttachment.SetTag("OcrData", ocrData);
@@ -2476,6 +2492,7 @@ namespace App
             {
                 RLog.Log("Exception while realising redactions.");
                 RLog.Log(e.ToString());
+                return new StatusApp(e);
             }
 
             return Status.SuccessStatus();
