@@ -150,9 +150,13 @@ namespace App
 						RefreshDoneCallbacks.Add(done);
 						ExecuteDoneCallbacks();
 					}
-					catch
+					catch (Exception ex)
 					{
 						Refreshing = false;
+						Logger.Log("OrgDetails refresh failed: " + ex);
+
+						RefreshDoneCallbacks.Add(done);
+						ExecuteDoneCallbacks();
 					}
 				});
 			}
@@ -232,16 +236,22 @@ namespace App
 		{
 			Task.Factory.StartNew(() =>
 			{
-				RefreshCurrentUserSync();
+				try
+				{
+					RefreshCurrentUserSync();
+				}
+				catch (Exception ex)
+				{
+					Logger.Log("Current user refresh failed: " + ex);
+				}
 				callback?.Invoke();
 			});
 		}
 
         /// <summary>
         /// Builds practice details from the payment name and address in the online configuration.
-        /// Id and HouseNo stay empty. Values go into the XML unescaped. Any failure is swallowed
-        /// and leaves Practice as it was before the call, or as the not yet inflated extract if
-        /// Inflate threw.
+        /// Id and HouseNo stay empty. Values are escaped for XML. Any failure is logged
+        /// and leaves Practice as it was before the call.
         /// </summary>
         private void PopulatePracticeFromConfig()
         {
@@ -250,21 +260,23 @@ namespace App
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine($"<Surgery>");
                 sb.AppendLine($"<Id></Id>");
-                sb.AppendLine($"<Name>{App.WebService.PracticeConfig.PaymentPracticeName}</Name>");
+                sb.AppendLine($"<Name>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentPracticeName)}</Name>");
                 sb.AppendLine($"<Address>");
                 sb.AppendLine($"<HouseNo></HouseNo>");
-                sb.AppendLine($"<HouseName>{App.WebService.PracticeConfig.PaymentAddress1}</HouseName>");
-                sb.AppendLine($"<Road>{App.WebService.PracticeConfig.PaymentAddress2}</Road>");
-                sb.AppendLine($"<Village>{App.WebService.PracticeConfig.PaymentAddress3}</Village>");
-                sb.AppendLine($"<Town>{App.WebService.PracticeConfig.PaymentAddress4}</Town>");
-                sb.AppendLine($"<PostCode>{App.WebService.PracticeConfig.PaymentPostCode}</PostCode>");
+                sb.AppendLine($"<HouseName>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentAddress1)}</HouseName>");
+                sb.AppendLine($"<Road>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentAddress2)}</Road>");
+                sb.AppendLine($"<Village>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentAddress3)}</Village>");
+                sb.AppendLine($"<Town>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentAddress4)}</Town>");
+                sb.AppendLine($"<PostCode>{System.Security.SecurityElement.Escape(App.WebService.PracticeConfig.PaymentPostCode)}</PostCode>");
                 sb.AppendLine($"</Address>");
                 sb.AppendLine($"</Surgery>");
-                Practice = new PracticeExtract(sb.ToString());
-                Practice.Inflate();
+                var practice = new PracticeExtract(sb.ToString());
+                practice.Inflate();
+                Practice = practice;
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Log("Failed to build practice details from config: " + ex);
             }
         }
 	}
