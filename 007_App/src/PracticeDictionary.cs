@@ -78,11 +78,21 @@ namespace App
             {
                 if(!iHasThrownError )
                 {
-                    DownloadDictionary();
+                    Status lStatus = DownloadDictionary();
+                    if (!lStatus.IsSuccess())
+                    {
+                        to = _entries;
+                        return lStatus;
+                    }
                 }
                 else
                 {
-                    DownloadDictionary();
+                    Status lStatus = DownloadDictionary();
+                    if (!lStatus.IsSuccess())
+                    {
+                        to = _entries;
+                        return lStatus;
+                    }
                 }
             }
 
@@ -102,13 +112,16 @@ namespace App
 
             // Downloading before editing picks up other users' changes so the upload does not
             // overwrite them.
-            DownloadDictionary();
+            Status lDownloadStatus = DownloadDictionary();
+            if (!lDownloadStatus.IsSuccess())
+            {
+                return lDownloadStatus;
+            }
             if (!_entries.ContainsKey(word))
             {
                 AddOrUpdateEntry(word, true);
             }
-            UploadDictionary();
-            return new Status(Status.Results.Success, Status.Codes.Success);
+            return UploadDictionary();
         }
 
         public Status RemoveWord(string word)
@@ -121,10 +134,13 @@ namespace App
             // Uses the same normalisation as AddWord so the key matches.
             word = word.Trim().ToUpper();
 
-            DownloadDictionary();
+            Status lDownloadStatus = DownloadDictionary();
+            if (!lDownloadStatus.IsSuccess())
+            {
+                return lDownloadStatus;
+            }
             RemoveEntry(word);
-            UploadDictionary();
-            return new Status(Status.Results.Success, Status.Codes.Success);
+            return UploadDictionary();
         }
 
         protected Status UploadDictionary()
@@ -184,7 +200,16 @@ namespace App
                 return new Status(Status.Results.Success, Status.Codes.Success);
             }
 
-            // An empty local list leaves the server untouched.
+            // An empty local list is first refreshed from the server; the server is left
+            // untouched only when it holds no words either.
+            if (_entries != null && _entries.Count == 0)
+            {
+                Status lDownloadStatus = DownloadDictionary();
+                if (!lDownloadStatus.IsSuccess())
+                {
+                    return lDownloadStatus;
+                }
+            }
             if (_entries == null || _entries.Count == 0)
             {
                 return new Status(Status.Results.Success, Status.Codes.Success);

@@ -806,7 +806,11 @@ namespace App.CustomControls
 
 				if (name == "practice")
 				{
-					MainDlg.CurrentPracticeDictionary().RemoveWord(value);
+					Status stat = MainDlg.CurrentPracticeDictionary().RemoveWord(value);
+					if (!stat.IsSuccess())
+					{
+						return new JsonResult<bool> { ErrorMessage = stat.Message, ResultData = false }.ToJson();
+					}
 				}
 			}
 			catch (Exception e)
@@ -841,7 +845,11 @@ namespace App.CustomControls
 
 				if (name == "practice")
 				{
-					MainDlg.CurrentPracticeDictionary().AddWord(clean);
+					Status stat = MainDlg.CurrentPracticeDictionary().AddWord(clean);
+					if (!stat.IsSuccess())
+					{
+						return new JsonResult<bool> { ResultData = false, ErrorMessage = stat.Message }.ToJson();
+					}
 				}
 
 				RefreshPracticeDictionary();
