@@ -113,8 +113,6 @@ namespace App
                 }
             }
 
-            Config.SystmOneTestSystem = true;
-
             RunGui( args );
             
             return 0;
