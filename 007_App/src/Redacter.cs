@@ -324,7 +324,8 @@ namespace App
 
             foreach (RedactionDictionary dictionary in iRedactionDictionaries.Values)
             {
-                if (!iCurrentRequest.DictionaryApplicable(dictionary))
+                if (!((iCurrentRequest != null && iCurrentRequest.DictionaryApplicable(dictionary))
+                    || (iInteractiveReport != null && iInteractiveReport.DictionaryApplicable(dictionary))))
                 {
                     continue;
                 }
@@ -391,7 +392,8 @@ namespace App
             Item redactionEntryItem = new Item();
 
             // Items that already have redactions are skipped unless aClearFirst is set, in which
-            // case they are unredacted and worked again. With aPracticeOnly, only the practice
+            // case they are unredacted and worked again, except those with manual redactions,
+            // which are skipped and reported. With aPracticeOnly, only the practice
             // dictionary runs and existing redactions are not cleared.
             foreach (Item item in aRequest.Patient.Journal.Dictionary().Values)
             {
@@ -405,6 +407,12 @@ namespace App
                     }
 
                     bool hasManual = item.Term.Redactions.Where(r => r.IsManual()).Any();
+
+                    if (hasManual)
+                    {
+                        skippedManualItems.Add(item);
+                        continue;
+                    }
 
                     UnredactItem(item);
                 }
@@ -1360,19 +1368,28 @@ namespace App
             }
 
             Logger.LogDebug("Setting name");
+            WebService.ReportDefinition definition = null;
+            if (iCurrentRequest != null)
+            {
+                definition = iCurrentRequest.Definition;
+            }
+            else if (iInteractiveReport != null)
+            {
+                definition = iInteractiveReport.Definition;
+            }
             string Name = KDictNamePractice;
-            if (iCurrentRequest.Definition != null && iCurrentRequest.Definition.IsPolReport)
+            if (definition != null && definition.IsPolReport)
             {
                 Name = KDictNamePracticePoL;
             }
 
             Logger.LogDebug("Setting override name");
             int length = 0;
-            // Assumes iCurrentRequest and its Definition are set. Only a positive override length
+            // Uses the definition of the request or report, if any. Only a positive override length
             // is used; anything else leaves 0, meaning the original length.
-            if (iCurrentRequest.Definition.BuiltinDictionaryOverrideLength > 0)
+            if (definition != null && definition.BuiltinDictionaryOverrideLength > 0)
             {
-                length = iCurrentRequest.Definition.BuiltinDictionaryOverrideLength;
+                length = definition.BuiltinDictionaryOverrideLength;
             }
 
             Logger.LogDebug("Creating dictionary");
@@ -1380,7 +1397,7 @@ namespace App
                                                                                 "",
                                                                                 Name,
                                                                                 RedactionDictionary.RedactionDictionaryType.Freetext, RedactionDictionaryCategory.PracticeDictionary, "iREDACT_DICT_GREEN",
-                                                                                iCurrentRequest.Definition.ManualRedactionCharacter,
+                                                                                GetManualRedactionChar(),
                                                                                 length
                                                                                 );
 
