@@ -250,14 +250,17 @@ namespace App
         /// <param name="aContents">A contents.</param>
         public void SetContents(HashSet<string> aContents)
         {
-            // Throws ArgumentException if the set holds two items that become the same key. This
+            // Items that become the same key are kept once, and the first one wins. This
             // happens with "X" and "!X", since the leading '!' is stripped, or when a free-text
             // list differs only by case.
             Contents.Clear();
             foreach (string item in aContents)
             {
                 RedactionDictionaryEntry entry = new RedactionDictionaryEntry(item);
-                Contents.Add(entry.Value, entry);
+                if (Contents.ContainsKey(entry.Value) == false)
+                {
+                    Contents.Add(entry.Value, entry);
+                }
             }
         }
 
