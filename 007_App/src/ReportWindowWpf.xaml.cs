@@ -219,9 +219,9 @@ namespace App
                 }
             }
 
-            // The request must have a definition by this point; when both lookups fail,
-            // _request.Definition is still null here.
-            if (!_request.Definition.IsFullyLoaded())
+            // When both lookups fail, _request.Definition is still null here, and the title has
+            // no report type.
+            if (_request.Definition != null && !_request.Definition.IsFullyLoaded())
             {
                 _request.Definition.LoadFull();
             }
@@ -235,11 +235,11 @@ namespace App
                 // Override names, when given, replace the patient's stored names in the title.
                 if (!string.IsNullOrEmpty(request.PatientForenamesOverride))
                 {
-                    Title = _request.Definition.Type + " for " + request.PatientForenamesOverride + " " + request.PatientSurnameOverride;
+                    Title = _request.Definition?.Type + " for " + request.PatientForenamesOverride + " " + request.PatientSurnameOverride;
                 }
                 else
                 {
-                    Title = _request.Definition.Type + " for " + _request.PatientForenames + " " + _request.PatientSurname;
+                    Title = _request.Definition?.Type + " for " + _request.PatientForenames + " " + _request.PatientSurname;
                 }
             });
             return true;
@@ -265,13 +265,19 @@ namespace App
                 _request.Cache = null;
             }
 
-            _browser.JavascriptObjectRepository.UnRegister("main");            
-            MainDlg.ClearCallbacks(_embeddedPage);
+            _browser?.JavascriptObjectRepository.UnRegister("main");            
+            if (_embeddedPage != null)
+            {
+                MainDlg.ClearCallbacks(_embeddedPage);
+            }
 
             System.GC.Collect();
 
-            _browser.IsBrowserInitializedChanged -= Browser_IsBrowserInitializedChanged;
-            _browser.GetBrowser().CloseBrowser(true);
+            if (_browser != null)
+            {
+                _browser.IsBrowserInitializedChanged -= Browser_IsBrowserInitializedChanged;
+                _browser.GetBrowser().CloseBrowser(true);
+            }
             _embeddedPage = null;            
             _cache?.ClearCache();
             _cache = null;
@@ -293,7 +299,7 @@ namespace App
         {
             if (!_skipCallbackOnNext)
             {
-                if (_embeddedPage.TryCallCloseCallback())
+                if (_embeddedPage != null && _embeddedPage.TryCallCloseCallback())
                 {
                     e.Cancel = true;
                     return;
@@ -367,9 +373,8 @@ namespace App
                         }
                         catch(Exception ex)
                         {
-                            // Date.Value throws when the date is unset, which would end the whole
-                            // initialization inside this handler.
-                            Logger.LogError("Exception caching attachment: " + attachment.Id + ", " + attachment.Date.Value.ToString());
+                            // An unset date is logged as empty.
+                            Logger.LogError("Exception caching attachment: " + attachment.Id + ", " + attachment.Date?.Value.ToString());
                             Logger.LogError(ex.ToString());
                         }
                     }
