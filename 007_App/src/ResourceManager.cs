@@ -253,8 +253,9 @@ namespace App
         // Asks for the base64 without the data-URI header so it can be decoded straight back to
         // bytes. A missing image gives a null string, which throws and ends up returning null.
         using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(GetResourceImageBase64(aResourceName, null, false))))
+        using (Bitmap source = new Bitmap(ms))
         {
-          return new Bitmap(ms);
+          return new Bitmap(source);
         }
       }
       catch
