@@ -220,9 +220,9 @@ namespace App
                     return FromXml(node);
                 return SuccessStatus();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return SuccessStatus();
+                return new Status(ex);
             }
         }
 
@@ -299,9 +299,9 @@ namespace App
                 }
                 return new Status(Results.Error, Codes.Error);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return SuccessStatus();
+                return new Status(ex);
             }
         }
 

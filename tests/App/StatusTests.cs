@@ -35,13 +35,13 @@ namespace Tests.Shell
         }
 
         [Fact]
-        public void XmlWithAnUnknownCodeReadsAsUnknownCodeAndBrokenXmlAsSuccess()
+        public void XmlWithAnUnknownCodeReadsAsUnknownCodeAndBrokenXmlAsError()
         {
             var read = Status.FromXml("<Status><Code>No_Such_Code</Code><Result>Failure</Result><Details /><History /></Status>");
 
             Assert.Equal(Status.Codes.Unknown_Code, read.Code);
             Assert.Equal(Status.Results.Failure, read.Result);
-            Assert.True(Status.FromXml("<Status><Code>").IsSuccess());
+            Assert.False(Status.FromXml("<Status><Code>").IsSuccess());
         }
 
         [Theory]
