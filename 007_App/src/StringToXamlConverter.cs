@@ -474,7 +474,7 @@ namespace App
           }
           sb.Clear();
           run = new Run();
-          run.Foreground = new SolidColorBrush(ToSWMColor(FontForeground));
+          run.Foreground = new SolidColorBrush(ToSWMColor(FontForeground)) { Opacity = this.Opacity };
           run.Background = new SolidColorBrush(ToSWMColor(FontBackground));
           run.FontFamily = new System.Windows.Media.FontFamily(FontFamily);
           run.FontStyle = FontStyle;
