@@ -32,6 +32,7 @@ namespace App
         public static Action iCompletedHandler = null;
         public static Action iBeforeHandler = null;
         protected static bool iTripNotifyRequired = false;
+        private static UpdateOptions iUpdateOptions = null;
 
         private static RequestList _requestList = new RequestList();
 
@@ -250,7 +251,7 @@ namespace App
             iWorker.DoWork += new DoWorkEventHandler(WorkerDoWork);
             iWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerRunWorkerCompleted);
             iWorker.ProgressChanged += new ProgressChangedEventHandler(WorkerProgressChanged);
-            iWorker.RunWorkerAsync(new UpdateOptions
+            iWorker.RunWorkerAsync(iUpdateOptions = new UpdateOptions
             {
                 iArchiveMode = aArchiveMode,
                 iNoErrorDialogs = aNoErrorDialogs,
@@ -583,7 +584,9 @@ namespace App
 
         protected static void WorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            UpdateOptions o = (UpdateOptions)e.Result;
+            if (e.Error != null)
+                iStopStatus = new Status(e.Error);
+            UpdateOptions o = e.Error == null ? (UpdateOptions)e.Result : iUpdateOptions;
             //Hide pop ups if already and remake the background
             if (!o.iNoErrorDialogs)
                 MainDlg.RestoreBackground("TripThread.WorkerRunWorkerCompleted");
@@ -1815,6 +1818,9 @@ namespace App
                             request.SearchState = Request.SearchStatuses.Failed;
                             RLog.Log("Clinical: failure");
                             patientWrapStatus.History.Add(new Status(ex));
+                            if (iWarnStatus == null)
+                                iWarnStatus = new List<Status>();
+                            iWarnStatus.Add(patientWrapStatus);
                             errorDownloading = true;
                         }
                         continue;
