@@ -69,7 +69,7 @@ namespace App.WebService
             if (iReportTypeList == null)
             {
                 // Built on first call and cached; the sorted list of distinct non-empty filter
-                // types is not rebuilt when the report list changes.
+                // types is rebuilt only after Load reloads the index.
                 iReportTypeList = iReportList.Where(a => !string.IsNullOrEmpty(a.FilterType)).Select(a => a.FilterType).Distinct().ToList();
                 iReportTypeList.Sort();
             }
@@ -158,6 +158,10 @@ namespace App.WebService
                 // failure carrying the URL that was tried.
                 _xml.LoadXml(data);
 
+                iReportList.Clear();
+                iTileList.Clear();
+                iReportTypeList = null;
+
                 var xnSar = "//SarUrl";
                 string sarUrl = "";
                 var xn = _xml.SelectSingleNode(xnSar);
@@ -209,9 +213,8 @@ namespace App.WebService
                             Definition = report,
                         };
 
-                        // Tiles and reports are appended, not replaced, so a forced reload adds to
-                        // the existing lists, and iReportTypeList keeps the filter types cached
-                        // from the first call.
+                        // Tiles and reports are added to lists that were cleared once the index
+                        // parsed, and iReportTypeList is rebuilt on its next call.
                         iTileList.Add(tile);
                     }
 
