@@ -575,17 +575,19 @@ namespace App.WebService
                 BeforeYouSendGPReview = doc.GetSafeBool("//BeforeYouSendPrompts/GPReview", false);
                 iTALVEVOKey = doc.GetSafeText("//talveVoKey");
                 iTALVEVOKeyPrev = doc.GetSafeText("//talveVoKeyPrev");
-                // A stored config without a key gets a new one here, and it is written back
-                // straight away. Save rebuilds the whole document from the static fields. This
-                // runs before iDisableLoggedOutNotifications is read, so the saved document never
-                // holds that element.
+                // A stored config without a key gets a new one here, and for the service's own
+                // practice it is written back straight away. Save rebuilds the document from the
+                // static fields and keeps other stored top-level elements, including
+                // DisableLoggedOutNotifications.
                 if (string.IsNullOrEmpty(iTALVEVOKey))
                 {
                     UpdateTALVEVOKey();
-                    Save();
+                    if (string.IsNullOrEmpty(overridePracticeId))
+                    {
+                        Save();
+                    }
                 }
-                // This is read after the possible Save above, so the saved XML never carries it.
-                // PrepareXml does not write it in any case.
+                // PrepareXml does not write this; Save keeps the stored element as it was.
                 iDisableLoggedOutNotifications = doc.GetSafeBool("//DisableLoggedOutNotifications", false);
             }
             catch (FaultException<ParameterFault> fault)
@@ -644,6 +646,7 @@ namespace App.WebService
 
                 Service serv = Service.GetService();
                 IPractice cli = Service.GetPracticeClient();
+                strXml = KeepStoredElements(strXml, cli.GetPracticeData(serv.PracticeId, "Configuration"));
                 cli.UpdatePracticeData(serv.PracticeId, "Configuration", strXml);
                 Service.ClosePracticeClient(cli);
             }
@@ -680,6 +683,34 @@ namespace App.WebService
             }
 
             return new Status(Status.Results.Success, Status.Codes.Success);
+        }
+
+        /// <summary>
+        /// Adds to the prepared xml every top-level element of the stored config that it does not hold.
+        /// </summary>
+        private static string KeepStoredElements(string aXml, string aStored)
+        {
+            if (string.IsNullOrWhiteSpace(aStored))
+                return aXml;
+            XmlDocument stored = new XmlDocument();
+            try
+            {
+                stored.LoadXml(aStored);
+            }
+            catch (XmlException)
+            {
+                return aXml;
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(aXml);
+            foreach (XmlNode node in stored.DocumentElement.ChildNodes)
+            {
+                if (node.NodeType == XmlNodeType.Element && doc.DocumentElement[node.Name] == null)
+                {
+                    doc.DocumentElement.AppendChild(doc.ImportNode(node, true));
+                }
+            }
+            return doc.OuterXml;
         }
 
         /// <summary>
