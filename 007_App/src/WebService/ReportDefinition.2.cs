@@ -265,7 +265,7 @@ namespace App.WebService
             // The index is read from an attribute, while the URL and render type are read from
             // child elements. An unrecognised render type leaves the template's default, which the
             // extra-template filter rejects.
-            if (Int32.TryParse(node.Attributes["index"].Value.ToString(), out index))
+            if (node.Attributes["index"] != null && Int32.TryParse(node.Attributes["index"].Value.ToString(), out index))
             {
                 template.Index = index;
             }
@@ -499,8 +499,8 @@ namespace App.WebService
                     {
                         RLog.Log("Warning: URL already populated but encountered MainTemplate element - is ReportPdf still present?");
                     }
-                    // LoadFromXml reads the "index" attribute without a null check, so a
-                    // MainTemplate or ExtraTemplate element with no index attribute throws.
+                    // LoadFromXml leaves the index at its default when a MainTemplate or
+                    // ExtraTemplate element has no index attribute.
                     InteractiveData.MainTemplate = LoadFromXml(mainTemplateNode);
                 }
 
@@ -523,10 +523,9 @@ namespace App.WebService
                 var catsNode = interactiveNode.SelectSingleNode("DefaultRedactionCategories");
                 if (catsNode != null)
                 {
-                    // "//Category" searches the whole document rather than only under catsNode, so
-                    // Category elements elsewhere in the definition are also read. Unrecognised
-                    // names are skipped.
-                    foreach (XmlNode catNode in catsNode.SelectNodes("//Category"))
+                    // ".//Category" searches only under catsNode, so Category elements elsewhere
+                    // in the definition are not read. Unrecognised names are skipped.
+                    foreach (XmlNode catNode in catsNode.SelectNodes(".//Category"))
                     {
                         switch (catNode.InnerText.ToLowerInvariant())
                         {
