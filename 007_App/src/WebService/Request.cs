@@ -25,11 +25,11 @@ namespace App.WebService
 
 		protected bool _writeConsentOnExport;
 
-		private const string TemporaryDictKey = "Temporary";
+		private const string TemporaryDictKey = "temporary";
 
-		private const string UserDictKey = "Users";
+		private const string UserDictKey = "users";
 
-		private const string LocationDictKey = "Locations";
+		private const string LocationDictKey = "location";
 
 		public enum SearchStatuses
 		{
@@ -156,15 +156,15 @@ namespace App.WebService
 		{
 			get
 			{
-				if (!this._dictionaries.ContainsKey("Locations"))
+				if (!this._dictionaries.ContainsKey(LocationDictKey))
 				{
 					return new RequestDictionary("", false);
 				}
-				return this._dictionaries["Locations"];
+				return this._dictionaries[LocationDictKey];
 			}
 			set
 			{
-				this._dictionaries["Locations"] = value;
+				this._dictionaries[LocationDictKey] = value;
 			}
 		}
 
@@ -175,15 +175,15 @@ namespace App.WebService
 		{
 			get
 			{
-				if (!this._dictionaries.ContainsKey("Temporary"))
+				if (!this._dictionaries.ContainsKey(TemporaryDictKey))
 				{
 					return new RequestDictionary("", false);
 				}
-				return this._dictionaries["Temporary"];
+				return this._dictionaries[TemporaryDictKey];
 			}
 			set
 			{
-				this._dictionaries["Temporary"] = value;
+				this._dictionaries[TemporaryDictKey] = value;
 			}
 		}
 
@@ -194,15 +194,15 @@ namespace App.WebService
 		{
 			get
 			{
-				if (!this._dictionaries.ContainsKey("Users"))
+				if (!this._dictionaries.ContainsKey(UserDictKey))
 				{
 					return new RequestDictionary("", false);
 				}
-				return this._dictionaries["Users"];
+				return this._dictionaries[UserDictKey];
 			}
 			set
 			{
-				this._dictionaries["Users"] = value;
+				this._dictionaries[UserDictKey] = value;
 			}
 		}
 
@@ -1550,9 +1550,9 @@ namespace App.WebService
 
 		public Request()
 		{
-			this._dictionaries.Add("temporary", new RequestDictionary("Temporary", false));
-			this._dictionaries.Add("location", new RequestDictionary("LocationDictionary", true));
-			this._dictionaries.Add("users", new RequestDictionary("UserDictionary", false));
+			this._dictionaries.Add(TemporaryDictKey, new RequestDictionary("Temporary", false));
+			this._dictionaries.Add(LocationDictKey, new RequestDictionary("LocationDictionary", true));
+			this._dictionaries.Add(UserDictKey, new RequestDictionary("UserDictionary", false));
 		}
 
 		public static Request MakeAndRegisterManualRequest(App.CustomControls.EmbeddedPageChrome.JsonPatient patient, string options, string definitionUrl, string extra)
@@ -2048,6 +2048,10 @@ namespace App.WebService
 					}
 					this.LogRequestAction("Accepted");
 				}
+				else
+				{
+					return false;
+				}
 			}
 			return true;
 		}
@@ -2072,7 +2076,7 @@ namespace App.WebService
 						return;
 					}
 
-					callback(true);
+					callback((bool)result.Result);
 				};
 				worker.RunWorkerAsync();
 				return true;
@@ -3125,27 +3129,27 @@ namespace App.WebService
 			}
 			if (Xml.HasNode(xmlNode, "RequestDictionary"))
 			{
-				this._dictionaries["Temporary"] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("RequestDictionary"));
+				this._dictionaries[TemporaryDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("RequestDictionary"));
 			}
 			else
 			{
-				this._dictionaries["Temporary"] = new RequestDictionary("RequestDictionary", false);
+				this._dictionaries[TemporaryDictKey] = new RequestDictionary("RequestDictionary", false);
 			}
 			if (Xml.HasNode(xmlNode, "LocationDictionary"))
 			{
-				this._dictionaries["Locations"] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("LocationDictionary"));
+				this._dictionaries[LocationDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("LocationDictionary"));
 			}
 			else
 			{
-				this._dictionaries["Locations"] = new RequestDictionary("LocationDictionary", true);
+				this._dictionaries[LocationDictKey] = new RequestDictionary("LocationDictionary", true);
 			}
 			if (Xml.HasNode(xmlNode, "UserDictionary"))
 			{
-				this._dictionaries["Users"] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("UserDictionary"));
+				this._dictionaries[UserDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("UserDictionary"));
 			}
 			else
 			{
-				this._dictionaries["Users"] = new RequestDictionary("UserDictionary", false);
+				this._dictionaries[UserDictKey] = new RequestDictionary("UserDictionary", false);
 			}
 			XmlNode xmlNode11 = xmlDocument.SelectSingleNode("//ExtraFields");
 			if (xmlNode11 != null)
