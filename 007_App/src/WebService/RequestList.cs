@@ -62,7 +62,9 @@ namespace App.WebService
 
                 // Asks for undelivered manual reports unless the highest state is
                 // DeliveredToThirdParty.
-                var manresults = Service.GetPracticeClientV3(false).GetRequests(aService.PracticeId, (highestState != Request.States.DeliveredToThirdParty));
+                cc = Service.GetPracticeClientV3(false);
+                var manresults = cc.GetRequests(aService.PracticeId, (highestState != Request.States.DeliveredToThirdParty));
+                Service.ClosePracticeClientV3(cc);
 
                 foreach (var v3ManualReport in manresults)
                 {
@@ -124,7 +126,15 @@ namespace App.WebService
                 }
 
                 // Always asks for the undelivered manual reports, whatever the state range.
-                var manresults = Service.GetPracticeClientV3(false).GetRequests(aService.PracticeId, true);
+                cc = Service.GetPracticeClientV3(false);
+                var manresults = cc.GetRequests(aService.PracticeId, true);
+
+                try
+                {
+                    Service.ClosePracticeClientV3(cc);
+                } catch (Exception)
+                {
+                }
 
                 foreach (var v3ManualReport in manresults)
                 {
