@@ -461,8 +461,8 @@ namespace App.WebService
 				jsonWriter.WritePropertyNameValue("DateDelivered", this.DateDelivered.ToString());
 				jsonWriter.WritePropertyNameValue("DateCompleted", this.DateCompleted.ToString());
                 jsonWriter.WritePropertyNameValue("DatePaid", this.DatePaid.ToString());
-                // Calls ToString() on the message, so a null MessageToPractice throws here.
-                jsonWriter.WritePropertyNameValue("MessageToPractice", this.MessageToPractice.ToString());
+                // A null MessageToPractice is written the same way as the other string fields.
+                jsonWriter.WritePropertyNameValue("MessageToPractice", this.MessageToPractice);
 				jsonWriter.WritePropertyNameValue("DatePrepaymentRequested", this.DatePrepaymentRequested.ToString());
 				jsonWriter.WritePropertyNameValue("DatePrepaymentCompleted", this.DatePrepaymentCompleted.ToString());
                 jsonWriter.WritePropertyNameValue("DateUpdated", this.DateUpdated.ToString());
