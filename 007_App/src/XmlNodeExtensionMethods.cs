@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -49,7 +50,7 @@ namespace App
 		{
 			string strValue = GetSafeText(aNode, aXpathQuery);
 			float fValue;
-			return float.TryParse(strValue, out fValue) ? fValue : aDefault;
+			return float.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fValue) ? fValue : aDefault;
 		}
 
 		/// <summary>
@@ -89,6 +90,7 @@ namespace App
 			using (XmlWriter xmlWriter = XmlWriter.Create(stringBuilder, new XmlWriterSettings()
 			{
 				OmitXmlDeclaration = false,
+				ConformanceLevel = aNode is XmlDocument ? ConformanceLevel.Document : ConformanceLevel.Auto,
 				Indent = true,
 				NewLineOnAttributes = false
 			}))
