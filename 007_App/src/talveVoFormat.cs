@@ -376,7 +376,7 @@ namespace App
                             read = zipStream.Read(buffer, 0, 4096);
                             ms.Write(buffer, 0, read);
                         } while (read != 0);
-                        byte[] arr = ms.GetBuffer();
+                        byte[] arr = ms.ToArray();
                         // strip BOM off so encoding works correctly
                         int offset = Helpers.GetUTF8BOMOffset(arr);
                         string xmlbuffer = System.Text.Encoding.UTF8.GetString(arr, offset, arr.Length - offset);
