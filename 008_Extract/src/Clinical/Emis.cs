@@ -56,7 +56,7 @@ namespace Extract.Clinical {
         /// <param name="server"></param>
         public Emis(string cdb, string apiKey, string server, EmisSystemType type = EmisSystemType.Web, ExceptionType exceptionMode = ExceptionType.Internal) {
 
-            // Only this constructor stores the chosen exception mode and builds the web wrapper at
+            // Stores the chosen exception mode; only this constructor builds the web wrapper at
             // once.
             this._exceptionMode = exceptionMode;
 
@@ -91,6 +91,8 @@ namespace Extract.Clinical {
         /// <param name="password"></param>
         public Emis(string server, string username, string password, string apiKey, EmisSystemType type = EmisSystemType.Web, ExceptionType exceptionMode = ExceptionType.Internal) {
 
+            this._exceptionMode = exceptionMode;
+
             _systemType = type;
             _server = server;
             _username = username;
@@ -110,6 +112,7 @@ namespace Extract.Clinical {
         public Emis(string cdb, string server, string username, string password, string apiKey, EmisSystemType type = EmisSystemType.Web, ExceptionType exceptionMode = ExceptionType.Internal) {
 
             RLog.Debug("CDB: " + cdb + ", Server: " + server + ", User: " + username);
+            this._exceptionMode = exceptionMode;
             _cdb = cdb;
             _systemType = type;
             _server = server;
