@@ -70,7 +70,7 @@ namespace Extract.Clinical
 		public override bool GetAttachment(string patientId, ExtractCore.Patient.Attachment a)
 		{
 			a.FileData = GetAttachmentData(patientId, a.DocumentId);
-			return true;
+			return !string.IsNullOrEmpty(a.FileData);
 		}
 
         /// <summary>
