@@ -216,8 +216,9 @@ namespace Extract
 				}
 				
 				RLog.Debug("State: " + _state.Status);
-				if (_state.Status == MicrotestApiStatus.Uninitialized)
+				if (_state.Status != MicrotestApiStatus.Ready)
 				{
+					_state = new MicrotestApiState();
 					var client = GetClient();
 					byte[] emptyBytes = new byte[0];
 					var output = client.UploadData(_baseUrl + "/rpc/session.create", emptyBytes);
@@ -292,6 +293,7 @@ namespace Extract
 						{
 							RLog.Debug("Exception finding error displaystring");
 						}
+						_state.Status = MicrotestApiStatus.Uninitialized;
 						RLog.Debug($"Microtest - encountered error [{call}][{xmlStatus}][{xmlError}]");
 						if (root !=  null)
 						{
