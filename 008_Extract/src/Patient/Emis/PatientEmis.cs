@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using ExtractCore.Utility;
 using ExtractCore.Patient;
@@ -47,10 +48,9 @@ namespace Extract.Patient.Emis
             // spaces and strip <c> tags before parsing
             if (_fromPCS)
             {
-                // Undo any existing &amp; first so the next Replace escapes every ampersand
-                // exactly once; reversing these two steps would turn "&amp;" into "&amp;amp;".
-                _xml = _xml.Replace("&amp;", "&")
-                    .Replace("&", "&amp;")
+                // Escape only ampersands that do not already start an entity, so existing
+                // entities such as "&amp;" or "&lt;" are left as they are.
+                _xml = Regex.Replace(_xml, "&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;")
                     .Replace("@", "&#160;")
                     .Replace("<c>", "")
                     .Replace("&lt;c&gt;", "");
@@ -405,11 +405,10 @@ namespace Extract.Patient.Emis
             }
 
             XmlNode registrationstatus = node.SelectSingleNode("//RegistrationStatus");
-            if (registrationstatus != null)
+            if (registrationstatus != null && _registrationstatus != "-1")
             {
-                // ParseRegistrationStatus runs after ParseRegistration and overwrites its status.
-                // A deceased marker of "-1" set from Dead or DateOfDeath is lost whenever
-                // RegistrationStatus is present.
+                // ParseRegistrationStatus runs after ParseRegistration and overwrites its status,
+                // unless the patient was already marked deceased from Dead or DateOfDeath.
                 ParseRegistrationStatus(registrationstatus);
             }
         }
