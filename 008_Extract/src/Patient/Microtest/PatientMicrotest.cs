@@ -151,10 +151,9 @@ namespace Extract.Patient.Microtest
             // Remove encounters wholly or partially in problems
             foreach (string encounterId in encountersInProblems)
             {
-                // Encounters taken by problems are removed from the read code and journal lists by
-                // their identifier.
-                ReadCodes.Dictionary().Remove(encounterId);
-                Journal.Dictionary().Remove(encounterId);
+                // Encounters taken by problems are removed from the pending encounters by their
+                // identifier.
+                _encounters.Remove(encounterId);
             }
             // Add the decoupled encounters back in
             foreach (ReadCodeMicrotest encounter in _encounters.Values)
