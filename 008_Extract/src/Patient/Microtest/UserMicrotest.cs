@@ -39,7 +39,7 @@ namespace Extract.Patient.Microtest
                 if (name.Length > 1)
                 {
                     // The first word is kept as a title only when it matches the list
-                    // case-insensitively, yet name[1] is still taken as the first name either way.
+                    // case-insensitively; two words without a title are first name and surname.
                     if (TITLES.Contains(name[0].ToUpper()))
                     {
                         _title = name[0];
@@ -48,6 +48,11 @@ namespace Extract.Patient.Microtest
                     {
                         _firstname = name[1];
                         _surname = name[2];
+                    }
+                    else if (_title != name[0])
+                    {
+                        _firstname = name[0];
+                        _surname = name[1];
                     }
                     else
                     {
