@@ -66,9 +66,9 @@ namespace Extract.Patient.SystmOne
                 // Keeps only the text before the marker as the user, for example "Dr A Entered at:
                 // Surgery" gives "Dr A" and the location "Surgery".
                 _user.Value = _user.Value.Remove(enteredAtIndex).TrimEnd();
-                // This assigns the same object as _location, not a copy of it, so the next line
-                // changes the value seen through both fields.
-                _locationType = _location;
+                // This copies the original DoneAt value into the location type before the next
+                // line replaces the location.
+                _locationType.Value = _location.Value;
                 _location.Value = enteredAtPart;
 
                 return true;
