@@ -46,5 +46,14 @@ namespace Tests.WebService
             Assert.Equal("From index", fromIndex.Type);
             Assert.False(fromIndex.IsPolReport);
         }
+
+        [Fact]
+        public void MainTemplateWithoutAnIndexStillLoads()
+        {
+            var definition = new ReportDefinition();
+            definition.LoadFromXml("<CustomReport><InteractiveData><MainTemplate><Url>main.pdf</Url><RenderType>pdf</RenderType></MainTemplate></InteractiveData></CustomReport>");
+
+            Assert.Equal("main.pdf", definition.InteractiveData.MainTemplate.Url);
+        }
     }
 }
