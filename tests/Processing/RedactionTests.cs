@@ -105,5 +105,20 @@ namespace Tests.Processing
             // A blank word would match at zero length and the redaction lookup would never end.
             Assert.Equal(new[] { "SMITH", "JONES" }, entries.Keys);
         }
+
+        [Fact]
+        public void ResetBeforeAnyDownloadClearsTheServerList()
+        {
+            var service = (IPractice)Tests.WebService.DemoPracticeServiceTests.NewDemoService();
+            service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\nSMITH");
+
+            var dictionary = (PracticeDictionary)FormatterServices.GetUninitializedObject(typeof(PracticeDictionary));
+            typeof(RequestDictionary).GetField("_entries", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, new Dictionary<string, RequestDictionaryEntry>());
+            typeof(PracticeDictionary).GetField("iClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, service);
+            typeof(PracticeDictionary).GetField("iPracticeId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, "28824");
+
+            Assert.True(dictionary.ResetDictionary().IsSuccess());
+            Assert.DoesNotContain("SMITH", service.GetPracticeData("28824", "Redaction"));
+        }
     }
 }
