@@ -71,6 +71,14 @@ namespace Tests.Processing
         }
 
         [Fact]
+        public void FreeTextWordsDifferingOnlyByCaseAreKeptOnce()
+        {
+            var practice = FreeText("prac", RedactionDictionaryCategory.PracticeDictionary, "Smith", "SMITH", "wife");
+
+            Assert.Equal(2, practice.Contents.Count);
+        }
+
+        [Fact]
         public void RedacterFindsSpansOfRequestedCategoriesInFoundOrder()
         {
             var redacter = new Redacter();
