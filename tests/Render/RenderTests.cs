@@ -94,6 +94,33 @@ namespace Tests.Render
                     return lImage.Width;
             }));
         }
+
+        [Fact]
+        public void DiscardNonRedactedPages_ReadsEachAttachmentsOwnTicks()
+        {
+            string lTiff;
+            TiffFile lFile = new TiffFile();
+            using (AtalaImage lImage = new AtalaImage(100, 50, Atalasoft.Imaging.PixelFormat.Pixel24bppBgr))
+            using (MemoryStream lStream = new MemoryStream())
+            {
+                lFile.Images.Add(new TiffDirectory(lImage));
+                lFile.Save(lStream);
+                lTiff = Convert.ToBase64String(lStream.ToArray());
+            }
+            string lRedactions = Convert.ToBase64String(Encoding.UTF8.GetBytes("<Pages><Page pageindex=\"0\" /><Page pageindex=\"1\" /></Pages>"));
+            Func<string, string, string> lAttachment = (aFirst, aSecond) => "<Attachment><RedactionXml>" + lRedactions + "</RedactionXml><FileData>" + lTiff +
+                "</FileData><TickedPages><Page index=\"0\" included=\"" + aFirst + "\" /><Page index=\"1\" included=\"" + aSecond + "\" /></TickedPages></Attachment>";
+
+            // No annotations: only the pages that each attachment's own TickedPages leaves out are kept.
+            XmlDocument lDoc = new XmlDocument();
+            lDoc.LoadXml("<Patient>" + lAttachment("True", "False") + lAttachment("False", "True") + "</Patient>");
+            foreach (XmlNode lNode in lDoc.SelectNodes("//Attachment"))
+            {
+                Ocr.DiscardNonRedactedPages(lNode);
+            }
+
+            Assert.Equal(new[] { "1", "0" }, lDoc.SelectNodes("//Attachment/FileData").Cast<XmlElement>().Select(e => e.GetAttribute("Pages")));
+        }
     }
 
     /// <summary>
