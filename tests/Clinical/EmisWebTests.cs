@@ -77,6 +77,22 @@ namespace Tests.Clinical
         }
 
         /// <summary>
+        /// The Dead flag marks the patient deceased, whatever patient type RegistrationStatus gives.
+        /// </summary>
+        [Fact]
+        public void DeadPatientReadsAsDeceased()
+        {
+            File.WriteAllText(Path.Combine(_folder, "MedicalRecord_503.xml"),
+                "<MedicalRecord " + Ns + "><Registration><RefID>503</RefID><FamilyName>Smith</FamilyName><Dead>1</Dead></Registration>" +
+                "<RegistrationStatus><CurrentStatus><PatientType><Value>4</Value></PatientType></CurrentStatus></RegistrationStatus></MedicalRecord>");
+
+            var patient = Driver().GetPatient("503");
+
+            Assert.Equal("Deceased", patient.RegistrationStatus());
+            Assert.False(patient.IsRegistered());
+        }
+
+        /// <summary>
         /// With no match, the driver's own mode throws its exception; the service's mode (Aggregating)
         /// raises a fault the App receives.
         /// </summary>

@@ -23,8 +23,8 @@ namespace Tests.ExtractCore
             "<Address><Road>1 High St</Road><PostCode>AB1 2CD</PostCode></Address>" +
             "<RegistrationStatus>Registered</RegistrationStatus></Demographics>" +
             "<Consultation><Id>C1</Id><Date>2020-03-04T09:05:00</Date><Term>Surgery</Term><Location>Main</Location>" +
-            "<ReadCode><Id>R1</Id><Date>2020-03-04T09:05:00</Date><Code>H33</Code><Term>Asthma</Term></ReadCode>" +
-            "<ReadCode><Id>R2</Id><Date>2020-03-04T09:05:00</Date><Code>1B1</Code><Term>Low mood</Term><Included>False</Included></ReadCode>" +
+            "<ReadCode><Id>R1</Id><Date>2020-03-04T09:05:00</Date><Code>H33</Code><Term>Asthma</Term><Header>Tests &amp; results</Header></ReadCode>" +
+            "<ReadCode><Id>R2</Id><Date>2020-03-04T09:05:00</Date><Code>1B1</Code><Term>Low mood</Term><Header>Mood</Header><Included>False</Included></ReadCode>" +
             "</Consultation>" +
             "<ReadCode><Id>R3</Id><Date>2019-06-01T00:00:00</Date><DateFormat>MonthYearOnly</DateFormat><Code>22K</Code><Term>BMI</Term>" +
             "<NumericValue>24</NumericValue></ReadCode>" +
@@ -59,6 +59,7 @@ namespace Tests.ExtractCore
             Assert.True(again.ReadCodes.Dictionary()["R4"].Removed);
             var bmi = again.ReadCodes.Dictionary()["R3"];
             Assert.Equal("24", bmi.NumericValue.Value);
+            Assert.Equal(bmi.Date.Value, bmi.DateEntered.Value);
             Assert.Equal(DateFormat.MonthYear, bmi.DateFormat);
 
             var text = new StringWriter();
@@ -88,6 +89,9 @@ namespace Tests.ExtractCore
             Assert.Null(doc.SelectSingleNode("/Patient/Demographics/RegistrationStatus"));
             Assert.Equal("Asthma", doc.SelectSingleNode("//ReadCode[Id='R1']/Term").InnerText);
             Assert.Equal("XXXXXXXX", doc.SelectSingleNode("//ReadCode[Id='R2']/Term").InnerText);
+            Assert.Equal(new string('X', 19), doc.SelectSingleNode("//ReadCode[Id='R2']/Date").InnerText);
+            Assert.Equal("XXXX", doc.SelectSingleNode("//ReadCode[Id='R2']/Header").InnerText);
+            Assert.Equal("Tests & results", doc.SelectSingleNode("//ReadCode[Id='R1']/Header").InnerText);
             Assert.Null(doc.SelectSingleNode("//ReadCode[Id='R4']"));
             Assert.Null(doc.SelectSingleNode("//ReadCode[Id='R5']"));
             Assert.Contains("Smith", patient.ToXml(null, null));
@@ -107,6 +111,23 @@ namespace Tests.ExtractCore
 
             Assert.Equal(new[] { "R2" }, doc.SelectNodes("/Patient/Consultation[Id='C1']/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal(new[] { "R4" }, doc.SelectNodes("/Patient/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
+        /// <summary>
+        /// A relationship the user excluded keeps its address out of the redacted export, like its
+        /// type and telephone.
+        /// </summary>
+        [Fact]
+        public void ExcludedRelationshipAddressGoesThroughTheRedactor()
+        {
+            var patient = Parse("<Patient><Demographics><ID>P1</ID></Demographics><Consultation><Id>C1</Id>" +
+                "<Relationship><Id>L1</Id><Type>Carer</Type><Included>False</Included><Address><Road>2 Low St</Road></Address></Relationship>" +
+                "</Consultation></Patient>");
+
+            var doc = new XmlDocument();
+            doc.LoadXml(patient.ToXml(new MaskingRedactor(), null));
+
+            Assert.Equal("XXXXXXXX", doc.SelectSingleNode("//Relationship/Address/Road").InnerText);
         }
 
         [Theory]
