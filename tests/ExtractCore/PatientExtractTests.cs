@@ -115,19 +115,55 @@ namespace Tests.ExtractCore
 
         /// <summary>
         /// A relationship the user excluded keeps its address out of the redacted export, like its
-        /// type and telephone.
+        /// type and telephone; an excluded instruction keeps out its last-completed date.
         /// </summary>
         [Fact]
-        public void ExcludedRelationshipAddressGoesThroughTheRedactor()
+        public void ExcludedRelationshipAddressAndInstructionDateGoThroughTheRedactor()
         {
             var patient = Parse("<Patient><Demographics><ID>P1</ID></Demographics><Consultation><Id>C1</Id>" +
                 "<Relationship><Id>L1</Id><Type>Carer</Type><Included>False</Included><Address><Road>2 Low St</Road></Address></Relationship>" +
+                "<Instruction><Id>I1</Id><Included>False</Included><LastCompleted>2020-01-02T03:04:05</LastCompleted></Instruction>" +
                 "</Consultation></Patient>");
 
             var doc = new XmlDocument();
             doc.LoadXml(patient.ToXml(new MaskingRedactor(), null));
 
             Assert.Equal("XXXXXXXX", doc.SelectSingleNode("//Relationship/Address/Road").InnerText);
+            Assert.Equal(new string('X', 19), doc.SelectSingleNode("//Instruction/LastCompleted").InnerText);
+        }
+
+        /// <summary>
+        /// A numeric value carrying its own redaction is masked, though its read code is included.
+        /// </summary>
+        [Fact]
+        public void RedactedNumericValueGoesThroughTheRedactor()
+        {
+            var patient = Parse("<Patient><Demographics><ID>P1</ID></Demographics>" +
+                "<ReadCode><Id>R1</Id><Code>22K</Code><Term>BMI</Term>" +
+                "<NumericValue><Value>24</Value><Redaction StartIndex=\"0\" EndIndex=\"2\" On=\"true\" /></NumericValue><NumericUnits>kg/m2</NumericUnits></ReadCode></Patient>");
+
+            var doc = new XmlDocument();
+            doc.LoadXml(patient.ToXml(new MaskingRedactor(), null));
+
+            Assert.Equal("XX", doc.SelectSingleNode("//ReadCode/NumericValue").InnerText);
+            Assert.Equal("kg/m2", doc.SelectSingleNode("//ReadCode/NumericUnits").InnerText);
+        }
+
+        /// <summary>
+        /// A consultation whose only change is a removed entry is still written to the compliance
+        /// record, with that entry under it.
+        /// </summary>
+        [Fact]
+        public void ComplianceExportKeepsAConsultationWithOnlyARemovedEntry()
+        {
+            var patient = Parse("<Patient><Demographics><ID>P1</ID></Demographics><Consultation><Id>C1</Id>" +
+                "<ReadCode><Id>R1</Id><Code>H33</Code><Term>Asthma</Term><Removed>True</Removed></ReadCode>" +
+                "</Consultation></Patient>");
+
+            var doc = new XmlDocument();
+            doc.LoadXml(patient.ToComplianceXml(new MaskingRedactor(), null));
+
+            Assert.Equal("R1", doc.SelectSingleNode("/Patient/Consultation[Id='C1']/ReadCode/Id").InnerText);
         }
 
         [Theory]
@@ -141,8 +177,8 @@ namespace Tests.ExtractCore
         }
 
         /// <summary>
-        /// Stands where the program hands in its Redacter: masks the demographics and any item the
-        /// user excluded, and removes the code "SECRET".
+        /// Stands where the program hands in its Redacter: masks the demographics, any item the
+        /// user excluded and any text with a redaction, and removes the code "SECRET".
         /// </summary>
         class MaskingRedactor : IRedactionInterface
         {
@@ -152,7 +188,7 @@ namespace Tests.ExtractCore
             }
 
             public bool IsComplianceMode() { return false; }
-            public string InsurerRedacted(RedactableStringValue highlighted, Item item) { return Mask(highlighted.Value, item); }
+            public string InsurerRedacted(RedactableStringValue highlighted, Item item) { return highlighted.HasRedactions ? new string('X', highlighted.Value.Length) : Mask(highlighted.Value, item); }
             public string InsurerRedacted(RedactableIntValue highlighted, Item item) { return Mask(highlighted.Value.ToString(), item); }
             public string InsurerRedacted(RedactableDateTimeValue highlighted, Item item) { return Mask(highlighted.ToString("s"), item); }
             public bool EntireItemRedacted(Item item) { return !item.Included; }
