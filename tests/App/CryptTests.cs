@@ -43,6 +43,26 @@ namespace Tests.Shell
         }
 
         /// <summary>
+        /// EMIS PCS's EmisConfig.ini (in the system folder: the root under Mono) names its section
+        /// in "Current="; the server is the IP of that section, also after a blank line.
+        /// </summary>
+        [Fact]
+        public void PcsServerIsTheIpOfTheSectionThatCurrentNames()
+        {
+            var path = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86) + @"\EmisConfig.ini";
+            File.WriteAllText(path, "\r\n[Backup]\r\nIP=BACKUPSERVER\r\n[General]\r\nCurrent=Main\r\n[Main]\r\nIP=MAINSERVER\r\n");
+            try
+            {
+                Assert.Equal("MAINSERVER", Config.PcsGetServer());
+                Assert.Equal("MAINSERVER", TripThread.PcsGetServer());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>
         /// Request reads a download with the practice key in lower case, then in upper case, so
         /// the key's case matters.
         /// </summary>
