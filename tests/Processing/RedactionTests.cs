@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
+using System.ServiceModel;
 using App;
 using App.WebService;
 using ExtractCore.Utility;
@@ -127,6 +130,42 @@ namespace Tests.Processing
 
             Assert.True(dictionary.ResetDictionary().IsSuccess());
             Assert.DoesNotContain("SMITH", service.GetPracticeData("28824", "Redaction"));
+        }
+
+        [Fact]
+        public void AddingAWordWhileTheServerCannotBeReadLeavesItsListAlone()
+        {
+            var service = (IPractice)Tests.WebService.DemoPracticeServiceTests.NewDemoService();
+            service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\nSMITH");
+
+            var dictionary = (PracticeDictionary)FormatterServices.GetUninitializedObject(typeof(PracticeDictionary));
+            typeof(RequestDictionary).GetField("_entries", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, new Dictionary<string, RequestDictionaryEntry>());
+            typeof(PracticeDictionary).GetField("iClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, new UnreadablePractice(service).GetTransparentProxy());
+            typeof(PracticeDictionary).GetField("iPracticeId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, "28824");
+
+            Assert.False(dictionary.AddWord("Jones").IsSuccess());
+            Assert.Equal("01/12/2026 09:00:00\nSMITH", service.GetPracticeData("28824", "Redaction"));
+        }
+
+        /// <summary>The practice service with its endpoint unreachable when read from.</summary>
+        private class UnreadablePractice : RealProxy
+        {
+            private readonly IPractice iService;
+
+            public UnreadablePractice(IPractice service) : base(typeof(IPractice))
+            {
+                iService = service;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (call.MethodName == "GetPracticeData")
+                {
+                    return new ReturnMessage(new EndpointNotFoundException("No endpoint"), call);
+                }
+                return new ReturnMessage(call.MethodBase.Invoke(iService, call.Args), null, 0, call.LogicalCallContext, call);
+            }
         }
     }
 }

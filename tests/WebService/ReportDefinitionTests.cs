@@ -55,5 +55,15 @@ namespace Tests.WebService
 
             Assert.Equal("main.pdf", definition.InteractiveData.MainTemplate.Url);
         }
+
+        [Fact]
+        public void DefaultRedactionCategoriesAreOnlyThoseListedUnderThem()
+        {
+            var definition = new ReportDefinition();
+            definition.LoadFromXml("<CustomReport><InteractiveData><DefaultRedactionCategories><Category>Names</Category></DefaultRedactionCategories></InteractiveData>" +
+                "<Dictionaries><Dictionary><FileName>sensitive.txt</FileName><Category>Sensitive</Category></Dictionary></Dictionaries></CustomReport>");
+
+            Assert.Equal(App.RedactionDictionaryCategory.Names, Assert.Single(definition.InteractiveData.DefaultRedactionCategories));
+        }
     }
 }
