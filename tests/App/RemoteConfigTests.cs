@@ -93,6 +93,20 @@ namespace Tests.Shell
         }
 
         [Fact]
+        public void NotificationWithTimeUntilExpiryMatchesRequestsThatExpireSoon()
+        {
+            var config = LoadFromLocalServer(ConfigXml.Replace("<MinimumTime>24</MinimumTime>", "<MinimumTime>24</MinimumTime><TimeUntilExpiry>48</TimeUntilExpiry>"));
+            var expiringSoon = MakeRequest(Request.States.DeliveredToPractice, DateTime.Now.AddHours(-2));
+            expiringSoon.DateToExpire = DateTime.Now.AddHours(20);
+            var expiringLater = MakeRequest(Request.States.DeliveredToPractice, DateTime.Now.AddHours(-2));
+            expiringLater.DateToExpire = DateTime.Now.AddDays(10);
+
+            var raised = Assert.Single(config.DisplayNotifications(new RequestList { expiringSoon, expiringLater }));
+
+            Assert.Same(expiringSoon, Assert.Single(raised.MatchingRequests));
+        }
+
+        [Fact]
         public void ConfigFlagsAndListsAreRead()
         {
             var config = LoadFromLocalServer(ConfigXml);
