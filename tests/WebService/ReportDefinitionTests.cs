@@ -46,5 +46,24 @@ namespace Tests.WebService
             Assert.Equal("From index", fromIndex.Type);
             Assert.False(fromIndex.IsPolReport);
         }
+
+        [Fact]
+        public void MainTemplateWithoutAnIndexStillLoads()
+        {
+            var definition = new ReportDefinition();
+            definition.LoadFromXml("<CustomReport><InteractiveData><MainTemplate><Url>main.pdf</Url><RenderType>pdf</RenderType></MainTemplate></InteractiveData></CustomReport>");
+
+            Assert.Equal("main.pdf", definition.InteractiveData.MainTemplate.Url);
+        }
+
+        [Fact]
+        public void DefaultRedactionCategoriesAreOnlyThoseListedUnderThem()
+        {
+            var definition = new ReportDefinition();
+            definition.LoadFromXml("<CustomReport><InteractiveData><DefaultRedactionCategories><Category>Names</Category></DefaultRedactionCategories></InteractiveData>" +
+                "<Dictionaries><Dictionary><FileName>sensitive.txt</FileName><Category>Sensitive</Category></Dictionary></Dictionaries></CustomReport>");
+
+            Assert.Equal(App.RedactionDictionaryCategory.Names, Assert.Single(definition.InteractiveData.DefaultRedactionCategories));
+        }
     }
 }
