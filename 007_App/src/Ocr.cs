@@ -843,16 +843,16 @@ namespace App
                     byte[] pre_data = null;
                     if (!string.IsNullOrEmpty(attachment.FileData))
                     {
-                        byte[] zzz = Convert.FromBase64String(attachment.FileData);
+                        byte[] fileBytes = Convert.FromBase64String(attachment.FileData);
                         // The preconversion hook sees at most the first 100 bytes, base64-encoded,
                         // for a quick decision. Full data is sent only if it says ShouldHandle.
-                        if (zzz.Length < 100)
+                        if (fileBytes.Length < 100)
                         {
-                            pre_data = zzz;
+                            pre_data = fileBytes;
                         }
                         else
                         {
-                            pre_data = zzz.Take(100).ToArray();
+                            pre_data = fileBytes.Take(100).ToArray();
                         }
                     }
                     else if (attachment.FileDataReal != null && attachment.FileDataRealLength > 0)

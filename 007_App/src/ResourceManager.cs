@@ -66,9 +66,8 @@ namespace App
         string tripSer = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.TripServer, "").TrimEnd('/');
         string pid = Uri.EscapeDataString(Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.TripPracticeId, ""));
         string url = IGPRConfig.GetInstance().ResourceIndexUrl;
-        // Despite its name, this holds the full index URL; the variable named url is later reused
-        // to hold the downloaded XML text.
-        string xml = tripSer + "/" + url + "?pid=" + pid + "&ver=" + clientVersion;
+        // The variable named url is later reused to hold the downloaded XML text.
+        string indexUrl = tripSer + "/" + url + "?pid=" + pid + "&ver=" + clientVersion;
         if (DemoPracticeService.UsingDemoService)
         {
           // In demo mode the index is read from the demo service's "Remote/" path instead of the
@@ -77,7 +76,7 @@ namespace App
         }
         else
         {
-          url = new GZipWebClient().DownloadString(xml);
+          url = new GZipWebClient().DownloadString(indexUrl);
         }
         LoadResourceIndex(url);
       }

@@ -59,7 +59,7 @@ namespace App.CustomControls
             var clinicalSystem = Config.Instance.GetString("", ConfigKeys.ClinicalSystem);
             var practiceId = Config.Instance.GetString("", ConfigKeys.TripPracticeId);
             var motdLatest = motd + "/" + clinicalSystem + "/latest/?system=" + clinicalSystem + "&practiceId=" + practiceId;
-            var motdText = motd + "/" + clinicalSystem + "/motd/?system=" + clinicalSystem + "&practiceId=" + practiceId;
+            var motdTextUrl = motd + "/" + clinicalSystem + "/motd/?system=" + clinicalSystem + "&practiceId=" + practiceId;
 
             var timestamp = string.Empty;
 
@@ -72,8 +72,8 @@ namespace App.CustomControls
                 Logger.LogError("Failed to download latest data");
                 Logger.LogDebug("URL: " + motdLatest);
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Failed to download latest data" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Failed to download latest data" };
+                return errorResult.ToJson();
             }
 
             int timestampInt = 0;
@@ -82,21 +82,21 @@ namespace App.CustomControls
             {
                 if (timestampInt > Config.Instance.GetInt("", ConfigKeys.LocalLastViewedMotd, 0))
                 {
-                    string motdText2 = string.Empty;
+                    string motdText = string.Empty;
                     try
                     {
-                        motdText2 = client.DownloadString(motdText);
+                        motdText = client.DownloadString(motdTextUrl);
                     }
                     catch
                     {
                         Logger.LogError("Failed to download motd data");
-                        Logger.LogDebug("URL: " + motdText);
+                        Logger.LogDebug("URL: " + motdTextUrl);
 
-                        var falsedResult = new JsonResult<string> { ErrorMessage = "Failed to download motd data" };
-                        return falsedResult.ToJson();
+                        var errorResult = new JsonResult<string> { ErrorMessage = "Failed to download motd data" };
+                        return errorResult.ToJson();
                     }
 
-                    var result = new JsonResult<string> { ResultData = motdText2 };
+                    var result = new JsonResult<string> { ResultData = motdText };
                     return result.ToJson();
                 }
             }
@@ -111,8 +111,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var redactionData = _request.Patient.Attachments.Dictionary()[attachmentId].GetTag("redaction_data") as AnnotationData;
@@ -133,8 +133,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var attachment = _request.Patient.Attachments.Dictionary()[attachmentId];
@@ -162,8 +162,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var attachment = _request.Patient.Attachments.Dictionary()[attachmentId];
@@ -192,8 +192,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var attachment = _request.Patient.Attachments.Dictionary()[attachmentId];
@@ -214,8 +214,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var attachment = _request.Patient.Attachments.Dictionary()[attachmentId];
@@ -253,8 +253,8 @@ namespace App.CustomControls
             {
                 Logger.LogError(attachmentId + " annotation data requested but attachment does not exist.");
 
-                var falsedResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
-                return falsedResult.ToJson();
+                var errorResult = new JsonResult<string> { ErrorMessage = "Attachment does not exist" };
+                return errorResult.ToJson();
             }
 
             var attachment = _request.Patient.Attachments.Dictionary()[attachmentId];
