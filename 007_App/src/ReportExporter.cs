@@ -88,8 +88,7 @@ namespace App
         {
             get
             {
-                bool flag = !this.iExportStatus.IsSuccess();
-                if (flag)
+                if (!this.iExportStatus.IsSuccess())
                 {
                     return "";
                 }
@@ -125,10 +124,9 @@ namespace App
 
         private static void PopulateDefaultFormats()
         {
-            bool flag = ReportExporter.iDefaultFormats.Count <= 0;
-            if (flag)
+            if (ReportExporter.iDefaultFormats.Count <= 0)
             {
-                FormatData item = new FormatData
+                FormatData pdfFormat = new FormatData
                 {
                     Type = Format.PDF,
                     Enabled = false,
@@ -137,7 +135,7 @@ namespace App
                     Extension = ".pdf",
                     FilenamePattern = "{forename}_{surname}_report"
                 };
-                FormatData item2 = new FormatData
+                FormatData encryptedPdfFormat = new FormatData
                 {
                     Type = Format.Encrypted_PDF,
                     Enabled = false,
@@ -146,7 +144,7 @@ namespace App
                     Extension = ".encrypted.pdf",
                     FilenamePattern = "{forename}_{surname}_encrypted"
                 };
-                FormatData item3 = new FormatData
+                FormatData htmlFormat = new FormatData
                 {
                     Type = Format.HTML,
                     Enabled = false,
@@ -155,7 +153,7 @@ namespace App
                     Extension = ".html",
                     FilenamePattern = "{forename}_{surname}_html"
                 };
-                FormatData item4 = new FormatData
+                FormatData encryptedHtmlFormat = new FormatData
                 {
                     Type = Format.Encrypted_HTML,
                     Enabled = false,
@@ -164,7 +162,7 @@ namespace App
                     Extension = ".encrypted.html",
                     FilenamePattern = "{forename}_{surname}_encrypted"
                 };
-                FormatData item5 = new FormatData
+                FormatData igprFormat = new FormatData
                 {
                     Type = Format.iGPR,
                     Enabled = false,
@@ -173,7 +171,7 @@ namespace App
                     Extension = ".igpr",
                     FilenamePattern = "{forename}_{surname}_igpr"
                 };
-                FormatData item6 = new FormatData
+                FormatData xmlFormat = new FormatData
                 {
                     Type = Format.XML,
                     Enabled = false,
@@ -182,7 +180,7 @@ namespace App
                     Extension = ".xml",
                     FilenamePattern = "{forename}_{surname}_extract"
                 };
-                FormatData item7 = new FormatData
+                FormatData clinicalXmlFormat = new FormatData
                 {
                     Type = Format.Clinical_XML,
                     Enabled = false,
@@ -191,7 +189,7 @@ namespace App
                     Extension = ".xml",
                     FilenamePattern = "{forename}_{surname}_clinical"
                 };
-                FormatData item8 = new FormatData
+                FormatData complianceFormat = new FormatData
                 {
                     Type = Format.ComplianceReport,
                     Enabled = false,
@@ -200,7 +198,7 @@ namespace App
                     Extension = ".pdf",
                     FilenamePattern = "{forename}_{surname}_compliance"
                 };
-                FormatData item9 = new FormatData
+                FormatData encryptedComplianceFormat = new FormatData
                 {
                     Type = Format.EncryptedComplianceReport,
                     Enabled = false,
@@ -209,15 +207,15 @@ namespace App
                     Extension = ".pdf",
                     FilenamePattern = "{forename}_{surname}_compliance_enc"
                 };
-                ReportExporter.iDefaultFormats.Add(item);
-                ReportExporter.iDefaultFormats.Add(item2);
-                ReportExporter.iDefaultFormats.Add(item3);
-                ReportExporter.iDefaultFormats.Add(item4);
-                ReportExporter.iDefaultFormats.Add(item5);
-                ReportExporter.iDefaultFormats.Add(item6);
-                ReportExporter.iDefaultFormats.Add(item7);
-                ReportExporter.iDefaultFormats.Add(item8);
-                ReportExporter.iDefaultFormats.Add(item9);
+                ReportExporter.iDefaultFormats.Add(pdfFormat);
+                ReportExporter.iDefaultFormats.Add(encryptedPdfFormat);
+                ReportExporter.iDefaultFormats.Add(htmlFormat);
+                ReportExporter.iDefaultFormats.Add(encryptedHtmlFormat);
+                ReportExporter.iDefaultFormats.Add(igprFormat);
+                ReportExporter.iDefaultFormats.Add(xmlFormat);
+                ReportExporter.iDefaultFormats.Add(clinicalXmlFormat);
+                ReportExporter.iDefaultFormats.Add(complianceFormat);
+                ReportExporter.iDefaultFormats.Add(encryptedComplianceFormat);
             }
         }
 
@@ -226,8 +224,7 @@ namespace App
             ReportExporter.PopulateDefaultFormats();
             foreach (FormatData formatData in ReportExporter.iDefaultFormats)
             {
-                bool flag = formatData.Type == type;
-                if (flag)
+                if (formatData.Type == type)
                 {
                     return new FormatData
                     {
@@ -246,36 +243,30 @@ namespace App
         public static List<FormatData> GetAvailableFormats(App.WebService.Request request, bool allowSaveHtml = true, bool allowSaveXml = false, bool onlyiGPR = false, bool onlyEncrypted = false)
         {
             List<FormatData> list = new List<FormatData>();
-            bool flag = onlyEncrypted;
-            if (flag)
+            if (onlyEncrypted)
             {
                 list.Add(ReportExporter.GetFormatData(Format.Encrypted_PDF));
                 return list;
             }
-            bool flag2 = onlyiGPR;
-            if (flag2)
+            if (onlyiGPR)
             {
                 list.Add(ReportExporter.GetFormatData(Format.iGPR));
                 return list;
             }
-            bool flag3 = !onlyEncrypted;
-            if (flag3)
+            if (!onlyEncrypted)
             {
                 list.Add(ReportExporter.GetFormatData(Format.PDF));
             }
             list.Add(ReportExporter.GetFormatData(Format.Encrypted_PDF));
-            bool flag4 = allowSaveHtml;
-            if (flag4)
+            if (allowSaveHtml)
             {
                 list.Add(ReportExporter.GetFormatData(Format.HTML));
                 list.Add(ReportExporter.GetFormatData(Format.Encrypted_HTML));
             }
-            bool flag5 = allowSaveXml;
-            if (flag5)
+            if (allowSaveXml)
             {
                 list.Add(ReportExporter.GetFormatData(Format.XML));
-                bool flag6 = request.Patient.GetType() != typeof(PatientExtract);
-                if (flag6)
+                if (request.Patient.GetType() != typeof(PatientExtract))
                 {
                     list.Add(ReportExporter.GetFormatData(Format.Clinical_XML));
                 }
@@ -298,72 +289,68 @@ namespace App
             CommonSaveFileDialog commonSaveFileDialog = new CommonSaveFileDialog("Choose File");
             if (addWatermarkField)
             {
-                CommonFileDialogLabel item = new CommonFileDialogLabel("wmark1", ResourceManager.GetResourceString("save_dlg_options_watermark", ""));
-                CommonFileDialogTextBox item2 = new CommonFileDialogTextBox("wmarktxt1", "");
-                CommonFileDialogGroupBox commonFileDialogGroupBox = new CommonFileDialogGroupBox("wmarkgrp", "")
+                CommonFileDialogLabel watermarkLabel = new CommonFileDialogLabel("wmark1", ResourceManager.GetResourceString("save_dlg_options_watermark", ""));
+                CommonFileDialogTextBox watermarkTextBox = new CommonFileDialogTextBox("wmarktxt1", "");
+                CommonFileDialogGroupBox watermarkGroup = new CommonFileDialogGroupBox("wmarkgrp", "")
                 {
                     IsProminent = true
                 };
-                commonFileDialogGroupBox.Items.Add(item);
-                commonFileDialogGroupBox.Items.Add(item2);
-                commonSaveFileDialog.Controls.Add(commonFileDialogGroupBox);
+                watermarkGroup.Items.Add(watermarkLabel);
+                watermarkGroup.Items.Add(watermarkTextBox);
+                commonSaveFileDialog.Controls.Add(watermarkGroup);
             }
-            CommonFileDialogGroupBox commonFileDialogGroupBox2 = new CommonFileDialogGroupBox("pdfgrp", ResourceManager.GetResourceString("save_dlg_options_pdf_options", ""));
-            bool flag2 = false;
+            CommonFileDialogGroupBox pdfOptionsGroup = new CommonFileDialogGroupBox("pdfgrp", ResourceManager.GetResourceString("save_dlg_options_pdf_options", ""));
+            bool hasPdfOptions = false;
             if (allowMedOptions)
             {
-                CommonFileDialogCheckBox item3 = new CommonFileDialogCheckBox("medissueval", ResourceManager.GetResourceString("save_dlg_options_issued_meds", ""), true);
-                commonFileDialogGroupBox2.Items.Add(item3);
-                flag2 = true;
+                CommonFileDialogCheckBox medIssuesCheckBox = new CommonFileDialogCheckBox("medissueval", ResourceManager.GetResourceString("save_dlg_options_issued_meds", ""), true);
+                pdfOptionsGroup.Items.Add(medIssuesCheckBox);
+                hasPdfOptions = true;
             }
             allowSplitFields = false;
             if (allowSplitFields)
             {
-                int num = 150;
-                bool flag3 = IGPRConfig.GetInstance("") != null;
-                if (flag3)
+                int pagesPerFile = 150;
+                if (IGPRConfig.GetInstance("") != null)
                 {
-                    num = IGPRConfig.GetInstance("").PagesPerPdf;
+                    pagesPerFile = IGPRConfig.GetInstance("").PagesPerPdf;
                 }
-                int @int = Config.Instance.GetInt(Config.CurrentPractice, ConfigKeys.LocalPdfOutputSplitSize, ConfigDefaults.LocalPdfOutputSplitSize);
-                bool flag4 = @int != 150;
-                if (flag4)
+                int splitSize = Config.Instance.GetInt(Config.CurrentPractice, ConfigKeys.LocalPdfOutputSplitSize, ConfigDefaults.LocalPdfOutputSplitSize);
+                if (splitSize != ConfigDefaults.LocalPdfOutputSplitSize)
                 {
-                    num = @int;
+                    pagesPerFile = splitSize;
                 }
-                CommonFileDialogCheckBox item4 = new CommonFileDialogCheckBox("autosplitval", "Automatically split?", Config.Instance.GetBool(Config.CurrentPractice, ConfigKeys.LocalPdfOutputAutomaticallySplit, ConfigDefaults.LocalPdfOutputAutomaticallySplit));
-                CommonFileDialogLabel item5 = new CommonFileDialogLabel("splitlbl", "Pages per file:");
-                CommonFileDialogTextBox item6 = new CommonFileDialogTextBox("splitval", num.ToString());
-                commonFileDialogGroupBox2.Items.Add(item4);
-                commonFileDialogGroupBox2.Items.Add(item5);
-                commonFileDialogGroupBox2.Items.Add(item6);
-                flag2 = true;
+                CommonFileDialogCheckBox autoSplitCheckBox = new CommonFileDialogCheckBox("autosplitval", "Automatically split?", Config.Instance.GetBool(Config.CurrentPractice, ConfigKeys.LocalPdfOutputAutomaticallySplit, ConfigDefaults.LocalPdfOutputAutomaticallySplit));
+                CommonFileDialogLabel splitLabel = new CommonFileDialogLabel("splitlbl", "Pages per file:");
+                CommonFileDialogTextBox splitTextBox = new CommonFileDialogTextBox("splitval", pagesPerFile.ToString());
+                pdfOptionsGroup.Items.Add(autoSplitCheckBox);
+                pdfOptionsGroup.Items.Add(splitLabel);
+                pdfOptionsGroup.Items.Add(splitTextBox);
+                hasPdfOptions = true;
             }
-            bool flag5 = flag2;
-            if (flag5)
+            if (hasPdfOptions)
             {
-                commonSaveFileDialog.Controls.Add(commonFileDialogGroupBox2);
+                commonSaveFileDialog.Controls.Add(pdfOptionsGroup);
             }
-            bool engineerAccess = MainDlg.Instance().EngineerAccess;
-            if (engineerAccess)
+            if (MainDlg.Instance().EngineerAccess)
             {
-                CommonFileDialogGroupBox commonFileDialogGroupBox3 = new CommonFileDialogGroupBox("enggrp", "Engineer Overrides");
-                CommonFileDialogCheckBox item7 = new CommonFileDialogCheckBox("deferval", "Defer Render?", false);
-                commonFileDialogGroupBox3.Items.Add(item7);
-                commonSaveFileDialog.Controls.Add(commonFileDialogGroupBox3);
+                CommonFileDialogGroupBox engineerGroup = new CommonFileDialogGroupBox("enggrp", "Engineer Overrides");
+                CommonFileDialogCheckBox deferRenderCheckBox = new CommonFileDialogCheckBox("deferval", "Defer Render?", false);
+                engineerGroup.Items.Add(deferRenderCheckBox);
+                commonSaveFileDialog.Controls.Add(engineerGroup);
             }
             return commonSaveFileDialog;
         }
 
         private static string GetNewFilename(string filename)
         {
-            int num = 1;
-            string text = filename;
-            while (File.Exists(text))
+            int copyNumber = 1;
+            string newFilename = filename;
+            while (File.Exists(newFilename))
             {
-                text = Path.Combine(Path.GetDirectoryName(text), Path.GetFileNameWithoutExtension(filename) + string.Format(" ({0}).pdf", num++));
+                newFilename = Path.Combine(Path.GetDirectoryName(newFilename), Path.GetFileNameWithoutExtension(filename) + string.Format(" ({0}).pdf", copyNumber++));
             }
-            return text;
+            return newFilename;
         }
 
         [LogData("Export")]
@@ -371,68 +358,60 @@ namespace App
         {
             this.iExportStatus = Status.SuccessStatus();
             this.iCompleted = false;
-            bool flag = this.Finished == null;
-            if (!flag)
+            bool noFinishedHandler = this.Finished == null;
+            if (!noFinishedHandler)
             {
-                string @string = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.GeneralDefaultSaveLocation, Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                string defaultSaveLocation = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.GeneralDefaultSaveLocation, Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 List<FormatData> availableFormats = GetAvailableFormats(this.iRequest, false, MainDlg.Instance().EngineerAccess, aOnlyiGPR, aOnlyEncrypted);
                 bool noWatermark = !aOnlyiGPR;
                 bool allowSplitFields = false;
-                bool flag2 = this.iRequest != null && this.iRequest.Definition.RenderSettings.UseSplitRendering;
-                if (flag2)
+                if (this.iRequest != null && this.iRequest.Definition.RenderSettings.UseSplitRendering)
                 {
                     allowSplitFields = true;
                 }
-                bool flag3 = aOnlyiGPR;
-                if (flag3)
+                if (aOnlyiGPR)
                 {
                     allowSplitFields = false;
                 }
                 bool allowMedOptions = false;
-                bool flag4 = this.iRequest != null && this.iRequest.Definition.AllowMedIssuesExportOption;
-                if (flag4)
+                if (this.iRequest != null && this.iRequest.Definition.AllowMedIssuesExportOption)
                 {
                     allowMedOptions = true;
                 }
-                bool flag5 = aOnlyiGPR;
-                if (flag5)
+                if (aOnlyiGPR)
                 {
                     allowMedOptions = false;
                 }
                 FormatData formatData = null;
-                string text = "";
-                bool flag6 = false;
+                string outputFilename = "";
+                bool filenameChosen = false;
                 CommonFileDialogResult result = CommonFileDialogResult.None;
                 CommonSaveFileDialog dlg = null;
-                bool flag7 = !autoFilename;
-                if (flag7)
+                if (!autoFilename)
                 {
                     dlg = ReportExporter.GetDialog(noWatermark, allowSplitFields, allowMedOptions);
-                    bool flag8 = !string.IsNullOrEmpty(destiGPRfilename);
-                    if (flag8)
+                    if (!string.IsNullOrEmpty(destiGPRfilename))
                     {
-                        flag6 = true;
+                        filenameChosen = true;
                         formatData = ReportExporter.GetFormatData(Format.iGPR);
-                        text = destiGPRfilename;
+                        outputFilename = destiGPRfilename;
                         result = CommonFileDialogResult.Ok;
                     }
                     else
                     {
-                        flag6 = false;
-                        text = "";
-                        while (!flag6)
+                        filenameChosen = false;
+                        outputFilename = "";
+                        while (!filenameChosen)
                         {
                             dlg = ReportExporter.GetDialog(noWatermark, allowSplitFields, allowMedOptions);
-                            dlg.InitialDirectory = @string;
+                            dlg.InitialDirectory = defaultSaveLocation;
                             dlg.OverwritePrompt = true;
-                            bool flag9 = noWatermark;
-                            if (flag9)
+                            if (noWatermark)
                             {
                                 dlg.FileTypeChanged += delegate(object sender, EventArgs args)
                                 {
                                     formatData = availableFormats[dlg.SelectedFileTypeIndex - 1];
-                                    bool flag10 = ((formatData.Type == Format.ComplianceReport || formatData.Type == Format.EncryptedComplianceReport) || formatData.Type == Format.Clinical_XML) || formatData.Type == Format.XML || formatData.Type == Format.iGPR;
-                                    if (flag10)
+                                    if (((formatData.Type == Format.ComplianceReport || formatData.Type == Format.EncryptedComplianceReport) || formatData.Type == Format.Clinical_XML) || formatData.Type == Format.XML || formatData.Type == Format.iGPR)
                                     {
                                         dlg.Controls["wmarkgrp"].Visible = false;
                                     }
@@ -447,44 +426,40 @@ namespace App
                                 dlg.Filters.Add(new CommonFileDialogFilter(availableFormats[i].Name, availableFormats[i].Extension));
                             }
                             result = dlg.ShowDialog(MainDlg.Instance().Handle);
-                            bool flag11 = result != CommonFileDialogResult.Ok;
-                            if (flag11)
+                            if (result != CommonFileDialogResult.Ok)
                             {
-                                flag6 = true;
+                                filenameChosen = true;
                                 continue;
                             }
                             try
                             {
-                                text = dlg.FileName;
-                                bool flag12 = (Path.GetDirectoryName(text) + "/" + Path.GetFileNameWithoutExtension(text)).Length >= 240 - ".encrypted.part999.pdf".Length;
-                                if (flag12)
+                                outputFilename = dlg.FileName;
+                                if ((Path.GetDirectoryName(outputFilename) + "/" + Path.GetFileNameWithoutExtension(outputFilename)).Length >= 240 - ".encrypted.part999.pdf".Length)
                                 {
                                     MessageBoxDlg.Show(MainDlg.Instance(), ResourceManager.GetResourceString("exporter_file_path_too_long", ""), "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true, 0);
                                     continue;
                                 }
                                 formatData = availableFormats[dlg.SelectedFileTypeIndex - 1];
-                                bool flag13 = Path.HasExtension(text) && Path.GetExtension(text) != formatData.Extension;
-                                if (flag13)
+                                if (Path.HasExtension(outputFilename) && Path.GetExtension(outputFilename) != formatData.Extension)
                                 {
-                                    text += formatData.Extension;
+                                    outputFilename += formatData.Extension;
                                 }
                                 else
                                 {
-                                    bool flag14 = !Path.HasExtension(text);
-                                    if (flag14)
+                                    if (!Path.HasExtension(outputFilename))
                                     {
-                                        text += formatData.Extension;
+                                        outputFilename += formatData.Extension;
                                     }
                                 }
-                                Path.GetExtension(text);
-                                int num = 0;
-                                if (dlg.Controls["splitval"] is CommonFileDialogTextBox commonFileDialogTextBox && !int.TryParse(commonFileDialogTextBox.Text, out num))
+                                Path.GetExtension(outputFilename);
+                                int pagesPerFileEntered = 0;
+                                if (dlg.Controls["splitval"] is CommonFileDialogTextBox splitTextBox && !int.TryParse(splitTextBox.Text, out pagesPerFileEntered))
                                 {
-                                    MessageBoxDlg.Show(MainDlg.Instance(), "The value \"" + commonFileDialogTextBox.Text + "\" is not valid for the field \"Pages per file\".", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true, 0);
+                                    MessageBoxDlg.Show(MainDlg.Instance(), "The value \"" + splitTextBox.Text + "\" is not valid for the field \"Pages per file\".", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true, 0);
                                 }
                                 else
                                 {
-                                    flag6 = true;
+                                    filenameChosen = true;
                                 }
                             }
                             catch (PathTooLongException)
@@ -496,16 +471,15 @@ namespace App
                 }
                 else
                 {
-                    flag6 = true;
-                    text = targetFilename;
+                    filenameChosen = true;
+                    outputFilename = targetFilename;
                     result = CommonFileDialogResult.Ok;
                 }
-                bool flag16 = result != CommonFileDialogResult.Ok;
-                if (!flag16)
+                bool dialogCancelled = result != CommonFileDialogResult.Ok;
+                if (!dialogCancelled)
                 {
-                    string directoryName = Path.GetDirectoryName(text);
-                    bool flag17 = !Directory.Exists(directoryName);
-                    if (flag17)
+                    string directoryName = Path.GetDirectoryName(outputFilename);
+                    if (!Directory.Exists(directoryName))
                     {
                         try
                         {
@@ -516,69 +490,59 @@ namespace App
                             throw ex2;
                         }
                     }
-                    bool flag19 = false;
+                    bool backupFailed = false;
                     string deleteFilename = string.Empty;
-                    bool flag20 = File.Exists(text);
-                    if (flag20)
+                    if (File.Exists(outputFilename))
                     {
                         try
                         {
-                            bool flag21 = File.Exists(text + ".bak");
-                            if (flag21)
+                            if (File.Exists(outputFilename + ".bak"))
                             {
-                                File.Delete(text + ".bak");
+                                File.Delete(outputFilename + ".bak");
                             }
-                            File.Move(text, text + ".bak");
-                            deleteFilename = text + ".bak";
+                            File.Move(outputFilename, outputFilename + ".bak");
+                            deleteFilename = outputFilename + ".bak";
                         }
                         catch (Exception)
                         {
-                            Logger.LogError("Failed to move " + text);
-                            flag19 = true;
+                            Logger.LogError("Failed to move " + outputFilename);
+                            backupFailed = true;
                         }
                     }
-                    bool flag23 = flag19;
-                    if (flag23)
+                    if (backupFailed)
                     {
-                        text = ReportExporter.GetNewFilename(text);
+                        outputFilename = ReportExporter.GetNewFilename(outputFilename);
                     }
                     bool allowSaveEnc = false;
-                    bool flag24 = formatData == null;
-                    if (flag24)
+                    if (formatData == null)
                     {
                         formatData = ReportExporter.GetFormatData(Format.PDF);
-                        bool flag25 = !string.IsNullOrEmpty(pdfPassword);
-                        if (flag25)
+                        if (!string.IsNullOrEmpty(pdfPassword))
                         {
                             formatData = ReportExporter.GetFormatData(Format.Encrypted_PDF);
                             formatData.EncryptionKey = pdfPassword;
                         }
-                        bool flag26 = compliance;
-                        if (flag26)
+                        if (compliance)
                         {
                             formatData = ReportExporter.GetFormatData(Format.ComplianceReport);
-                            text = Path.Combine(Path.GetDirectoryName(text), Path.GetFileNameWithoutExtension(text) + Path.GetExtension(text));
-                            bool flag27 = !string.IsNullOrEmpty(pdfPassword);
-                            if (flag27)
+                            outputFilename = Path.Combine(Path.GetDirectoryName(outputFilename), Path.GetFileNameWithoutExtension(outputFilename) + Path.GetExtension(outputFilename));
+                            if (!string.IsNullOrEmpty(pdfPassword))
                             {
                                 formatData = ReportExporter.GetFormatData(Format.EncryptedComplianceReport);
                                 formatData.EncryptionKey = pdfPassword;
                             }
                         }
                     }
-                    formatData.Filename = Path.GetFileName(text);
-                    bool flag28 = formatData.Type == Format.Encrypted_HTML || formatData.Type == Format.Encrypted_PDF || formatData.Type == Format.EncryptedComplianceReport;
-                    if (flag28)
+                    formatData.Filename = Path.GetFileName(outputFilename);
+                    if (formatData.Type == Format.Encrypted_HTML || formatData.Type == Format.Encrypted_PDF || formatData.Type == Format.EncryptedComplianceReport)
                     {
                         allowSaveEnc = true;
-                        bool flag29 = !string.IsNullOrEmpty(pdfPassword);
-                        if (flag29)
+                        if (!string.IsNullOrEmpty(pdfPassword))
                         {
                             allowSaveEnc = false;
                         }
                     }
-                    bool flag30 = formatData.Type == Format.iGPR;
-                    if (flag30)
+                    if (formatData.Type == Format.iGPR)
                     {
                         this.iEncryptPassword = PracticeConfig.TALVEVOKey;
                         formatData.EncryptionKey = PracticeConfig.TALVEVOKey;
@@ -591,62 +555,52 @@ namespace App
                     int pagesPerPdf = 0;
                     bool useSplitRendering = true;
                     bool includeMedicationIssues = true;
-                    bool flag31 = dlg != null;
-                    if (flag31)
+                    if (dlg != null)
                     {
-                        CommonFileDialogTextBox commonFileDialogTextBox2 = dlg.Controls["wmarktxt1"] as CommonFileDialogTextBox;
-                        CommonFileDialogTextBox commonFileDialogTextBox3 = dlg.Controls["wmarktxt2"] as CommonFileDialogTextBox;
-                        bool flag32 = commonFileDialogTextBox2 != null;
-                        if (flag32)
+                        CommonFileDialogTextBox watermarkTextBox = dlg.Controls["wmarktxt1"] as CommonFileDialogTextBox;
+                        CommonFileDialogTextBox watermarkTextBox2 = dlg.Controls["wmarktxt2"] as CommonFileDialogTextBox;
+                        if (watermarkTextBox != null)
                         {
-                            watermarkText = commonFileDialogTextBox2.Text;
+                            watermarkText = watermarkTextBox.Text;
                         }
-                        bool flag33 = commonFileDialogTextBox3 != null;
-                        if (flag33)
+                        if (watermarkTextBox2 != null)
                         {
-                            bool flag34 = string.IsNullOrEmpty(watermarkText);
-                            if (flag34)
+                            if (string.IsNullOrEmpty(watermarkText))
                             {
-                                watermarkText = commonFileDialogTextBox3.Text;
+                                watermarkText = watermarkTextBox2.Text;
                             }
                             else
                             {
-                                watermarkText = watermarkText + "\n" + commonFileDialogTextBox3.Text;
+                                watermarkText = watermarkText + "\n" + watermarkTextBox2.Text;
                             }
                         }
-                        CommonFileDialogTextBox commonFileDialogTextBox4 = dlg.Controls["splitval"] as CommonFileDialogTextBox;
-                        CommonFileDialogCheckBox commonFileDialogCheckBox = dlg.Controls["deferval"] as CommonFileDialogCheckBox;
-                        CommonFileDialogCheckBox commonFileDialogCheckBox2 = dlg.Controls["autosplitval"] as CommonFileDialogCheckBox;
-                        bool flag35 = commonFileDialogTextBox4 != null;
-                        if (flag35)
+                        CommonFileDialogTextBox splitTextBox = dlg.Controls["splitval"] as CommonFileDialogTextBox;
+                        CommonFileDialogCheckBox deferRenderCheckBox = dlg.Controls["deferval"] as CommonFileDialogCheckBox;
+                        CommonFileDialogCheckBox autoSplitCheckBox = dlg.Controls["autosplitval"] as CommonFileDialogCheckBox;
+                        if (splitTextBox != null)
                         {
-                            int.TryParse(commonFileDialogTextBox4.Text, out pagesPerPdf);
+                            int.TryParse(splitTextBox.Text, out pagesPerPdf);
                         }
-                        bool flag36 = commonFileDialogCheckBox != null;
-                        if (flag36)
+                        if (deferRenderCheckBox != null)
                         {
-                            deferRender = commonFileDialogCheckBox.IsChecked;
+                            deferRender = deferRenderCheckBox.IsChecked;
                         }
-                        bool flag37 = commonFileDialogCheckBox2 != null;
-                        if (flag37)
+                        if (autoSplitCheckBox != null)
                         {
-                            useSplitRendering = commonFileDialogCheckBox2.IsChecked;
+                            useSplitRendering = autoSplitCheckBox.IsChecked;
                         }
-                        CommonFileDialogCheckBox commonFileDialogCheckBox3 = dlg.Controls["medissueval"] as CommonFileDialogCheckBox;
-                        bool flag38 = commonFileDialogCheckBox3 != null;
-                        if (flag38)
+                        CommonFileDialogCheckBox medIssuesCheckBox = dlg.Controls["medissueval"] as CommonFileDialogCheckBox;
+                        if (medIssuesCheckBox != null)
                         {
-                            includeMedicationIssues = commonFileDialogCheckBox3.IsChecked;
+                            includeMedicationIssues = medIssuesCheckBox.IsChecked;
                         }
                     }
                     Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                    bool flag39 = transformArgs != null && transformArgs.Any<KeyValuePair<string, string>>();
-                    if (flag39)
+                    if (transformArgs != null && transformArgs.Any<KeyValuePair<string, string>>())
                     {
                         foreach (KeyValuePair<string, string> keyValuePair in transformArgs)
                         {
-                            bool flag40 = !dictionary.ContainsKey(keyValuePair.Key);
-                            if (flag40)
+                            if (!dictionary.ContainsKey(keyValuePair.Key))
                             {
                                 dictionary.Add(keyValuePair.Key, keyValuePair.Value);
                             }
@@ -678,8 +632,7 @@ namespace App
                     backgroundWorker.ProgressChanged += this.ReportExportWorker_ProgressChanged;
                     backgroundWorker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs args)
                     {
-                        bool flag41 = args.Error == null && !string.IsNullOrEmpty(deleteFilename);
-                        if (flag41)
+                        if (args.Error == null && !string.IsNullOrEmpty(deleteFilename))
                         {
                             try
                             {
@@ -691,8 +644,7 @@ namespace App
                         }
                         else
                         {
-                            bool flag42 = args.Error != null && string.IsNullOrEmpty(deleteFilename);
-                            if (flag42)
+                            if (args.Error != null && string.IsNullOrEmpty(deleteFilename))
                             {
                                 Logger.LogError("ExportCompletedCallback", "Error saving pdf");
                                 Logger.LogError("ExportCompletedCallback", args.Error.ToString());
@@ -705,8 +657,7 @@ namespace App
                 else
                 {
                     EventHandler cancelled = this.Cancelled;
-                    bool flag43 = cancelled != null;
-                    if (flag43)
+                    if (cancelled != null)
                     {
                         cancelled(this, EventArgs.Empty);
                     }
@@ -722,8 +673,7 @@ namespace App
                 bool encrypt = false;
                 foreach (FormatData formatData in formats)
                 {
-                    bool flag2 = formatData.Type == Format.Encrypted_HTML || formatData.Type == Format.Encrypted_PDF || formatData.Type == Format.iGPR || formatData.Type == Format.EncryptedComplianceReport;
-                    if (flag2)
+                    if (formatData.Type == Format.Encrypted_HTML || formatData.Type == Format.Encrypted_PDF || formatData.Type == Format.iGPR || formatData.Type == Format.EncryptedComplianceReport)
                     {
                         encrypt = true;
                     }
@@ -763,15 +713,13 @@ namespace App
                 ReportRenderer reportRenderer = new ReportRenderer(this.iRedacter);
                 RLog.Log("ReportExporter: Exporting " + formatData.ToString());
                 backgroundWorker.ReportProgress(0, "Exporting " + formatData.Name);
-                bool flag = this.iExportStatus != null && !this.iExportStatus.IsSuccess();
-                if (flag)
+                if (this.iExportStatus != null && !this.iExportStatus.IsSuccess())
                 {
                     break;
                 }
                 try
                 {
-                    bool flag2 = formatData.Type == Format.PDF;
-                    if (flag2)
+                    if (formatData.Type == Format.PDF)
                     {
                         PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_Pdf", this.iRequest, new Tuple<string, string>[]
                         {
@@ -785,8 +733,7 @@ namespace App
                             new Tuple<string, string>("ClinicalCt", this.iRequest.Patient.Journal.Count().ToString())
                         });
                         string path = exportData.OutputDirectory + "/" + formatData.Filename;
-                        bool isInteractive = this.iRequest.Definition.IsInteractive;
-                        if (isInteractive)
+                        if (this.iRequest.Definition.IsInteractive)
                         {
                             List<InteractiveReportFieldData> fields = InteractiveReport.GetFields(exportData.InteractiveXmlData);
                             List<InteractiveReportRenderTemplate> renderTemplates = InteractiveReport.GetRenderTemplates(this.iRequest.Definition, fields);
@@ -796,13 +743,11 @@ namespace App
                         {
                             this.iExportStatus = reportRenderer.RenderRequestNew(this.iRequest, backgroundWorker, path, exportData);
                         }
-                        bool isRedactionMetaEnabled = IGPRConfig.GetInstance("").EnableRedactionMeta;
-                        if (isRedactionMetaEnabled)
+                        if (IGPRConfig.GetInstance("").EnableRedactionMeta)
                         {
                             Task.Factory.StartNew(delegate
                             {
-                                bool flag7 = this.iRequest != null;
-                                if (flag7)
+                                if (this.iRequest != null)
                                 {
                                     this.iRequest.LogRequestRedactionMetadata(this.iRedacter);
                                 }
@@ -811,8 +756,7 @@ namespace App
                     }
                     else
                     {
-                        bool flag3 = formatData.Type == Format.HTML;
-                        if (flag3)
+                        if (formatData.Type == Format.HTML)
                         {
                             PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_Html", this.iRequest, new Tuple<string, string>[]
                             {
@@ -822,38 +766,34 @@ namespace App
                         }
                         else
                         {
-                            bool flag4 = formatData.Type == Format.Encrypted_HTML;
-                            if (flag4)
+                            if (formatData.Type == Format.Encrypted_HTML)
                             {
                                 PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_EncryptedHtml", this.iRequest, new Tuple<string, string>[]
                                 {
                                     new Tuple<string, string>("Format", "EncryptedHtml")
                                 });
                                 this.iExportStatus = reportRenderer.RenderRequest(this.iRequest, ReportRenderer.RenderFormat.HTML, false, out this.iExportData, backgroundWorker, "", "");
-                                bool flag5 = !this.iExportStatus.IsSuccess();
-                                if (flag5)
+                                if (!this.iExportStatus.IsSuccess())
                                 {
                                     return;
                                 }
-                                byte[] array = SHA256.Create().ComputeHash(new UnicodeEncoding().GetBytes(exportData.EncryptionKey));
-                                byte[] rgbIV = array.Take(16).ToArray<byte>();
-                                bool flag6 = array.Length != 32;
-                                if (flag6)
+                                byte[] keyBytes = SHA256.Create().ComputeHash(new UnicodeEncoding().GetBytes(exportData.EncryptionKey));
+                                byte[] rgbIV = keyBytes.Take(16).ToArray<byte>();
+                                if (keyBytes.Length != 32)
                                 {
-                                    Array.Resize<byte>(ref array, 32);
+                                    Array.Resize<byte>(ref keyBytes, 32);
                                 }
                                 RijndaelManaged rijndaelManaged = new RijndaelManaged();
                                 using (MemoryStream memoryStream = new MemoryStream())
                                 {
-                                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndaelManaged.CreateEncryptor(array, rgbIV), CryptoStreamMode.Write))
+                                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndaelManaged.CreateEncryptor(keyBytes, rgbIV), CryptoStreamMode.Write))
                                     {
                                         cryptoStream.Write(this.iExportData, 0, this.iExportData.Length);
                                     }
                                     this.iExportData = memoryStream.ToArray();
                                 }
                             }
-                            bool flag8 = formatData.Type == Format.Encrypted_PDF;
-                            if (flag8)
+                            if (formatData.Type == Format.Encrypted_PDF)
                             {
                                 PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_EncryptedPdf", this.iRequest, new Tuple<string, string>[]
                                 {
@@ -867,8 +807,7 @@ namespace App
                                     new Tuple<string, string>("ClinicalCt", this.iRequest.Patient.Journal.Count().ToString())
                                 });
                                 string path2 = exportData.OutputDirectory + "/" + formatData.Filename;
-                                bool isInteractive2 = this.iRequest.Definition.IsInteractive;
-                                if (isInteractive2)
+                                if (this.iRequest.Definition.IsInteractive)
                                 {
                                     List<InteractiveReportFieldData> fields2 = InteractiveReport.GetFields(exportData.InteractiveXmlData);
                                     List<InteractiveReportRenderTemplate> renderTemplates2 = InteractiveReport.GetRenderTemplates(this.iRequest.Definition, fields2);
@@ -878,13 +817,11 @@ namespace App
                                 {
                                     this.iExportStatus = reportRenderer.RenderRequestNew(this.iRequest, backgroundWorker, path2, exportData);
                                 }
-                                bool isRedactionMetaEnabled = IGPRConfig.GetInstance("").EnableRedactionMeta;
-                                if (isRedactionMetaEnabled)
+                                if (IGPRConfig.GetInstance("").EnableRedactionMeta)
                                 {
                                     Task.Factory.StartNew(delegate
                                     {
-                                        bool flag10 = this.iRequest != null;
-                                        if (flag10)
+                                        if (this.iRequest != null)
                                         {
                                             this.iRequest.LogRequestRedactionMetadata(this.iRedacter);
                                         }
@@ -893,8 +830,7 @@ namespace App
                             }
                             else
                             {
-                                bool flag9 = formatData.Type == Format.XML;
-                                if (flag9)
+                                if (formatData.Type == Format.XML)
                                 {
                                     PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_ExtractXml", this.iRequest, new Tuple<string, string>[]
                                     {
@@ -907,11 +843,9 @@ namespace App
                                 }
                                 else
                                 {
-                                    bool flag10 = formatData.Type == Format.iGPR;
-                                    if (flag10)
+                                    if (formatData.Type == Format.iGPR)
                                     {
-                                        bool flag11 = this.iRequest != null;
-                                        if (flag11)
+                                        if (this.iRequest != null)
                                         {
                                             PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_iGPR", this.iRequest, new Tuple<string, string>[]
                                             {
@@ -927,8 +861,7 @@ namespace App
                                         }
                                         else
                                         {
-                                            bool flag12 = this.iInteractiveReport != null;
-                                            if (flag12)
+                                            if (this.iInteractiveReport != null)
                                             {
                                                 PracticeConfig.LogEventMeta(this.iInteractiveReport.EventType, "Save", "Format_iGPR", this.iInteractiveReport, new Tuple<string, string>[]
                                                 {
@@ -943,14 +876,12 @@ namespace App
                                         }
                                         IExportableReport exportableReport = null;
                                         Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                                        bool flag13 = this.iRequest != null;
-                                        if (flag13)
+                                        if (this.iRequest != null)
                                         {
                                             exportableReport = this.iRequest;
                                             foreach (Attachment attachment in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                             {
-                                                bool flag14 = !string.IsNullOrEmpty(attachment.RedactionXml);
-                                                if (flag14)
+                                                if (!string.IsNullOrEmpty(attachment.RedactionXml))
                                                 {
                                                     dictionary[attachment.Id] = attachment.RedactionXml;
                                                     attachment.RedactionXml = string.Empty;
@@ -959,14 +890,12 @@ namespace App
                                         }
                                         else
                                         {
-                                            bool flag15 = this.iInteractiveReport != null;
-                                            if (flag15)
+                                            if (this.iInteractiveReport != null)
                                             {
                                                 exportableReport = this.iInteractiveReport;
                                                 foreach (Attachment attachment2 in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                                 {
-                                                    bool flag16 = !string.IsNullOrEmpty(attachment2.RedactionXml);
-                                                    if (flag16)
+                                                    if (!string.IsNullOrEmpty(attachment2.RedactionXml))
                                                     {
                                                         dictionary[attachment2.Id] = attachment2.RedactionXml;
                                                         attachment2.RedactionXml = string.Empty;
@@ -975,23 +904,20 @@ namespace App
                                             }
                                         }
                                         GC.Collect();
-                                        bool flag17 = exportableReport != null;
-                                        if (flag17)
+                                        if (exportableReport != null)
                                         {
                                             talveVoFormat.Save(exportableReport, formatData.EncryptionKey, this.iRequest.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
                                             foreach (Attachment attachment3 in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                             {
                                                 attachment3.OcrXml = string.Empty;
-                                                bool flag18 = dictionary.ContainsKey(attachment3.Id);
-                                                if (flag18)
+                                                if (dictionary.ContainsKey(attachment3.Id))
                                                 {
                                                     attachment3.RedactionXml = dictionary[attachment3.Id];
                                                     dictionary[attachment3.Id] = string.Empty;
                                                 }
                                             }
                                         }
-                                        bool flag19 = !talveVoFormat.VerifyFile(exportData.OutputDirectory + "/" + formatData.Filename, formatData.EncryptionKey);
-                                        if (flag19)
+                                        if (!talveVoFormat.VerifyFile(exportData.OutputDirectory + "/" + formatData.Filename, formatData.EncryptionKey))
                                         {
                                             this.iExportStatus = new Status(Status.Results.Error, Status.Codes.Talvevo_Error_Verify);
                                         }
@@ -1002,29 +928,26 @@ namespace App
                                     }
                                     else
                                     {
-                                        bool flag20 = formatData.Type == Format.Clinical_XML;
-                                        if (flag20)
+                                        if (formatData.Type == Format.Clinical_XML)
                                         {
                                             PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_ClinicalXml", this.iRequest, new Tuple<string, string>[]
                                             {
                                                 new Tuple<string, string>("Format", "ClinicalXml")
                                             });
-                                            string text = this.iRequest.Patient.Xml;
-                                            bool flag21 = string.IsNullOrEmpty(text);
-                                            if (flag21)
+                                            string clinicalXml = this.iRequest.Patient.Xml;
+                                            if (string.IsNullOrEmpty(clinicalXml))
                                             {
-                                                text = "<Error>No clinical XML available</Error>";
+                                                clinicalXml = "<Error>No clinical XML available</Error>";
                                             }
                                             XmlDocument xmlDocument = new XmlDocument();
                                             xmlDocument.XmlResolver = null;
-                                            xmlDocument.LoadXml(text);
+                                            xmlDocument.LoadXml(clinicalXml);
                                             this.iExportData = Encoding.UTF8.GetBytes(xmlDocument.PrettyPrint());
                                             this.iExportStatus = Status.SuccessStatus();
                                         }
                                         else
                                         {
-                                            bool flag22 = formatData.Type == Format.ComplianceReport;
-                                            if (flag22)
+                                            if (formatData.Type == Format.ComplianceReport)
                                             {
                                                 PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_ComplianceReport", this.iRequest, new Tuple<string, string>[]
                                                 {
@@ -1033,8 +956,7 @@ namespace App
                                                 try
                                                 {
                                                     string xmlData = this.iRequest.ToComplianceXml(this.iRequest.Cache);
-                                                    bool flag23 = this.iComplianceTransform == null;
-                                                    if (flag23)
+                                                    if (this.iComplianceTransform == null)
                                                     {
                                                         string resourceString = ResourceManager.GetResourceString("redactions_report.xsl", "");
                                                         MemoryStream input = new MemoryStream(Encoding.UTF8.GetBytes(resourceString));
@@ -1052,16 +974,14 @@ namespace App
                                                     this.iExportStatus = new Status(ex);
                                                 }
                                             }
-                                            bool flag24 = formatData.Type == Format.EncryptedComplianceReport;
-                                            if (flag24)
+                                            if (formatData.Type == Format.EncryptedComplianceReport)
                                             {
                                                 PracticeConfig.LogEventMeta(this.iRequest.EventTypeReal, "Save", "Format_EncryptedComplianceReport", this.iRequest, new Tuple<string, string>[]
                                                 {
                                                     new Tuple<string, string>("Format", "EncryptedComplianceReport")
                                                 });
                                                 string xmlData2 = this.iRequest.ToComplianceXml(this.iRequest.Cache);
-                                                bool flag25 = this.iComplianceTransform == null;
-                                                if (flag25)
+                                                if (this.iComplianceTransform == null)
                                                 {
                                                     string resourceString2 = ResourceManager.GetResourceString("redactions_report.xsl", "");
                                                     MemoryStream input2 = new MemoryStream(Encoding.UTF8.GetBytes(resourceString2));
@@ -1073,8 +993,7 @@ namespace App
                                                 }
                                                 this.iExportData = Ocr.RenderXmlToPdf(xmlData2, this.iComplianceTransform, exportData.TransformArguments);
                                                 byte[] outBytes;
-                                                bool flag26 = PdfEncryptor.EncryptPdfBytes(this.iExportData, out outBytes, exportData.EncryptionKey);
-                                                if (flag26)
+                                                if (PdfEncryptor.EncryptPdfBytes(this.iExportData, out outBytes, exportData.EncryptionKey))
                                                 {
                                                     this.iExportData = outBytes;
                                                     this.iExportStatus = Status.SuccessStatus();
@@ -1092,8 +1011,7 @@ namespace App
                     }
                     try
                     {
-                        bool flag27 = formatData.Type == Format.Clinical_XML || formatData.Type == Format.XML || formatData.Type == Format.ComplianceReport || formatData.Type == Format.EncryptedComplianceReport;
-                        if (flag27)
+                        if (formatData.Type == Format.Clinical_XML || formatData.Type == Format.XML || formatData.Type == Format.ComplianceReport || formatData.Type == Format.EncryptedComplianceReport)
                         {
                             FileStream fileStream = new FileStream(exportData.OutputDirectory + "/" + formatData.Filename, FileMode.CreateNew);
                             fileStream.Write(this.iExportData, 0, this.iExportData.Length);
@@ -1106,8 +1024,7 @@ namespace App
                         RLog.Log(ex3.ToString());
                     }
                     this.iExportData = null;
-                    bool flag28 = this.iExportStatus == null;
-                    if (flag28)
+                    if (this.iExportStatus == null)
                     {
                         this.iExportStatus = Status.SuccessStatus();
                     }
@@ -1132,12 +1049,10 @@ namespace App
         {
             ExportData exportData = (ExportData)e.Result;
             string path = exportData.OutputDirectory + "/" + exportData.DataFormats.First<FormatData>().Filename;
-            bool flag = File.Exists(path);
-            if (flag)
+            if (File.Exists(path))
             {
                 FileInfo fileInfo = new FileInfo(path);
-                bool flag2 = fileInfo.Length > 36700160L;
-                if (flag2)
+                if (fileInfo.Length > 36700160L)
                 {
                     DialogResult dialogResult = MessageBox.Show("The exported PDF is too large to send via Email (35MB). Would you like to save this locally?", "Warning", MessageBoxButtons.YesNo);
                     DialogResult dialogResult2 = dialogResult;
@@ -1150,8 +1065,7 @@ namespace App
                             InitialDirectory = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.GeneralDefaultSaveLocation, Environment.GetFolderPath(Environment.SpecialFolder.Personal)),
                             FileName = "report.pdf"
                         };
-                        bool flag3 = saveFileDialog.ShowDialog(MainDlg.Instance()) == DialogResult.OK;
-                        if (flag3)
+                        if (saveFileDialog.ShowDialog(MainDlg.Instance()) == DialogResult.OK)
                         {
                             File.Move(path, saveFileDialog.FileName);
                         }
@@ -1167,17 +1081,15 @@ namespace App
                 }
                 else
                 {
-                    bool flag4 = fileInfo.Length == 0L;
-                    if (flag4)
+                    if (fileInfo.Length == 0L)
                     {
                         MessageBoxDlg.Show(MainDlg.Instance(), "Failed to export PDF, please try again.", "Error", MessageBoxButtons.OK, MessageBoxIcon.None, true, 0);
                     }
                     else
                     {
-                        string @string = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalMailUsername, "");
-                        string string2 = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalMailPassword, "");
-                        bool flag5 = string.IsNullOrEmpty(@string) || string.IsNullOrEmpty(string2);
-                        if (flag5)
+                        string mailUsername = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalMailUsername, "");
+                        string mailPassword = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.ClinicalMailPassword, "");
+                        if (string.IsNullOrEmpty(mailUsername) || string.IsNullOrEmpty(mailPassword))
                         {
                             MessageBoxDlg.Show(MainDlg.Instance(), "Please ensure mail has been configured in settings!", "", MessageBoxButtons.OK, MessageBoxIcon.None, true, 0);
                             return;
@@ -1185,8 +1097,7 @@ namespace App
                     }
                 }
             }
-            bool flag6 = this.ResultStatus.IsSuccess();
-            if (flag6)
+            if (this.ResultStatus.IsSuccess())
             {
                 this.iCompleted = true;
             }
@@ -1198,8 +1109,7 @@ namespace App
             string tempFileName = Path.GetTempFileName();
             ReportRenderer reportRenderer = new ReportRenderer(this.iRedacter);
             Status status;
-            bool isInteractive = this.iRequest.Definition.IsInteractive;
-            if (isInteractive)
+            if (this.iRequest.Definition.IsInteractive)
             {
                 List<InteractiveReportFieldData> fields = InteractiveReport.GetFields(data.InteractiveXmlData);
                 List<InteractiveReportRenderTemplate> renderTemplates = InteractiveReport.GetRenderTemplates(this.iRequest.Definition, fields);
@@ -1209,8 +1119,7 @@ namespace App
             {
                 status = reportRenderer.RenderRequestNew(this.iRequest, worker, tempFileName, data);
             }
-            bool flag = status.IsSuccess();
-            if (flag)
+            if (status.IsSuccess())
             {
                 return tempFileName;
             }
@@ -1219,13 +1128,11 @@ namespace App
 
         private void ReportExportWorker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool flag = this.ResultStatus.IsSuccess();
-            if (flag)
+            if (this.ResultStatus.IsSuccess())
             {
                 this.iCompleted = true;
             }
-            bool flag2 = e.Result != null;
-            if (flag2)
+            if (e.Result != null)
             {
                 try
                 {
@@ -1239,8 +1146,7 @@ namespace App
             }
             this.iExportData = null;
             EventHandler handler = this.Finished;
-            bool flag3 = handler != null;
-            if (flag3)
+            if (handler != null)
             {
                 handler(this, new ReportFinishedEventArgs
                 {
