@@ -2695,22 +2695,22 @@ namespace App.WebService
 				RLog.Debug("Missing metadata node, legacy pre-2.7 iGPR file?");
 				return false;
 			}
-			string value = Xml.GetValue(xmlNode, "SmartReportUrl");
-			string value2 = Xml.GetValue(xmlNode, "RequestId");
-			this.Id = value2;
-			string value3 = Xml.GetValue(xmlNode, "Version");
-			bool flag = false;
-			if (value3 == "2.0")
+			string smartReportUrl = Xml.GetValue(xmlNode, "SmartReportUrl");
+			string requestId = Xml.GetValue(xmlNode, "RequestId");
+			this.Id = requestId;
+			string version = Xml.GetValue(xmlNode, "Version");
+			bool definitionFound = false;
+			if (version == "2.0")
 			{
 				if (this.Definition == null)
 				{
-					this.Definition = DefinitionManager.GetDefinitionByUrl(value);
+					this.Definition = DefinitionManager.GetDefinitionByUrl(smartReportUrl);
 					if (this.Definition == null)
 					{
 						try
 						{
 							IEnumerable<ReportDefinition> source = from d in DefinitionManager.GetDefinitions()
-																   where value.Contains(d.DefinitionXmlUrl)
+																   where smartReportUrl.Contains(d.DefinitionXmlUrl)
 																   select d;
 							if (source.Any<ReportDefinition>())
 							{
@@ -2722,9 +2722,9 @@ namespace App.WebService
 								this.DefinitionUrl = source.First<ReportDefinition>().DefinitionXmlUrl;
 								if (string.IsNullOrEmpty(this.DefinitionUrl))
 								{
-									this.DefinitionUrl = value;
+									this.DefinitionUrl = smartReportUrl;
 								}
-								flag = true;
+								definitionFound = true;
 							}
 						}
 						catch
@@ -2734,7 +2734,7 @@ namespace App.WebService
 					else
 					{
 						this.DefinitionUrl = this.Definition.DefinitionXmlUrl;
-						flag = true;
+						definitionFound = true;
 					}
 				}
 				if (fromiGPR)
@@ -2743,10 +2743,10 @@ namespace App.WebService
 					{
 						StringBuilder stringBuilder = new StringBuilder();
 						stringBuilder.AppendLine("<ManualMeta>");
-						XmlNode xmlNode2 = xmlDocument.SelectSingleNode("/Patient/ManuallyGeneratedReportDetails");
-						if (xmlNode2 != null)
+						XmlNode manualDetailsNode = xmlDocument.SelectSingleNode("/Patient/ManuallyGeneratedReportDetails");
+						if (manualDetailsNode != null)
 						{
-							stringBuilder.Append(xmlNode2.OuterXml);
+							stringBuilder.Append(manualDetailsNode.OuterXml);
 						}
 						if (xmlNode != null)
 						{
@@ -2767,63 +2767,63 @@ namespace App.WebService
 					this.iRedacter.Populate();
 				}
 				this.OpenCount = 1;
-				XmlNode xmlNode3 = xmlDocument.SelectSingleNode("//Patient");
-				XmlNodeList xmlNodeList = xmlNode3.SelectNodes("//Consultation");
-				XmlNodeList xmlNodeList2 = xmlNode3.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem");
-				string[] array = new string[]
+				XmlNode patientNode = xmlDocument.SelectSingleNode("//Patient");
+				XmlNodeList consultationNodes = patientNode.SelectNodes("//Consultation");
+				XmlNodeList itemNodes = patientNode.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem");
+				string[] highlightedFields = new string[]
 				{
 					"User",
 					"Term",
 					"FreeText"
 				};
-				foreach (object obj in xmlNodeList)
+				foreach (object obj in consultationNodes)
 				{
-					XmlNode xmlNode4 = (XmlNode)obj;
-					string value4 = Xml.GetValue(xmlNode4, "Id");
-					if (string.IsNullOrEmpty(value4))
+					XmlNode consultationNode = (XmlNode)obj;
+					string consultationId = Xml.GetValue(consultationNode, "Id");
+					if (string.IsNullOrEmpty(consultationId))
 					{
 						continue;
 					}
-					ExtractCore.Patient.Consultation consultation = this.Patient.Consultations.Dictionary()[value4];
+					ExtractCore.Patient.Consultation consultation = this.Patient.Consultations.Dictionary()[consultationId];
 					if (consultation == null)
 					{
 						continue;
 					}
-					List<string> list = new List<string>();
-					list.AddRange(array);
-					list.AddRange(new string[]
+					List<string> consultationFields = new List<string>();
+					consultationFields.AddRange(highlightedFields);
+					consultationFields.AddRange(new string[]
 					{
 						"Location",
 						"LocationType"
 					});
-					bool flag2 = true;
-					foreach (string text in list)
+					bool allFieldsRedacted = true;
+					foreach (string field in consultationFields)
 					{
-						string value5 = Xml.GetValue(xmlNode4, text + "Highlighted");
-						if (string.IsNullOrEmpty(value5))
+						string highlighted = Xml.GetValue(consultationNode, field + "Highlighted");
+						if (string.IsNullOrEmpty(highlighted))
 						{
-							flag2 = false;
+							allFieldsRedacted = false;
 						}
 						else
 						{
-							RedactableStringValue redactableStringValue = consultation.GetStringField(text);
-							if (!redactableStringValue.HasRedactions)
+							RedactableStringValue fieldValue = consultation.GetStringField(field);
+							if (!fieldValue.HasRedactions)
 							{
-								RedactionParserLegacy redactionParserLegacy = new RedactionParserLegacy();
-								redactionParserLegacy.Load(value5);
-								List<RedactionTag> redactions = redactionParserLegacy.Redactions;
+								RedactionParserLegacy parser = new RedactionParserLegacy();
+								parser.Load(highlighted);
+								List<RedactionTag> redactions = parser.Redactions;
 								if (!redactions.Any<RedactionTag>())
 								{
-									flag2 = false;
+									allFieldsRedacted = false;
 								}
 								else
 								{
-									foreach (RedactionTag redactionTag in redactions)
+									foreach (RedactionTag tag in redactions)
 									{
-										if (redactionTag.StartIndex != redactionTag.EndIndex)
+										if (tag.StartIndex != tag.EndIndex)
 										{
-											IRedactionDictionary dictionary = redactionTag.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
-											redactableStringValue.AddRedaction(new ExtractCore.Utility.Redaction(redactionTag.StartIndex, redactionTag.EndIndex, "Legacy", null)
+											IRedactionDictionary dictionary = tag.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
+											fieldValue.AddRedaction(new ExtractCore.Utility.Redaction(tag.StartIndex, tag.EndIndex, "Legacy", null)
 											{
 												Dictionary = dictionary,
 												Who = "Legacy",
@@ -2837,7 +2837,7 @@ namespace App.WebService
 					}
 					if (!consultation.Items.Values.Any<ExtractCore.Patient.Item>())
 					{
-						if (!flag2)
+						if (!allFieldsRedacted)
 						{
 							continue;
 						}
@@ -2845,57 +2845,57 @@ namespace App.WebService
 						consultation.Who = "Legacy";
 						consultation.DictName = (consultation.Items.Values.Any<ExtractCore.Patient.Item>() ? consultation.Items.Values.First<ExtractCore.Patient.Item>().DictName : "Practice");
 					}
-					bool flag3 = true;
-					foreach (object obj2 in xmlNode4.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem"))
+					bool allItemsExcluded = true;
+					foreach (object obj2 in consultationNode.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem"))
 					{
-						XmlNode xmlNode5 = (XmlNode)obj2;
-						string value6 = Xml.GetValue(xmlNode5, "Id");
-						if (!string.IsNullOrEmpty(value6))
+						XmlNode itemNode = (XmlNode)obj2;
+						string itemId = Xml.GetValue(itemNode, "Id");
+						if (!string.IsNullOrEmpty(itemId))
 						{
-							ExtractCore.Patient.Item item = this.Patient.Journal.Dictionary()[value6];
+							ExtractCore.Patient.Item item = this.Patient.Journal.Dictionary()[itemId];
 							if (item != null)
 							{
-								bool flag4 = true;
+								bool itemFullyRedacted = true;
 								IRedactionDictionary redactionDictionary = null;
-								foreach (string text2 in array)
+								foreach (string field in highlightedFields)
 								{
-									string value7 = HttpUtility.HtmlDecode(Xml.GetValue(xmlNode5, text2 + "Highlighted"));
-									if (string.IsNullOrEmpty(value7))
+									string highlighted = HttpUtility.HtmlDecode(Xml.GetValue(itemNode, field + "Highlighted"));
+									if (string.IsNullOrEmpty(highlighted))
 									{
-										flag4 = false;
+										itemFullyRedacted = false;
 									}
 									else
 									{
-										RedactableStringValue redactableStringValue2 = item.GetStringField(text2);
-										if (!redactableStringValue2.HasRedactions)
+										RedactableStringValue fieldValue = item.GetStringField(field);
+										if (!fieldValue.HasRedactions)
 										{
-											RedactionParserLegacy redactionParserLegacy2 = new RedactionParserLegacy();
-											redactionParserLegacy2.Load(value7);
-											if (!redactionParserLegacy2.CompletelyRedacted)
+											RedactionParserLegacy parser = new RedactionParserLegacy();
+											parser.Load(highlighted);
+											if (!parser.CompletelyRedacted)
 											{
-												flag4 = false;
+												itemFullyRedacted = false;
 											}
 											else
 											{
-												redactionDictionary = redactionParserLegacy2.Redactions.First<RedactionTag>().GetDictionary(this.iRedacter.RedactionDictionaries.Values);
+												redactionDictionary = parser.Redactions.First<RedactionTag>().GetDictionary(this.iRedacter.RedactionDictionaries.Values);
 											}
-											List<RedactionTag> redactions2 = redactionParserLegacy2.Redactions;
-											if (!redactions2.Any<RedactionTag>())
+											List<RedactionTag> redactions = parser.Redactions;
+											if (!redactions.Any<RedactionTag>())
 											{
-												flag4 = false;
+												itemFullyRedacted = false;
 											}
 											else
 											{
-												foreach (RedactionTag redactionTag2 in redactions2)
+												foreach (RedactionTag tag in redactions)
 												{
-													if (redactionTag2.StartIndex != redactionTag2.EndIndex)
+													if (tag.StartIndex != tag.EndIndex)
 													{
-														IRedactionDictionary dictionary2 = redactionTag2.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
-														redactableStringValue2.AddRedaction(new ExtractCore.Utility.Redaction(redactionTag2.StartIndex, redactionTag2.EndIndex, "Legacy", null)
+														IRedactionDictionary dictionary = tag.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
+														fieldValue.AddRedaction(new ExtractCore.Utility.Redaction(tag.StartIndex, tag.EndIndex, "Legacy", null)
 														{
-															Dictionary = dictionary2,
+															Dictionary = dictionary,
 															Who = "Legacy",
-															Manual = (dictionary2 == null || dictionary2.GetName().Contains("Manual"))
+															Manual = (dictionary == null || dictionary.GetName().Contains("Manual"))
 														});
 													}
 												}
@@ -2903,7 +2903,7 @@ namespace App.WebService
 										}
 									}
 								}
-								if (flag4)
+								if (itemFullyRedacted)
 								{
 									item.Included = false;
 									item.Who = "Legacy";
@@ -2911,63 +2911,63 @@ namespace App.WebService
 								}
 								else
 								{
-									flag3 = false;
+									allItemsExcluded = false;
 								}
 							}
 						}
 					}
-					if (flag3)
+					if (allItemsExcluded)
 					{
 						consultation.Included = false;
 						consultation.Who = "Legacy";
 						consultation.DictName = (consultation.Items.Values.Any<ExtractCore.Patient.Item>() ? consultation.Items.Values.First<ExtractCore.Patient.Item>().DictName : "");
 					}
 				}
-				foreach (object obj3 in xmlNodeList2)
+				foreach (object obj3 in itemNodes)
 				{
-					XmlNode xmlNode6 = (XmlNode)obj3;
-					string value8 = Xml.GetValue(xmlNode6, "Id");
-					if (!string.IsNullOrEmpty(value8))
+					XmlNode itemNode = (XmlNode)obj3;
+					string itemId = Xml.GetValue(itemNode, "Id");
+					if (!string.IsNullOrEmpty(itemId))
 					{
-						ExtractCore.Patient.Item item2 = this.Patient.Journal.Dictionary()[value8];
-						if (item2 != null)
+						ExtractCore.Patient.Item item = this.Patient.Journal.Dictionary()[itemId];
+						if (item != null)
 						{
-							bool flag5 = true;
-							foreach (string text3 in array)
+							bool itemFullyRedacted = true;
+							foreach (string field in highlightedFields)
 							{
-								string value9 = Xml.GetValue(xmlNode6, text3 + "Highlighted");
-								if (string.IsNullOrEmpty(value9))
+								string highlighted = Xml.GetValue(itemNode, field + "Highlighted");
+								if (string.IsNullOrEmpty(highlighted))
 								{
-									flag5 = false;
+									itemFullyRedacted = false;
 								}
 								else
 								{
-									RedactableStringValue redactableStringValue3 = item2.GetStringField(text3);
-									if (!redactableStringValue3.HasRedactions)
+									RedactableStringValue fieldValue = item.GetStringField(field);
+									if (!fieldValue.HasRedactions)
 									{
-										RedactionParserLegacy redactionParserLegacy3 = new RedactionParserLegacy();
-										redactionParserLegacy3.Load(value9);
-										if (!redactionParserLegacy3.CompletelyRedacted)
+										RedactionParserLegacy parser = new RedactionParserLegacy();
+										parser.Load(highlighted);
+										if (!parser.CompletelyRedacted)
 										{
-											flag5 = false;
+											itemFullyRedacted = false;
 										}
-										List<RedactionTag> redactions3 = redactionParserLegacy3.Redactions;
-										if (!redactions3.Any<RedactionTag>())
+										List<RedactionTag> redactions = parser.Redactions;
+										if (!redactions.Any<RedactionTag>())
 										{
-											flag5 = false;
+											itemFullyRedacted = false;
 										}
 										else
 										{
-											foreach (RedactionTag redactionTag3 in redactions3)
+											foreach (RedactionTag tag in redactions)
 											{
-												if (redactionTag3.StartIndex != redactionTag3.EndIndex)
+												if (tag.StartIndex != tag.EndIndex)
 												{
-													IRedactionDictionary dictionary3 = redactionTag3.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
-													redactableStringValue3.AddRedaction(new ExtractCore.Utility.Redaction(redactionTag3.StartIndex, redactionTag3.EndIndex, "Legacy", null)
+													IRedactionDictionary dictionary = tag.GetDictionary(this.iRedacter.RedactionDictionaries.Values);
+													fieldValue.AddRedaction(new ExtractCore.Utility.Redaction(tag.StartIndex, tag.EndIndex, "Legacy", null)
 													{
-														Dictionary = dictionary3,
+														Dictionary = dictionary,
 														Who = "Legacy",
-														Manual = (dictionary3 == null || dictionary3.GetName().Contains("Manual"))
+														Manual = (dictionary == null || dictionary.GetName().Contains("Manual"))
 													});
 												}
 											}
@@ -2975,9 +2975,9 @@ namespace App.WebService
 									}
 								}
 							}
-							if (flag5)
+							if (itemFullyRedacted)
 							{
-								item2.Included = false;
+								item.Included = false;
 							}
 						}
 					}
@@ -2988,10 +2988,10 @@ namespace App.WebService
 					string exportTag = attachment.GetExportTag("ListState", "");
 					if (!string.IsNullOrEmpty(exportTag))
 					{
-						bool flag6 = false;
-						XmlDocument xmlDocument2 = Xml.ParseDocument(Encoding.UTF8.GetString(Convert.FromBase64String(exportTag)), "");
-						Dictionary<int, OcrPageResults> dictionary4 = new Dictionary<int, OcrPageResults>();
-						AttachmentState attachmentState = AttachmentState.FromXml(xmlDocument2);
+						bool anyPageTicked = false;
+						XmlDocument stateDocument = Xml.ParseDocument(Encoding.UTF8.GetString(Convert.FromBase64String(exportTag)), "");
+						Dictionary<int, OcrPageResults> pageResults = new Dictionary<int, OcrPageResults>();
+						AttachmentState attachmentState = AttachmentState.FromXml(stateDocument);
 						foreach (KeyValuePair<int, PageState> keyValuePair in attachmentState.PageStates)
 						{
 							OcrPageResults ocrPageResults = new OcrPageResults
@@ -3001,56 +3001,56 @@ namespace App.WebService
 							if (keyValuePair.Value.Ticked)
 							{
 								this.Patient.Attachments.Dictionary()[attachmentState.Id].SetPageTicked(keyValuePair.Key);
-								flag6 = true;
+								anyPageTicked = true;
 							}
 							if (keyValuePair.Value.Redacted)
 							{
 								ocrPageResults.DictionaryCounts[this.iRedacter.RedactionDictionaries["PracticeManual"]] = 1;
 							}
-							dictionary4.Add(keyValuePair.Key, ocrPageResults);
+							pageResults.Add(keyValuePair.Key, ocrPageResults);
 						}
-						if (!flag6 && attachmentState.Ticked)
+						if (!anyPageTicked && attachmentState.Ticked)
 						{
-							foreach (KeyValuePair<int, PageState> keyValuePair2 in attachmentState.PageStates)
+							foreach (KeyValuePair<int, PageState> pageState in attachmentState.PageStates)
 							{
-								this.Patient.Attachments.Dictionary()[attachmentState.Id].SetPageTicked(keyValuePair2.Key);
+								this.Patient.Attachments.Dictionary()[attachmentState.Id].SetPageTicked(pageState.Key);
 							}
 						}
-						attachment.SetTag("page_results", dictionary4);
+						attachment.SetTag("page_results", pageResults);
 					}
 					else
 					{
 						attachment.DownloadStatus = ExtractCore.Patient.AttachmentDownloadStatus.AttachmentDownloadStatusPending;
 					}
-					XmlNode xmlNode7 = xmlNode3.SelectSingleNode("//Attachment[Id='" + attachment.Id + "']/RedactionXml");
-					if (xmlNode7 != null)
+					XmlNode redactionXmlNode = patientNode.SelectSingleNode("//Attachment[Id='" + attachment.Id + "']/RedactionXml");
+					if (redactionXmlNode != null)
 					{
-						string innerXml = xmlNode7.InnerXml;
-						string xml2 = Encoding.UTF8.GetString(Convert.FromBase64String(innerXml));
-						attachment.RedactionXml = App.Niche.AnnotationData.ConvertLegacy(xml2);
+						string innerXml = redactionXmlNode.InnerXml;
+						string legacyRedactionXml = Encoding.UTF8.GetString(Convert.FromBase64String(innerXml));
+						attachment.RedactionXml = App.Niche.AnnotationData.ConvertLegacy(legacyRedactionXml);
 						attachment.InflateRedactionData();
 					}
 				}
 			}
 			if (Xml.HasNode(xmlNode, "CreateReportOptions"))
 			{
-				if (!flag)
+				if (!definitionFound)
 				{
-					string value10 = Xml.GetValue(xmlNode, "SmartReportData");
-					if (value10 == null)
+					string smartReportData = Xml.GetValue(xmlNode, "SmartReportData");
+					if (smartReportData == null)
 					{
 						RLog.Debug("Missing smartreportdata node");
 						return false;
 					}
 					if (this.Definition == null)
 					{
-						this.Definition = DefinitionManager.GetDefinitionByUrl(value);
+						this.Definition = DefinitionManager.GetDefinitionByUrl(smartReportUrl);
 					}
 					if (!this.ManualDCReport)
 					{
-						this.DefinitionUrl = value2 + "_" + value;
+						this.DefinitionUrl = requestId + "_" + smartReportUrl;
 						RLog.Debug("Generated temp definition URL - " + this.DefinitionUrl);
-						this.SmartReportData = value10;
+						this.SmartReportData = smartReportData;
 					}
 					else
 					{
@@ -3058,11 +3058,11 @@ namespace App.WebService
 					}
 				}
 				this.CreateReportOptions = new CreateReportOptions();
-				XmlNode xmlNode8 = xmlNode.SelectSingleNode("CreateReportOptions");
-				if (xmlNode8 != null)
+				XmlNode optionsNode = xmlNode.SelectSingleNode("CreateReportOptions");
+				if (optionsNode != null)
 				{
-					this.CreateReportOptions.IncludeAttachments = Xml.GetBool(xmlNode8, "IncludeAttachments");
-					foreach (object node in xmlNode8.SelectNodes("DictionaryCategories/Category"))
+					this.CreateReportOptions.IncludeAttachments = Xml.GetBool(optionsNode, "IncludeAttachments");
+					foreach (object node in optionsNode.SelectNodes("DictionaryCategories/Category"))
 					{
 						switch (((XmlNode)node).InnerText.ToUpper())
 						{
@@ -3090,15 +3090,15 @@ namespace App.WebService
 			}
 			if (Xml.HasNode(xmlNode, "ExtraMetadata"))
 			{
-				XmlNode xmlNode5 = xmlNode.SelectSingleNode("ExtraMetadata");
-				this._extraMetadata = xmlNode5.InnerXml;
+				XmlNode extraMetadataNode = xmlNode.SelectSingleNode("ExtraMetadata");
+				this._extraMetadata = extraMetadataNode.InnerXml;
 			}
 			if (Xml.HasNode(xmlNode, "ExtraData"))
 			{
-				XmlNode xmlNode9 = xmlNode.SelectSingleNode("ExtraData");
+				XmlNode extraDataNode = xmlNode.SelectSingleNode("ExtraData");
 				try
 				{
-					this.ExtraData = Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode9.InnerText));
+					this.ExtraData = Encoding.UTF8.GetString(Convert.FromBase64String(extraDataNode.InnerText));
 				}
 				catch (Exception exc)
 				{
@@ -3108,10 +3108,10 @@ namespace App.WebService
 			}
 			if (Xml.HasNode(xmlNode, "InteractiveData"))
 			{
-				XmlNode xmlNode10 = xmlNode.SelectSingleNode("InteractiveData");
+				XmlNode interactiveDataNode = xmlNode.SelectSingleNode("InteractiveData");
 				try
 				{
-					this.InteractiveXml = Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode10.InnerText));
+					this.InteractiveXml = Encoding.UTF8.GetString(Convert.FromBase64String(interactiveDataNode.InnerText));
 				}
 				catch (Exception exc)
 				{
@@ -3151,10 +3151,10 @@ namespace App.WebService
 			{
 				this._dictionaries[UserDictKey] = new RequestDictionary("UserDictionary", false);
 			}
-			XmlNode xmlNode11 = xmlDocument.SelectSingleNode("//ExtraFields");
-			if (xmlNode11 != null)
+			XmlNode extraFieldsNode = xmlDocument.SelectSingleNode("//ExtraFields");
+			if (extraFieldsNode != null)
 			{
-				foreach (object obj4 in xmlNode11.ChildNodes)
+				foreach (object obj4 in extraFieldsNode.ChildNodes)
 				{
 					XmlNode node2 = (XmlNode)obj4;
 					this.ExtraFields.Add(new ExtraField
