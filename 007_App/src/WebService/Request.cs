@@ -1783,8 +1783,8 @@ namespace App.WebService
 			Status result;
 			try
 			{
-				string text = Request.StringFromState(aNewState);
-				bool flag = false;
+				string newState = Request.StringFromState(aNewState);
+				bool hasData = false;
 				if (aData != null && aData.Length != 0)
 				{
 					progressMemoryStream = new Service.ProgressMemoryStream(aData);
@@ -1797,19 +1797,19 @@ namespace App.WebService
 						}
 						aProgressCallback2(args.ProgressPercentage);
 					};
-					flag = true;
+					hasData = true;
 				}
 				Service service = Service.GetService("");
-				IPractice practiceClient = Service.GetPracticeClient(flag, false);
+				IPractice practiceClient = Service.GetPracticeClient(hasData, false);
 				if (DemoPracticeService.UsingDemoService)
 				{
 					practiceClient.UpdateRequest(new RequestUpdate
 					{
 						InternalMessage = aInternalMessage,
-						NewState = text,
+						NewState = newState,
 						PracticeId = service.PracticeId,
 						RequestId = this.Id,
-						UpdateData = flag,
+						UpdateData = hasData,
 						UpdateInternalMessage = aUpdateInternalMessage,
 						Data = progressMemoryStream
 					});
@@ -1822,17 +1822,17 @@ namespace App.WebService
 						remoteService.UpdateRequest(new RequestUpdate
 						{
 							InternalMessage = aInternalMessage,
-							NewState = text,
+							NewState = newState,
 							PracticeId = service.PracticeId,
 							RequestId = this.Id,
-							UpdateData = flag,
+							UpdateData = hasData,
 							UpdateInternalMessage = aUpdateInternalMessage,
 							Data = progressMemoryStream
 						});
 					}
 					else
 					{
-						((PracticeClient)practiceClient).UpdateRequest(aInternalMessage, text, service.PracticeId, this.Id, flag, aUpdateInternalMessage, progressMemoryStream);
+						((PracticeClient)practiceClient).UpdateRequest(aInternalMessage, newState, service.PracticeId, this.Id, hasData, aUpdateInternalMessage, progressMemoryStream);
 					}
 				}
 				Service.ClosePracticeClient(practiceClient);
@@ -1845,7 +1845,7 @@ namespace App.WebService
 					this.ParseInternalMessageXml();
 				}
 
-				this.State = text;
+				this.State = newState;
 			}
 			catch (FaultException<ParameterFault> ex)
 			{
@@ -3352,7 +3352,7 @@ namespace App.WebService
 
 		public Status AcceptAndSend(BackgroundWorker worker = null)
 		{
-			byte[] array = null;
+			byte[] payload = null;
 			if (this.ThirdPartyId == "DordaLin")
 			{
 				string xmlString = "";
@@ -3364,29 +3364,29 @@ namespace App.WebService
 				{
 					return status;
 				}
-				array = Encoding.UTF8.GetBytes(xmlString);
+				payload = Encoding.UTF8.GetBytes(xmlString);
 			}
 			else
 			{
 				RLog.Log("AcceptSend: Starting encrypt");
 				ThirdPartyEncrypt thirdPartyEncrypt2 = new ThirdPartyEncrypt(this.iRedacter);
-				Status status2 = thirdPartyEncrypt2.EncryptGeneric(this, out array, worker);
+				Status status2 = thirdPartyEncrypt2.EncryptGeneric(this, out payload, worker);
 				RLog.Log("AcceptSend: Finished encrypt");
 				if (!status2.IsSuccess())
 				{
 					return status2;
 				}
 			}
-			int num = 18350080;
+			int maxPayload = ThirdPartyEncrypt.KMaxSizePayload;
 			if (this.Definition != null && this.Definition.MaxPayloadOverride > 0)
 			{
-				num = this.Definition.MaxPayloadOverride;
+				maxPayload = this.Definition.MaxPayloadOverride;
 			}
-			if (array.Length > num)
+			if (payload.Length > maxPayload)
 			{
 				StatusApp tooLarge = new StatusApp(Status.Results.Error, StatusApp.Codes.CompletedRequestTooLarge);
-				tooLarge.AddDetail(array.Length.ToString());
-				tooLarge.AddDetail(num.ToString());
+				tooLarge.AddDetail(payload.Length.ToString());
+				tooLarge.AddDetail(maxPayload.ToString());
 				return tooLarge;
 			}
 
@@ -3394,7 +3394,7 @@ namespace App.WebService
 				worker.ReportProgress(4, "Uploading to third party...");
 
 			RLog.Log("AcceptSend: Starting upload");
-			Status status3 = Update(States.Completed, GenerateInternalMessageXml(), true, array, (progress) =>
+			Status status3 = Update(States.Completed, GenerateInternalMessageXml(), true, payload, (progress) =>
 			{
 				worker?.ReportProgress(progress, string.Format("!!{0}% uploaded", progress));
 			});
@@ -3607,7 +3607,7 @@ namespace App.WebService
 				try
 				{
 					Service service = Service.GetService("");
-					byte[] array = null;
+					byte[] encryptedData = null;
 					if (this.DataUploaded && !this.WasGenerated)
 					{
 						IPractice practiceClient = Service.GetPracticeClient(false, true);
@@ -3615,7 +3615,7 @@ namespace App.WebService
 						using (MemoryStream memoryStream = new MemoryStream())
 						{
 							stream.CopyTo(memoryStream);
-							array = memoryStream.ToArray();
+							encryptedData = memoryStream.ToArray();
 							memoryStream.Close();
 						}
 						stream.Close();
@@ -3628,7 +3628,7 @@ namespace App.WebService
 						using (MemoryStream memoryStream2 = new MemoryStream())
 						{
 							stream2.CopyTo(memoryStream2);
-							array = memoryStream2.ToArray();
+							encryptedData = memoryStream2.ToArray();
 							memoryStream2.Close();
 						}
 						stream2.Close();
@@ -3643,34 +3643,34 @@ namespace App.WebService
 						}
 						Service.ClosePracticeClientV3(practiceClientV);
 					}
-					byte[] array2 = null;
-					string value = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.TripPracticeKey, "");
-					Status status = Crypt.AesDecrypt(value.ToLowerInvariant(), array, out array2);
+					byte[] decryptedData = null;
+					string practiceKey = Config.Instance.GetString(Config.CurrentPractice, ConfigKeys.TripPracticeKey, "");
+					Status status = Crypt.AesDecrypt(practiceKey.ToLowerInvariant(), encryptedData, out decryptedData);
 					if (!status.IsSuccess())
 					{
-						status = Crypt.AesDecrypt(value.ToUpperInvariant(), array, out array2);
+						status = Crypt.AesDecrypt(practiceKey.ToUpperInvariant(), encryptedData, out decryptedData);
 						if (!status.IsSuccess())
 						{
 							return status;
 						}
 					}
-					string @string = Encoding.UTF8.GetString(array2);
+					string patientXml = Encoding.UTF8.GetString(decryptedData);
 
 					this.Patient = new ExtractCore.Patient.Extract.PatientExtract("", null);
 					try
 					{
-						this.Patient.Inflate(@string, false);
+						this.Patient.Inflate(patientXml, false);
 						if (this.Definition == null)
 						{
 							DefinitionManager.LoadDefinition(this, true);
 						}
 						if (this.Definition.IsInteractive)
 						{
-							interactiveXml = @string;
-							this.iInteractiveXml = @string;
+							interactiveXml = patientXml;
+							this.iInteractiveXml = patientXml;
 						}
 						string extraManualData;
-						this.LoadMetadataFromXml(@string, false, out extraManualData);
+						this.LoadMetadataFromXml(patientXml, false, out extraManualData);
 						return Status.SuccessStatus();
 					}
 					catch (ExtractCore.ExtractException ex2)
@@ -3797,20 +3797,20 @@ namespace App.WebService
 		public static void GetRejectionDataById(string reportId, out string aReason, out string aFreeText)
 		{
 			Service service = Service.GetService("");
-			byte[] array = null;
+			byte[] data = null;
 			IPractice practiceClient = Service.GetPracticeClient(false, true);
 			Stream stream = practiceClient.GetRequestData(service.PracticeId, reportId, "Patient");
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
 				stream.CopyTo(memoryStream);
-				array = memoryStream.ToArray();
+				data = memoryStream.ToArray();
 				memoryStream.Close();
 			}
 			stream.Close();
 			Service.ClosePracticeClient(practiceClient);
-			string @string = Encoding.UTF8.GetString(array);
+			string xml = Encoding.UTF8.GetString(data);
 			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.LoadXml(@string);
+			xmlDocument.LoadXml(xml);
 			aReason = xmlDocument.GetSafeText("//RequestRejection/RejectReason", "");
 			aFreeText = xmlDocument.GetSafeText("//RequestRejection/Comments", "");
 			foreach (RejectionReason rejectionReason in RejectionReason.AllRejectionReasons(null))
@@ -3839,20 +3839,20 @@ namespace App.WebService
 					throw new InvalidOperationException("Request was not rejected");
 				}
 				Service service = Service.GetService("");
-				byte[] array = null;
+				byte[] data = null;
 				IPractice practiceClient = Service.GetPracticeClient(false, true);
 				Stream stream = practiceClient.GetRequestData(service.PracticeId, this.Id, "Patient");
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
 					stream.CopyTo(memoryStream);
-					array = memoryStream.ToArray();
+					data = memoryStream.ToArray();
 					memoryStream.Close();
 				}
 				stream.Close();
 				Service.ClosePracticeClient(practiceClient);
-				string @string = Encoding.UTF8.GetString(array);
+				string xml = Encoding.UTF8.GetString(data);
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.LoadXml(@string);
+				xmlDocument.LoadXml(xml);
 				aReason = xmlDocument.GetSafeText("//RequestRejection/RejectReason", "");
 				aFreeText = xmlDocument.GetSafeText("//RequestRejection/Comments", "");
 				foreach (RejectionReason rejectionReason in RejectionReason.AllRejectionReasons(null))
