@@ -2594,8 +2594,8 @@ namespace App
                     // alpha. Otherwise the area is filled solid black.
                     if (compliance || (definition != null && definition.AttachmentsHighlightRedactionsOverride))
                     {
-                        Color colour = Color.FromArgb(127, (int)redaction.FillColor.R,
-                            (int)redaction.FillColor.G, (int)redaction.FillColor.B);
+                        Color colour = Color.FromArgb(127, redaction.FillColor.R,
+                            redaction.FillColor.G, redaction.FillColor.B);
 
                         var matches = from rd in request.Redacter.RedactionDictionaries.Values
                                       where rd.Name == redaction.DictName ||

@@ -454,7 +454,7 @@ namespace App
             _host.Child = _browser;
             mainGrid.Children.Add(_host);
             _embeddedPage.Window = this;
-            _loadedCallback((ReportWindowWpf)this);
+            _loadedCallback(this);
         }
 
         private void _browser_ConsoleMessage(object sender, ConsoleMessageEventArgs e)

@@ -175,7 +175,7 @@ namespace App
             {
                 // Path.GetFileName drops any directory part, so the file always lands inside
                 // writebackTmpDir. The directory is created only when there is attachment data.
-                lAttachmentFilename = writebackTmpDir + Path.GetFileName((String)AttachmentFilename);
+                lAttachmentFilename = writebackTmpDir + Path.GetFileName(AttachmentFilename);
                 try
                 {
                     Directory.CreateDirectory(writebackTmpDir);

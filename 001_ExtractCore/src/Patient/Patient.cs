@@ -340,14 +340,14 @@ namespace ExtractCore.Patient
                 {
                     if (item.Date.Value < EarliestEntryDate)
                     {
-                        EarliestEntryDate = (DateTime)item.Date.Value;
+                        EarliestEntryDate = item.Date.Value;
                     }
                 }
                 if (item.DateEntered.Value > DateTime.MinValue)
                 {
                     if (item.DateEntered.Value < EarliestDateEntered)
                     {
-                        EarliestDateEntered = (DateTime)item.DateEntered.Value;
+                        EarliestDateEntered = item.DateEntered.Value;
                     }
                 }
             }

@@ -305,7 +305,7 @@ namespace App.Reports
 
             var xDoc = new XmlDocument();
             // The patient XML is built with no redaction interface.
-            xDoc.LoadXml(Patient.ToXml((IRedactionInterface)null, ""));
+            xDoc.LoadXml(Patient.ToXml(null, ""));
 
 
             if (!skipAttachmentLoad)

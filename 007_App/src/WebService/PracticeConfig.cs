@@ -433,7 +433,7 @@ namespace App.WebService
                     // SelectSingleNode treats each segment as an XPath expression relative to the
                     // current node, so it matches direct children only. The // search in GetValue
                     // can match deeper.
-                    var nodeFind = node.SelectSingleNode(curKey) as XmlNode;
+                    var nodeFind = node.SelectSingleNode(curKey);
                     if (nodeFind == null)
                     {
                         nodeFind = xmlDoc.CreateNode(XmlNodeType.Element, curKey, string.Empty);

@@ -39,7 +39,7 @@ namespace Extract.Clinical
 		{
 			try
 			{
-				ExtractCore.Clinical.Practice practice = (ExtractCore.Clinical.Practice)new ExtractCore.Clinical.PracticeExtract(File.ReadAllText(_baseDirectory + _fileMaps["GetPracticeDetails"]));
+				ExtractCore.Clinical.Practice practice = new ExtractCore.Clinical.PracticeExtract(File.ReadAllText(_baseDirectory + _fileMaps["GetPracticeDetails"]));
 				practice.Inflate();
 				return practice;
 			}
@@ -250,7 +250,7 @@ namespace Extract.Clinical
 
 			foreach (var r in removeThese)
 			{
-				patientList.Remove((ExtractCore.Patient.Patient)r);
+				patientList.Remove(r);
 			}
 
 			return patientList;
