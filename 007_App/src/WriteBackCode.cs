@@ -157,10 +157,9 @@ namespace App
 
             // An empty attachment text falls back to "iGPR Consent Form" for every system.
             String attachmentFreeText = String.IsNullOrEmpty(AttachmentFreeText) ? "iGPR Consent Form" : AttachmentFreeText;
-            // Despite its name, this holds the free text, not the code. When useDefaultFreetext is
-            // false and FreeText is empty, it stays empty. The SystmOne retries call without that
-            // argument, so they use the default again.
-            String code = String.IsNullOrEmpty(FreeText) && useDefaultFreetext ? "iGPR Report" : FreeText;
+            // When useDefaultFreetext is false and FreeText is empty, this stays empty. The SystmOne
+            // retries call without that argument, so they use the default again.
+            String freeText = String.IsNullOrEmpty(FreeText) && useDefaultFreetext ? "iGPR Report" : FreeText;
             
 
             Guid guid = Guid.NewGuid();
@@ -207,7 +206,7 @@ namespace App
                             // The username, not a user GUID, is passed as aServerGuid and ends up
                             // in the PeopleList. Only the bare AttachmentFilename is passed,
                             // because IM1 carries the file bytes inside the XML itself.
-                            lDataXml = GetEmisIM1FileDataXml(aPatient.Id, username, Code, Term, code, attachmentFreeText, AttachmentFilename);
+                            lDataXml = GetEmisIM1FileDataXml(aPatient.Id, username, Code, Term, freeText, attachmentFreeText, AttachmentFilename);
 
                             emisIM1 = true;
                             // This break leaves the switch early, which skips GetCurrentUserSync
@@ -218,7 +217,7 @@ namespace App
                         User lUser = lClinicalSystem.GetCurrentUserSync();
                         // useSnomed is passed as true, so EMIS Web always gets the SNOMED scheme
                         // even though the READ2 branch exists in the builder.
-                        lDataXml = GetEmisFileDataXml(aPatient.Id, lUser.Id, Code, Term, code, attachmentFreeText, AttachmentFilename, true);
+                        lDataXml = GetEmisFileDataXml(aPatient.Id, lUser.Id, Code, Term, freeText, attachmentFreeText, AttachmentFilename, true);
                     }
                     catch (ExtractException e)
                     {
@@ -228,13 +227,13 @@ namespace App
                 case Config.ClinicalSystemType.Vision:
                     // Vision and SystmOne receive the full temp path of the written file, whereas
                     // EMIS receives only the file name.
-                    lDataXml = GetVisionFileDataXml(aPatient.Id, Code, code, attachmentFreeText, lAttachmentFilename);
+                    lDataXml = GetVisionFileDataXml(aPatient.Id, Code, freeText, attachmentFreeText, lAttachmentFilename);
                     break;
                 case Config.ClinicalSystemType.SystmOne:
                     // secondAttempt is passed as leavePatientOpen, so only the retry asks SystmOne
                     // to keep the record open. The NHS number comes from aPatient.NHSNumber.Value,
                     // and the patient Id is used only when that value is empty.
-                    lDataXml = GetSystmOneFileDataXml(aPatient.NHSNumber.Value, aPatient.Id, Code, code, attachmentFreeText, lAttachmentFilename, secondAttempt);
+                    lDataXml = GetSystmOneFileDataXml(aPatient.NHSNumber.Value, aPatient.Id, Code, freeText, attachmentFreeText, lAttachmentFilename, secondAttempt);
                     break;
             }
 
@@ -254,7 +253,7 @@ namespace App
             bool remoteEmis = clinical == Config.ClinicalSystemType.RemoteEmis;
             Action<string, string, string, Action<bool>, Action<Exception>> lWriteback = lClinicalSystem.Writeback;
             if (remoteEmis)
-                lWriteback = (id, xml, dir, done, failed) => lClinicalSystem.WritebackDetails(id, Code, Term, code, attachmentFreeText, AttachmentData, done, failed);
+                lWriteback = (id, xml, dir, done, failed) => lClinicalSystem.WritebackDetails(id, Code, Term, freeText, attachmentFreeText, AttachmentData, done, failed);
 
             // Write data back
             try
@@ -326,7 +325,7 @@ namespace App
                 else
                 {
                     // Sync
-                    if (remoteEmis ? lClinicalSystem.WritebackDetailsSync(aPatient.Id, Code, Term, code, attachmentFreeText, AttachmentData) : lClinicalSystem.WritebackSync(aPatient.Id, lDataXml, writebackTmpDir))
+                    if (remoteEmis ? lClinicalSystem.WritebackDetailsSync(aPatient.Id, Code, Term, freeText, attachmentFreeText, AttachmentData) : lClinicalSystem.WritebackSync(aPatient.Id, lDataXml, writebackTmpDir))
                     {
                         return Status.SuccessStatus();
                     }
