@@ -1055,23 +1055,23 @@ namespace App
 
                 // When no request is passed, the current service request is used, so colour depth
                 // and width rules still follow an active request.
-                Request rorioro = request;
-                if (rorioro == null)
+                Request activeRequest = request;
+                if (activeRequest == null)
                 {
-                    rorioro = MainDlg.CurrentServiceRequest();
+                    activeRequest = MainDlg.CurrentServiceRequest();
                 }
 
                 AtalaPixelFormatChanger changer = new AtalaPixelFormatChanger();
                 // The configured import depth is the default. An active request overrides it
                 // through LoadColourDepth, or with the ECG depth for an ECG converted above.
                 int targetColourDepth = Ocr.GetTargetAttachmentBitDepth();
-                if (didECGConversion && rorioro != null)
+                if (didECGConversion && activeRequest != null)
                 {
                     targetColourDepth = KColourEcgBitsPerPixel;
                 }
-                else if (rorioro != null)
+                else if (activeRequest != null)
                 {
-                    targetColourDepth = Ocr.LoadColourDepth(rorioro, aAttachment);
+                    targetColourDepth = Ocr.LoadColourDepth(activeRequest, aAttachment);
                 }
                 PixelFormat targetPixelFormat;
                 // Depth 4 maps to 4-bit indexed, 8 to 8-bit indexed and 24 to 24-bit BGR.
@@ -1095,21 +1095,21 @@ namespace App
                 // The width cap starts at 1280. A positive definition override replaces it. For
                 // generated requests, a larger report target width raises it further.
                 int maxWidth = Ocr.KMaximumImageWidth;
-                if (rorioro != null)
+                if (activeRequest != null)
                 {
-                    if (rorioro.Definition != null)
+                    if (activeRequest.Definition != null)
                     {
-                        if (rorioro.Definition.AttachmentsMaxResizeWidthOverride > 0)
+                        if (activeRequest.Definition.AttachmentsMaxResizeWidthOverride > 0)
                         {
-                            maxWidth = rorioro.Definition.AttachmentsMaxResizeWidthOverride;
+                            maxWidth = activeRequest.Definition.AttachmentsMaxResizeWidthOverride;
                         }
                     }
 
-                    if (rorioro.WasGenerated)
+                    if (activeRequest.WasGenerated)
                     {
-                        if (rorioro.CreateReportOptions?.TargetWidth > maxWidth)
+                        if (activeRequest.CreateReportOptions?.TargetWidth > maxWidth)
                         {
-                            maxWidth = rorioro.CreateReportOptions.TargetWidth;
+                            maxWidth = activeRequest.CreateReportOptions.TargetWidth;
                         }
                     }
                 }

@@ -2689,16 +2689,16 @@ namespace App.WebService
 			extraManualData = string.Empty;
 			RLog.Debug("LoadMetadataFromXml");
 			XmlDocument xmlDocument = Xml.ParseDocument(xml, "");
-			XmlNode xmlNode = xmlDocument.SelectSingleNode("//Patient/Metadata");
-			if (xmlNode == null)
+			XmlNode metadataNode = xmlDocument.SelectSingleNode("//Patient/Metadata");
+			if (metadataNode == null)
 			{
 				RLog.Debug("Missing metadata node, legacy pre-2.7 iGPR file?");
 				return false;
 			}
-			string smartReportUrl = Xml.GetValue(xmlNode, "SmartReportUrl");
-			string requestId = Xml.GetValue(xmlNode, "RequestId");
+			string smartReportUrl = Xml.GetValue(metadataNode, "SmartReportUrl");
+			string requestId = Xml.GetValue(metadataNode, "RequestId");
 			this.Id = requestId;
-			string version = Xml.GetValue(xmlNode, "Version");
+			string version = Xml.GetValue(metadataNode, "Version");
 			bool definitionFound = false;
 			if (version == "2.0")
 			{
@@ -2748,9 +2748,9 @@ namespace App.WebService
 						{
 							stringBuilder.Append(manualDetailsNode.OuterXml);
 						}
-						if (xmlNode != null)
+						if (metadataNode != null)
 						{
-							stringBuilder.Append(xmlNode.OuterXml);
+							stringBuilder.Append(metadataNode.OuterXml);
 						}
 						stringBuilder.AppendLine("</ManualMeta>");
 						extraManualData = stringBuilder.ToString();
@@ -3032,11 +3032,11 @@ namespace App.WebService
 					}
 				}
 			}
-			if (Xml.HasNode(xmlNode, "CreateReportOptions"))
+			if (Xml.HasNode(metadataNode, "CreateReportOptions"))
 			{
 				if (!definitionFound)
 				{
-					string smartReportData = Xml.GetValue(xmlNode, "SmartReportData");
+					string smartReportData = Xml.GetValue(metadataNode, "SmartReportData");
 					if (smartReportData == null)
 					{
 						RLog.Debug("Missing smartreportdata node");
@@ -3058,7 +3058,7 @@ namespace App.WebService
 					}
 				}
 				this.CreateReportOptions = new CreateReportOptions();
-				XmlNode optionsNode = xmlNode.SelectSingleNode("CreateReportOptions");
+				XmlNode optionsNode = metadataNode.SelectSingleNode("CreateReportOptions");
 				if (optionsNode != null)
 				{
 					this.CreateReportOptions.IncludeAttachments = Xml.GetBool(optionsNode, "IncludeAttachments");
@@ -3088,14 +3088,14 @@ namespace App.WebService
 				}
 				this.iWasGenerated = true;
 			}
-			if (Xml.HasNode(xmlNode, "ExtraMetadata"))
+			if (Xml.HasNode(metadataNode, "ExtraMetadata"))
 			{
-				XmlNode extraMetadataNode = xmlNode.SelectSingleNode("ExtraMetadata");
+				XmlNode extraMetadataNode = metadataNode.SelectSingleNode("ExtraMetadata");
 				this._extraMetadata = extraMetadataNode.InnerXml;
 			}
-			if (Xml.HasNode(xmlNode, "ExtraData"))
+			if (Xml.HasNode(metadataNode, "ExtraData"))
 			{
-				XmlNode extraDataNode = xmlNode.SelectSingleNode("ExtraData");
+				XmlNode extraDataNode = metadataNode.SelectSingleNode("ExtraData");
 				try
 				{
 					this.ExtraData = Encoding.UTF8.GetString(Convert.FromBase64String(extraDataNode.InnerText));
@@ -3106,9 +3106,9 @@ namespace App.WebService
 					Logger.LogError(exc.ToString());
 				}
 			}
-			if (Xml.HasNode(xmlNode, "InteractiveData"))
+			if (Xml.HasNode(metadataNode, "InteractiveData"))
 			{
-				XmlNode interactiveDataNode = xmlNode.SelectSingleNode("InteractiveData");
+				XmlNode interactiveDataNode = metadataNode.SelectSingleNode("InteractiveData");
 				try
 				{
 					this.InteractiveXml = Encoding.UTF8.GetString(Convert.FromBase64String(interactiveDataNode.InnerText));
@@ -3119,33 +3119,33 @@ namespace App.WebService
 					Logger.LogError(exc.ToString());
 				}
 			}
-			if (Xml.HasNode(xmlNode, "OpenCount"))
+			if (Xml.HasNode(metadataNode, "OpenCount"))
 			{
-				this.OpenCount = Xml.GetInt(xmlNode, "OpenCount");
+				this.OpenCount = Xml.GetInt(metadataNode, "OpenCount");
 			}
-			if (Xml.HasNode(xmlNode, "ReportStarted"))
+			if (Xml.HasNode(metadataNode, "ReportStarted"))
 			{
-				this.ReportStarted = Xml.GetDate(xmlNode, "ReportStarted", false);
+				this.ReportStarted = Xml.GetDate(metadataNode, "ReportStarted", false);
 			}
-			if (Xml.HasNode(xmlNode, "RequestDictionary"))
+			if (Xml.HasNode(metadataNode, "RequestDictionary"))
 			{
-				this._dictionaries[TemporaryDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("RequestDictionary"));
+				this._dictionaries[TemporaryDictKey] = RequestDictionary.Inflate(metadataNode.SelectSingleNode("RequestDictionary"));
 			}
 			else
 			{
 				this._dictionaries[TemporaryDictKey] = new RequestDictionary("RequestDictionary", false);
 			}
-			if (Xml.HasNode(xmlNode, "LocationDictionary"))
+			if (Xml.HasNode(metadataNode, "LocationDictionary"))
 			{
-				this._dictionaries[LocationDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("LocationDictionary"));
+				this._dictionaries[LocationDictKey] = RequestDictionary.Inflate(metadataNode.SelectSingleNode("LocationDictionary"));
 			}
 			else
 			{
 				this._dictionaries[LocationDictKey] = new RequestDictionary("LocationDictionary", true);
 			}
-			if (Xml.HasNode(xmlNode, "UserDictionary"))
+			if (Xml.HasNode(metadataNode, "UserDictionary"))
 			{
-				this._dictionaries[UserDictKey] = RequestDictionary.Inflate(xmlNode.SelectSingleNode("UserDictionary"));
+				this._dictionaries[UserDictKey] = RequestDictionary.Inflate(metadataNode.SelectSingleNode("UserDictionary"));
 			}
 			else
 			{
