@@ -1591,9 +1591,8 @@ namespace App.WebService
 					DateTime minValue = DateTime.MinValue;
 					if (startDate.HasValue ? (startDate.GetValueOrDefault() != minValue) : (true))
 					{
-						Request request2 = request;
 						startDate = jsonReportOptionsWrapper.Options.StartDate;
-						request2.StartDate = startDate.Value;
+						request.StartDate = startDate.Value;
 					}
 				}
 				endDate = jsonReportOptionsWrapper.Options.EndDate;
@@ -1603,9 +1602,8 @@ namespace App.WebService
 					DateTime minValue = DateTime.MinValue;
 					if (endDate.HasValue ? (endDate.GetValueOrDefault() != minValue) : (true))
 					{
-						Request request3 = request;
 						endDate = jsonReportOptionsWrapper.Options.EndDate;
-						request3.EndDate = endDate.Value;
+						request.EndDate = endDate.Value;
 					}
 				}
 				HashSet<RedactionDictionaryCategory> hashSet = new HashSet<RedactionDictionaryCategory>();
@@ -1790,12 +1788,7 @@ namespace App.WebService
 					progressMemoryStream = new Service.ProgressMemoryStream(aData);
 					progressMemoryStream.ProgressChanged += delegate (object sender, ProgressChangedEventArgs args)
 					{
-						Action<int> aProgressCallback2 = aProgressCallback;
-						if (aProgressCallback2 == null)
-						{
-							return;
-						}
-						aProgressCallback2(args.ProgressPercentage);
+						aProgressCallback?.Invoke(args.ProgressPercentage);
 					};
 					hasData = true;
 				}
@@ -2095,10 +2088,7 @@ namespace App.WebService
 			{
 				if (this.CodeCounts.ContainsKey(code))
 				{
-					Dictionary<string, int> codeCounts = this.CodeCounts;
-					string key = code;
-					int value = codeCounts[key];
-					codeCounts[key] = value + 1;
+					this.CodeCounts[code]++;
 					return;
 				}
 				this.CodeCounts[code] = 1;
@@ -2110,10 +2100,7 @@ namespace App.WebService
 				KeyValuePair<string, string> key = new KeyValuePair<string, string>(word, dictionary);
 				if (this.TermWordCounts.ContainsKey(key))
 				{
-					Dictionary<KeyValuePair<string, string>, int> termWordCounts = this.TermWordCounts;
-					KeyValuePair<string, string> key2 = key;
-					int value = termWordCounts[key2];
-					termWordCounts[key2] = value + 1;
+					this.TermWordCounts[key]++;
 					return;
 				}
 				this.TermWordCounts[key] = 1;
@@ -2125,10 +2112,7 @@ namespace App.WebService
 				KeyValuePair<string, string> key = new KeyValuePair<string, string>(word, dictionary);
 				if (this.FreetextWordCounts.ContainsKey(key))
 				{
-					Dictionary<KeyValuePair<string, string>, int> freetextWordCounts = this.FreetextWordCounts;
-					KeyValuePair<string, string> key2 = key;
-					int value = freetextWordCounts[key2];
-					freetextWordCounts[key2] = value + 1;
+					this.FreetextWordCounts[key]++;
 					return;
 				}
 				this.FreetextWordCounts[key] = 1;
@@ -2143,10 +2127,7 @@ namespace App.WebService
 			{
 				if (this.Stats.ContainsKey(name))
 				{
-					Dictionary<string, int> stats = this.Stats;
-					string key = name;
-					int value = stats[key];
-					stats[key] = value + 1;
+					this.Stats[name]++;
 					return;
 				}
 				this.Stats[name] = 1;
@@ -2161,14 +2142,10 @@ namespace App.WebService
 				{
 					stringBuilder.Append("<Entry>");
 					stringBuilder.Append("<Text>");
-					StringBuilder stringBuilder2 = stringBuilder;
-					KeyValuePair<string, string> key = keyValuePair.Key;
-					stringBuilder2.Append(SecurityElement.Escape(key.Key));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair.Key.Key));
 					stringBuilder.Append("</Text>");
 					stringBuilder.Append("<Dict>");
-					StringBuilder stringBuilder3 = stringBuilder;
-					key = keyValuePair.Key;
-					stringBuilder3.Append(SecurityElement.Escape(key.Value));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair.Key.Value));
 					stringBuilder.Append("</Dict>");
 					stringBuilder.Append("<Ct>");
 					stringBuilder.Append(keyValuePair.Value);
@@ -2181,14 +2158,10 @@ namespace App.WebService
 				{
 					stringBuilder.Append("<Entry>");
 					stringBuilder.Append("<Text>");
-					StringBuilder stringBuilder4 = stringBuilder;
-					KeyValuePair<string, string> key = keyValuePair2.Key;
-					stringBuilder4.Append(SecurityElement.Escape(key.Key));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair2.Key.Key));
 					stringBuilder.Append("</Text>");
 					stringBuilder.Append("<Dict>");
-					StringBuilder stringBuilder5 = stringBuilder;
-					key = keyValuePair2.Key;
-					stringBuilder5.Append(SecurityElement.Escape(key.Value));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair2.Key.Value));
 					stringBuilder.Append("</Dict>");
 					stringBuilder.Append("<Ct>");
 					stringBuilder.Append(keyValuePair2.Value);
@@ -2201,14 +2174,10 @@ namespace App.WebService
 				{
 					stringBuilder.Append("<Entry>");
 					stringBuilder.Append("<Text>");
-					StringBuilder stringBuilder6 = stringBuilder;
-					KeyValuePair<string, string> key = keyValuePair3.Key;
-					stringBuilder6.Append(SecurityElement.Escape(key.Key));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair3.Key.Key));
 					stringBuilder.Append("</Text>");
 					stringBuilder.Append("<Dict>");
-					StringBuilder stringBuilder7 = stringBuilder;
-					key = keyValuePair3.Key;
-					stringBuilder7.Append(SecurityElement.Escape(key.Value));
+					stringBuilder.Append(SecurityElement.Escape(keyValuePair3.Key.Value));
 					stringBuilder.Append("</Dict>");
 					stringBuilder.Append("<Ct>");
 					stringBuilder.Append(keyValuePair3.Value);
@@ -2309,12 +2278,7 @@ namespace App.WebService
 					progressMemoryStream = new Service.ProgressMemoryStream(prepaymentData);
 					progressMemoryStream.ProgressChanged += delegate (object sender, ProgressChangedEventArgs args)
 					{
-						Action<int> progressCallback2 = progressCallback;
-						if (progressCallback2 == null)
-						{
-							return;
-						}
-						progressCallback2(args.ProgressPercentage);
+						progressCallback?.Invoke(args.ProgressPercentage);
 					};
 				}
 				App.PracticeV2.IPracticeV2 practiceClientV = Service.GetPracticeClientV2(false, false);
@@ -2485,8 +2449,7 @@ namespace App.WebService
 			}
 			if (redactionInterface == null)
 			{
-				int openCount = this.OpenCount;
-				this.OpenCount = openCount + 1;
+				this.OpenCount++;
 				stringBuilder.Append("<OpenCount>" + this.OpenCount.ToString() + "</OpenCount>");
 				stringBuilder.Append("<ReportStarted>" + this.ReportStarted.ToString() + "</ReportStarted>");
 				
@@ -2606,10 +2569,7 @@ namespace App.WebService
 									}
 									if (dictionary.ContainsKey(redactionDictionary))
 									{
-										Dictionary<IRedactionDictionary, int> dictionary3 = dictionary;
-										IRedactionDictionary key = redactionDictionary;
-										int value = dictionary3[key];
-										dictionary3[key] = value + 1;
+										dictionary[redactionDictionary]++;
 									}
 									else
 									{
