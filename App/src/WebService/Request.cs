@@ -2736,9 +2736,8 @@ namespace App.WebService
 					"Term",
 					"FreeText"
 				};
-				foreach (object obj in consultationNodes)
+				foreach (XmlNode consultationNode in consultationNodes)
 				{
-					XmlNode consultationNode = (XmlNode)obj;
 					string consultationId = Xml.GetValue(consultationNode, "Id");
 					if (string.IsNullOrEmpty(consultationId))
 					{
@@ -2806,9 +2805,8 @@ namespace App.WebService
 						consultation.DictName = (consultation.Items.Values.Any<ExtractCore.Patient.Item>() ? consultation.Items.Values.First<ExtractCore.Patient.Item>().DictName : "Practice");
 					}
 					bool allItemsExcluded = true;
-					foreach (object obj2 in consultationNode.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem"))
+					foreach (XmlNode itemNode in consultationNode.SelectNodes("ReadCode|TestResult|Medication|Attachment|Referral|Vaccination|Alert|Problem"))
 					{
-						XmlNode itemNode = (XmlNode)obj2;
 						string itemId = Xml.GetValue(itemNode, "Id");
 						if (!string.IsNullOrEmpty(itemId))
 						{
@@ -2883,9 +2881,8 @@ namespace App.WebService
 						consultation.DictName = (consultation.Items.Values.Any<ExtractCore.Patient.Item>() ? consultation.Items.Values.First<ExtractCore.Patient.Item>().DictName : "");
 					}
 				}
-				foreach (object obj3 in itemNodes)
+				foreach (XmlNode itemNode in itemNodes)
 				{
-					XmlNode itemNode = (XmlNode)obj3;
 					string itemId = Xml.GetValue(itemNode, "Id");
 					if (!string.IsNullOrEmpty(itemId))
 					{
@@ -3022,9 +3019,9 @@ namespace App.WebService
 				if (optionsNode != null)
 				{
 					this.CreateReportOptions.IncludeAttachments = Xml.GetBool(optionsNode, "IncludeAttachments");
-					foreach (object node in optionsNode.SelectNodes("DictionaryCategories/Category"))
+					foreach (XmlNode node in optionsNode.SelectNodes("DictionaryCategories/Category"))
 					{
-						switch (((XmlNode)node).InnerText.ToUpper())
+						switch (node.InnerText.ToUpper())
 						{
 							case "NAMES":
 								this.CreateReportOptions.DictionaryCategories.Add(RedactionDictionaryCategory.Names);
@@ -3114,14 +3111,13 @@ namespace App.WebService
 			XmlNode extraFieldsNode = xmlDocument.SelectSingleNode("//ExtraFields");
 			if (extraFieldsNode != null)
 			{
-				foreach (object obj4 in extraFieldsNode.ChildNodes)
+				foreach (XmlNode extraFieldNode in extraFieldsNode.ChildNodes)
 				{
-					XmlNode node2 = (XmlNode)obj4;
 					this.ExtraFields.Add(new ExtraField
 					{
-						Name = Xml.GetValue(node2, "Name"),
-						Display = Xml.GetValue(node2, "Display"),
-						FieldData = Xml.GetRedactableValue(node2, "FieldData")
+						Name = Xml.GetValue(extraFieldNode, "Name"),
+						Display = Xml.GetValue(extraFieldNode, "Display"),
+						FieldData = Xml.GetRedactableValue(extraFieldNode, "FieldData")
 					});
 				}
 			}
@@ -3270,9 +3266,8 @@ namespace App.WebService
 					cache.UnloadPatientAttachments(this.iPatient);
 				}
 				xmlDocument.LoadXml(xmlString);
-				foreach (object obj in xmlDocument.GetElementsByTagName("Attachment"))
+				foreach (XmlNode attachmentData in xmlDocument.GetElementsByTagName("Attachment"))
 				{
-					XmlNode attachmentData = (XmlNode)obj;
 					Ocr.DiscardNonRedactedPages(attachmentData);
 				}
 				ReportRenderer.ConvertMultipageTiffsCompliance(xmlDocument, this);
@@ -3936,9 +3931,8 @@ namespace App.WebService
 				XmlNodeList xmlNodeList = xmlDocument.SelectNodes(xpath);
 				if (xmlNodeList != null)
 				{
-					foreach (object obj in xmlNodeList)
+					foreach (XmlNode node in xmlNodeList)
 					{
-						XmlNode node = (XmlNode)obj;
 						if (!node.HasChildNodes)
 						{
 							foreach (XmlAttribute xmlAttribute in node.Attributes)
@@ -3974,9 +3968,8 @@ namespace App.WebService
 					string xml = this.InternalMessage.Replace("L&G", "L&amp;G");
 					xmlDocument.LoadXml(xml);
 					XmlNodeList xmlNodeList = xmlDocument.SelectNodes("//Message");
-					foreach (object obj in xmlNodeList)
+					foreach (XmlNode xmlNode in xmlNodeList)
 					{
-						XmlNode xmlNode = (XmlNode)obj;
 						App.WebService.ReportNote item = new App.WebService.ReportNote
 						{
 							Message = xmlNode.GetSafeText("Content", ""),
