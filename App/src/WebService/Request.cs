@@ -2529,11 +2529,11 @@ namespace App.WebService
 				Encoding = new UTF8Encoding(false)
 			});
 			xmlWriter.WriteStartElement("RedactionStats");
-			List<RedactionDictionary> list = (from kvp in this.iRedacter.RedactionDictionaries
+			List<RedactionDictionary> dictionaries = (from kvp in this.iRedacter.RedactionDictionaries
 											  select kvp.Value).ToList<RedactionDictionary>();
-			Dictionary<IRedactionDictionary, int> dictionary = new Dictionary<IRedactionDictionary, int>();
-			int num = 0;
-			Dictionary<IRedactionDictionary, Tag> dictionary2 = new Dictionary<IRedactionDictionary, Tag>();
+			Dictionary<IRedactionDictionary, int> redactionCounts = new Dictionary<IRedactionDictionary, int>();
+			int manualRedactionCount = 0;
+			Dictionary<IRedactionDictionary, Tag> dictionaryTags = new Dictionary<IRedactionDictionary, Tag>();
 			using (List<ExtractCore.Patient.Item>.Enumerator enumerator = this.iPatient.Journal.SortedList().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -2548,7 +2548,7 @@ namespace App.WebService
 								ExtractCore.Utility.Redaction redaction = enumerator2.Current;
 								if (redaction.IsManual())
 								{
-									num++;
+									manualRedactionCount++;
 								}
 								else
 								{
@@ -2558,22 +2558,22 @@ namespace App.WebService
 									{
 										redactionDictionary = this.iRedacter.RedactionDictionaries[this.iRedacter.KPracticeDictKey];
 									}
-									if (dictionary2.ContainsKey(redactionDictionary))
+									if (dictionaryTags.ContainsKey(redactionDictionary))
 									{
-										tag = dictionary2[redactionDictionary];
+										tag = dictionaryTags[redactionDictionary];
 									}
 									else
 									{
 										tag = (redactionDictionary.GetTag() as Tag);
-										dictionary2[redactionDictionary] = tag;
+										dictionaryTags[redactionDictionary] = tag;
 									}
-									if (dictionary.ContainsKey(redactionDictionary))
+									if (redactionCounts.ContainsKey(redactionDictionary))
 									{
-										dictionary[redactionDictionary]++;
+										redactionCounts[redactionDictionary]++;
 									}
 									else
 									{
-										dictionary[redactionDictionary] = 1;
+										redactionCounts[redactionDictionary] = 1;
 									}
 								}
 							}
@@ -2583,10 +2583,10 @@ namespace App.WebService
 			}
 			xmlWriter.WriteStartElement("Stat");
 			xmlWriter.WriteElementString("Name", "PracticeManual");
-			xmlWriter.WriteElementString("Colour", list.Where((RedactionDictionary d) => d.Name == "PracticeManual").FirstOrDefault<RedactionDictionary>().RealTag.BackColour.ToRgbaString());
-			xmlWriter.WriteElementString("Count", num.ToString());
+			xmlWriter.WriteElementString("Colour", dictionaries.Where((RedactionDictionary d) => d.Name == "PracticeManual").FirstOrDefault<RedactionDictionary>().RealTag.BackColour.ToRgbaString());
+			xmlWriter.WriteElementString("Count", manualRedactionCount.ToString());
 			xmlWriter.WriteEndElement();
-			foreach (KeyValuePair<IRedactionDictionary, int> keyValuePair in dictionary)
+			foreach (KeyValuePair<IRedactionDictionary, int> keyValuePair in redactionCounts)
 			{
 				xmlWriter.WriteStartElement("Stat");
 				xmlWriter.WriteElementString("Name", keyValuePair.Key.GetName());
@@ -3274,16 +3274,16 @@ namespace App.WebService
 				XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName("Patient");
 				XmlNode node = xmlDocument.ImportNode(this.GetIGPRMetadataXmlElement(true, null), true);
 				elementsByTagName[0].AppendChild(node);
-				XmlNode node2 = xmlDocument.ImportNode(this.GetRedactionStatsXmlNode(), true);
-				elementsByTagName[0].AppendChild(node2);
+				XmlNode redactionStatsNode = xmlDocument.ImportNode(this.GetRedactionStatsXmlNode(), true);
+				elementsByTagName[0].AppendChild(redactionStatsNode);
 				if (this.iWasGenerated || this.ManualDCReport)
 				{
 					try
 					{
 						if (!string.IsNullOrEmpty(ReportOptions))
 						{
-							XmlDocument xmlDocument2 = JsonConvert.DeserializeXmlNode(ReportOptions);
-							elementsByTagName[0].AppendChild(xmlDocument.ImportNode(xmlDocument2.DocumentElement, true));
+							XmlDocument reportOptionsDocument = JsonConvert.DeserializeXmlNode(ReportOptions);
+							elementsByTagName[0].AppendChild(xmlDocument.ImportNode(reportOptionsDocument.DocumentElement, true));
 						}
 					}
 					catch
@@ -3922,11 +3922,11 @@ namespace App.WebService
 			{
 				return result;
 			}
-			string stream = "<ThirdPartyReference>" + this.ThirdPartyReference + "</ThirdPartyReference>";
+			string referenceXml = "<ThirdPartyReference>" + this.ThirdPartyReference + "</ThirdPartyReference>";
 			try
 			{
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.LoadXml(stream);
+				xmlDocument.LoadXml(referenceXml);
 				string xpath = "//*";
 				XmlNodeList xmlNodeList = xmlDocument.SelectNodes(xpath);
 				if (xmlNodeList != null)
@@ -3987,10 +3987,10 @@ namespace App.WebService
 					this.iPatientForenamesOverride = xmlDocument.GetSafeText("//data/Overrides/Forename", "").Trim();
 					this.iPatientSurnameOverride = xmlDocument.GetSafeText("//data/Overrides/Surname", "").Trim();
 					this.iPatientDOBOverride = Xml.GetDate(xmlDocument, "//data/Overrides/DOB", false);
-					XmlNode xmlNode2 = xmlDocument.SelectSingleNode("//data/ExtraData");
-					if (xmlNode2 != null)
+					XmlNode extraDataNode = xmlDocument.SelectSingleNode("//data/ExtraData");
+					if (extraDataNode != null)
 					{
-						this.iExtraData = xmlNode2.OuterXml;
+						this.iExtraData = extraDataNode.OuterXml;
 					}
 					this.iNewPaymentFee = xmlDocument.GetSafeInt("//data/PaymentFeeNegotation/NewPaymentFee", 0);
 					if (this.NewPaymentFee != 0)
