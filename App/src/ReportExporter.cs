@@ -667,8 +667,7 @@ namespace App
 
         public void ExportFormats(List<FormatData> formats, string interactiveXml, string outputDirectory)
         {
-            bool flag = formats.Count <= 0;
-            if (!flag)
+            if (formats.Count > 0)
             {
                 bool encrypt = false;
                 foreach (FormatData formatData in formats)
@@ -806,16 +805,16 @@ namespace App
                                     new Tuple<string, string>("LcTkCt", this.iRequest.LocationDictionary.Entries.Where((RequestDictionaryEntry l) => l.Checked).Count<RequestDictionaryEntry>().ToString()),
                                     new Tuple<string, string>("ClinicalCt", this.iRequest.Patient.Journal.Count().ToString())
                                 });
-                                string path2 = exportData.OutputDirectory + "/" + formatData.Filename;
+                                string path = exportData.OutputDirectory + "/" + formatData.Filename;
                                 if (this.iRequest.Definition.IsInteractive)
                                 {
-                                    List<InteractiveReportFieldData> fields2 = InteractiveReport.GetFields(exportData.InteractiveXmlData);
-                                    List<InteractiveReportRenderTemplate> renderTemplates2 = InteractiveReport.GetRenderTemplates(this.iRequest.Definition, fields2);
-                                    this.iExportStatus = reportRenderer.RenderInteractiveReport(this.iRequest, fields2, renderTemplates2, null, null, path2, exportData);
+                                    List<InteractiveReportFieldData> fields = InteractiveReport.GetFields(exportData.InteractiveXmlData);
+                                    List<InteractiveReportRenderTemplate> renderTemplates = InteractiveReport.GetRenderTemplates(this.iRequest.Definition, fields);
+                                    this.iExportStatus = reportRenderer.RenderInteractiveReport(this.iRequest, fields, renderTemplates, null, null, path, exportData);
                                 }
                                 else
                                 {
-                                    this.iExportStatus = reportRenderer.RenderRequestNew(this.iRequest, backgroundWorker, path2, exportData);
+                                    this.iExportStatus = reportRenderer.RenderRequestNew(this.iRequest, backgroundWorker, path, exportData);
                                 }
                                 if (IGPRConfig.GetInstance("").EnableRedactionMeta)
                                 {
@@ -893,12 +892,12 @@ namespace App
                                             if (this.iInteractiveReport != null)
                                             {
                                                 exportableReport = this.iInteractiveReport;
-                                                foreach (Attachment attachment2 in exportableReport.GetPatient().Attachments.Dictionary().Values)
+                                                foreach (Attachment attachment in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                                 {
-                                                    if (!string.IsNullOrEmpty(attachment2.RedactionXml))
+                                                    if (!string.IsNullOrEmpty(attachment.RedactionXml))
                                                     {
-                                                        dictionary[attachment2.Id] = attachment2.RedactionXml;
-                                                        attachment2.RedactionXml = string.Empty;
+                                                        dictionary[attachment.Id] = attachment.RedactionXml;
+                                                        attachment.RedactionXml = string.Empty;
                                                     }
                                                 }
                                             }
@@ -907,13 +906,13 @@ namespace App
                                         if (exportableReport != null)
                                         {
                                             talveVoFormat.Save(exportableReport, formatData.EncryptionKey, this.iRequest.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
-                                            foreach (Attachment attachment3 in exportableReport.GetPatient().Attachments.Dictionary().Values)
+                                            foreach (Attachment attachment in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                             {
-                                                attachment3.OcrXml = string.Empty;
-                                                if (dictionary.ContainsKey(attachment3.Id))
+                                                attachment.OcrXml = string.Empty;
+                                                if (dictionary.ContainsKey(attachment.Id))
                                                 {
-                                                    attachment3.RedactionXml = dictionary[attachment3.Id];
-                                                    dictionary[attachment3.Id] = string.Empty;
+                                                    attachment.RedactionXml = dictionary[attachment.Id];
+                                                    dictionary[attachment.Id] = string.Empty;
                                                 }
                                             }
                                         }
@@ -980,18 +979,18 @@ namespace App
                                                 {
                                                     new Tuple<string, string>("Format", "EncryptedComplianceReport")
                                                 });
-                                                string xmlData2 = this.iRequest.ToComplianceXml(this.iRequest.Cache);
+                                                string xmlData = this.iRequest.ToComplianceXml(this.iRequest.Cache);
                                                 if (this.iComplianceTransform == null)
                                                 {
-                                                    string resourceString2 = ResourceManager.GetResourceString("redactions_report.xsl", "");
-                                                    MemoryStream input2 = new MemoryStream(Encoding.UTF8.GetBytes(resourceString2));
-                                                    XmlReader xmlReader2 = XmlReader.Create(input2);
+                                                    string resourceString = ResourceManager.GetResourceString("redactions_report.xsl", "");
+                                                    MemoryStream input = new MemoryStream(Encoding.UTF8.GetBytes(resourceString));
+                                                    XmlReader xmlReader = XmlReader.Create(input);
                                                     this.iComplianceTransform = new XslCompiledTransform(false);
-                                                    this.iComplianceTransform.Load(xmlReader2);
-                                                    input2.Dispose();
-                                                    resourceString2 = string.Empty;
+                                                    this.iComplianceTransform.Load(xmlReader);
+                                                    input.Dispose();
+                                                    resourceString = string.Empty;
                                                 }
-                                                this.iExportData = Ocr.RenderXmlToPdf(xmlData2, this.iComplianceTransform, exportData.TransformArguments);
+                                                this.iExportData = Ocr.RenderXmlToPdf(xmlData, this.iComplianceTransform, exportData.TransformArguments);
                                                 byte[] outBytes;
                                                 if (PdfEncryptor.EncryptPdfBytes(this.iExportData, out outBytes, exportData.EncryptionKey))
                                                 {
@@ -1055,9 +1054,7 @@ namespace App
                 if (fileInfo.Length > 36700160L)
                 {
                     DialogResult dialogResult = MessageBox.Show("The exported PDF is too large to send via Email (35MB). Would you like to save this locally?", "Warning", MessageBoxButtons.YesNo);
-                    DialogResult dialogResult2 = dialogResult;
-                    DialogResult dialogResult3 = dialogResult2;
-                    if (dialogResult3 == DialogResult.Yes)
+                    if (dialogResult == DialogResult.Yes)
                     {
                         SaveFileDialog saveFileDialog = new SaveFileDialog
                         {
