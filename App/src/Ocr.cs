@@ -1129,7 +1129,7 @@ namespace App
                             // Progress is reported as i times (100 / FrameCount) with integer
                             // division inside the parentheses. For example, 3 frames give 33 per
                             // page, and more than 100 frames give 0.
-                            worker.ReportProgress((int)Math.Floor(i * (float)(KOcrNonIntensiveSleepTime / info.FrameCount)), string.Format($"Page {i} of {info.FrameCount}"));
+                            worker.ReportProgress((int)Math.Floor(i * (float)(100 / info.FrameCount)), string.Format($"Page {i} of {info.FrameCount}"));
                         }
 
                         // Each frame is decoded from the start of the stream, so the position is
@@ -2029,7 +2029,7 @@ namespace App
                             }
                             else
                             {
-                                Color c = Color.FromArgb(KOcrNonIntensiveSleepTime, dictionary.RealTag.BackColour);
+                                Color c = Color.FromArgb(100, dictionary.RealTag.BackColour);
                                 mBrushCache.Add(dictionary.Tag, new AnnotationBrush(c));
                                 rr.FillColor = mBrushCache[dictionary.Tag].Color;
                             }
