@@ -1717,15 +1717,15 @@ namespace App
                 return;
             }
 
-            AnnotationData rout = attachment.GetTag("redaction_data") as AnnotationData;
-            if (rout == null)
+            AnnotationData redactionData = attachment.GetTag("redaction_data") as AnnotationData;
+            if (redactionData == null)
             {
                 return;
             }
 
             Dictionary<int, OcrPageResults> results = new Dictionary<int, OcrPageResults>();
             RedactionDictionary rd = redacter.RedactionDictionaries["PracticeManual"];
-            foreach (AnnotationPage page in rout.Pages)
+            foreach (AnnotationPage page in redactionData.Pages)
             {
                 results.Add(page.Index, new OcrPageResults()
                 {
@@ -1765,13 +1765,13 @@ namespace App
                 return;
             }
 
-            AnnotationData rout = attachment.GetTag("redaction_data") as AnnotationData;
-            if (rout == null)
+            AnnotationData redactionData = attachment.GetTag("redaction_data") as AnnotationData;
+            if (redactionData == null)
             {
                 return;
             }
 
-            foreach (AnnotationPage page in rout.Pages)
+            foreach (AnnotationPage page in redactionData.Pages)
             {
                 if (pageResults.ContainsKey(page.Index))
                 {
