@@ -548,8 +548,8 @@ namespace App
 
             foreach (Notification notification in _notifications.Values)
                 {
-                NotificationEvent mfa = new NotificationEvent();
-                mfa.Notification = notification;
+                NotificationEvent notificationEvent = new NotificationEvent();
+                notificationEvent.Notification = notification;
                 bool notify = false;
 
                 // MinimumTime counts hours and DisplayInterval counts minutes.
@@ -587,7 +587,7 @@ namespace App
                         req.StateEnum != WebService.Request.States.Completed &&
                         req.StateEnum != WebService.Request.States.Rejected)
                         {
-                        mfa.TotalRequestCount++;
+                        notificationEvent.TotalRequestCount++;
 
                         // check if request state matches
                         if (notification.RequestStates.Contains((int)req.StateEnum))
@@ -611,11 +611,11 @@ namespace App
                             // check if the minimum time has passed since the state date
                             if ((DateTime.Now.Subtract(dateState) > mintime) && dateState != DateTime.MinValue)
                                 {
-                                mfa.MatchingRequests.Add(req);
+                                notificationEvent.MatchingRequests.Add(req);
                                 }
                             else if (untilExpiry && req.DateToExpire > DateTime.Now && req.DateToExpire.Subtract(DateTime.Now) < hrsTillExpiry)
                                 {
-                                mfa.MatchingRequests.Add(req);
+                                notificationEvent.MatchingRequests.Add(req);
                                 }
                             }
                         }
@@ -624,13 +624,13 @@ namespace App
                 // A notification is raised only when enough requests matched and it is not already
                 // queued; with MinimumRequestCount at 0, one with no matching requests is still
                 // raised.
-                if (mfa.MatchingRequests.Count() >= notification.MinimumRequestCount && !_notificationQueue.Contains(notification.Id))
+                if (notificationEvent.MatchingRequests.Count() >= notification.MinimumRequestCount && !_notificationQueue.Contains(notification.Id))
                     {
                     notify = true;
                     }
                 if (notify)
                     {
-                    events.Add(mfa);
+                    events.Add(notificationEvent);
                     }
                 }
             return events;

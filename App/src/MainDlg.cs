@@ -1280,7 +1280,7 @@ namespace App {
                                 var address = stringWriter.ToString().Replace("\"Address\":", "");
                                 if (String.IsNullOrEmpty(request.DefinitionUrl))
                                 {
-                                    var abc = request.Definition.DefinitionXmlUrl;
+                                    var definitionXmlUrl = request.Definition.DefinitionXmlUrl;
                                 }
                                 if (dcHasSpace)
                                 {

@@ -46,7 +46,7 @@ namespace App
                 }
                 else if (args[1].Equals("pdfgenerate", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    return Program.RunPdgGenerate(args);
+                    return Program.RunPdfGenerate(args);
                 }
                 else if (args[1].Equals("pdfchunk", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -491,7 +491,7 @@ namespace App
             return lReturn;
         }
 
-        private static int RunPdgGenerate(string[] aArgs)
+        private static int RunPdfGenerate(string[] aArgs)
         {
             // Log app identity
             RLog.Initialise("iGPR\\pdfgenerate.txt");
