@@ -245,12 +245,12 @@ namespace App
                         {
                             if (zipStream.GetNextEntry() == null)
                                 throw new BadCrcException();
-                            using (var encryptionStream = Helpers.GetDecryptionStream(encryptPassword, zipStream))
+                            using (var decryptionStream = Helpers.GetDecryptionStream(encryptPassword, zipStream))
                             {
                                 b = new byte[finfo.Length];
                                 try
                                 {
-                                    encryptionStream.Read(b, 0, (int)finfo.Length);
+                                    decryptionStream.Read(b, 0, (int)finfo.Length);
                                 }
                                 catch (Exception e)
                                 {
@@ -264,12 +264,12 @@ namespace App
                     else
                     {
                         // read decrypted
-                        using (var encryptionStream = Helpers.GetDecryptionStream(encryptPassword, fInput))
+                        using (var decryptionStream = Helpers.GetDecryptionStream(encryptPassword, fInput))
                         {
                             b = new byte[finfo.Length];
                             try
                             {
-                                encryptionStream.Read(b, 0, (int)finfo.Length);
+                                decryptionStream.Read(b, 0, (int)finfo.Length);
                             }
                             catch (Exception e)
                             {
@@ -322,12 +322,12 @@ namespace App
                         {
                             if (zipStream.GetNextEntry() == null)
                                 throw new BadCrcException();
-                            using (var encryptionStream = Helpers.GetDecryptionStream(encryptPassword, zipStream))
+                            using (var decryptionStream = Helpers.GetDecryptionStream(encryptPassword, zipStream))
                             {
                                 b = new byte[finfo.Length];
                                 try
                                 {
-                                    encryptionStream.Read(b, 0, (int) finfo.Length);
+                                    decryptionStream.Read(b, 0, (int) finfo.Length);
                                 }
                                 catch (Exception e)
                                 {
@@ -340,12 +340,12 @@ namespace App
                     else
                     {
                         // read decrypted
-                        using (var encryptionStream = Helpers.GetDecryptionStream(encryptPassword, fInput))
+                        using (var decryptionStream = Helpers.GetDecryptionStream(encryptPassword, fInput))
                         {
                             b = new byte[finfo.Length];
                             try
                             {
-                                encryptionStream.Read(b, 0, (int)finfo.Length);
+                                decryptionStream.Read(b, 0, (int)finfo.Length);
                             }
                             catch (Exception e)
                             {
