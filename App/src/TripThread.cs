@@ -413,7 +413,7 @@ namespace App
             });
         }
 
-        protected static void WorkerDoWork_ESA113(object sender, DoWorkEventArgs e)
+        protected static void WorkerDoWorkRefreshReportPatient(object sender, DoWorkEventArgs e)
         {
             // We need to get an updated full patient
             Dictionary<string, object> parameters = e.Argument as Dictionary<string, object>;
@@ -1749,8 +1749,7 @@ namespace App
                         // actually creating a report. The existing work-around was to re-download the patient record, but having
                         // since added support for returning journal entries in the interactive report downloads, we need to 
                         // make sure we're getting the raw native details from the SDK for native reports.
-                        // Also when we are loading the patient for remove or interactively viewing, we need to always re-download
-                        // to prevent the ESA53 issue.
+                        // Also when we are loading the patient for remove or interactively viewing, we need to always re-download.
                         if(!request.IsTestRequest)
                         {
                             //  Avoid needless double downloads
