@@ -282,8 +282,7 @@ namespace App
 
 			doc.LoadXml(data);
 
-			XmlWriter xmlWriter = xtw as XmlWriter;
-			doc.WriteTo(xmlWriter);
+			doc.WriteTo(xtw);
 
 			Clipboard.SetText(sw.ToString());
 

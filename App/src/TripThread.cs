@@ -1560,9 +1560,8 @@ namespace App
             {
                 foreach (Relationship rel in aRequest.Patient.Relationships.Dictionary().Values)
                 {
-                    Item rel_item = rel;
-                    rel_item.Exported = false;
-                    rel_item.Triggered = false;
+                    rel.Exported = false;
+                    rel.Triggered = false;
                 }
             }
            

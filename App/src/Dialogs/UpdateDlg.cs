@@ -117,13 +117,13 @@ namespace App.Dialogs
 
                 if (current == total)
                 {
-                    ProgressSetSafe((int)current);
-                    ProgressSetSafe((int)current - 1);
+                    ProgressSetSafe(current);
+                    ProgressSetSafe(current - 1);
                 }
                 else
-                    ProgressSetSafe((int)current + 1);
+                    ProgressSetSafe(current + 1);
                 
-                ProgressSetSafe((int)current);
+                ProgressSetSafe(current);
 
 
             }
