@@ -1588,8 +1588,7 @@ namespace App.WebService
 				if (jsonReportOptionsWrapper.Options.StartDate != null)
 				{
 					startDate = jsonReportOptionsWrapper.Options.StartDate;
-					DateTime minValue = DateTime.MinValue;
-					if (startDate.HasValue ? (startDate.GetValueOrDefault() != minValue) : (true))
+					if (startDate != DateTime.MinValue)
 					{
 						startDate = jsonReportOptionsWrapper.Options.StartDate;
 						request.StartDate = startDate.Value;
@@ -1599,8 +1598,7 @@ namespace App.WebService
 				if (endDate.HasValue)
 				{
 					endDate = jsonReportOptionsWrapper.Options.EndDate;
-					DateTime minValue = DateTime.MinValue;
-					if (endDate.HasValue ? (endDate.GetValueOrDefault() != minValue) : (true))
+					if (endDate != DateTime.MinValue)
 					{
 						endDate = jsonReportOptionsWrapper.Options.EndDate;
 						request.EndDate = endDate.Value;
