@@ -162,15 +162,15 @@ namespace App.WebService
                 iTileList.Clear();
                 iReportTypeList = null;
 
-                var xnSar = "//SarUrl";
+                var xpath = "//SarUrl";
                 string sarUrl = "";
-                var xn = _xml.SelectSingleNode(xnSar);
+                var xn = _xml.SelectSingleNode(xpath);
                 if (xn != null)
                     sarUrl = xn.InnerXml;
 
                 // Iterate, build list
-                xnSar = "//Definition";
-                var xnl = _xml.SelectNodes(xnSar);
+                xpath = "//Definition";
+                var xnl = _xml.SelectNodes(xpath);
                 foreach (XmlNode xnReport in xnl)
                 {
                     var report = new ReportDefinition()
@@ -311,15 +311,15 @@ namespace App.WebService
                 return Status.SuccessStatus();
 
             string data;
-            Status priv = DownloadManager.GetFile(definition.DefinitionXmlUrl, out data, DownloadManager.FileType.Other, definition.DefinitionXmlAltUrl);
-            if (!priv.IsSuccess())
-                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
+            Status downloadStatus = DownloadManager.GetFile(definition.DefinitionXmlUrl, out data, DownloadManager.FileType.Other, definition.DefinitionXmlAltUrl);
+            if (!downloadStatus.IsSuccess())
+                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(downloadStatus);
 
             definition.LoadFromXml(data);
             if (!iReportList.Any(r => r.DefinitionXmlUrl == definition.DefinitionXmlUrl))
                 iReportList.Add(definition);
 
-            return priv;
+            return downloadStatus;
         }
 
         [LogData("LoadFullDefinition")]
@@ -347,15 +347,15 @@ namespace App.WebService
                 aRequest.DefinitionUrl = "smartreport.xml";
 
             string data;
-            Status priv = DownloadManager.GetFile(aRequest.DefinitionUrl, out data, DownloadManager.FileType.Other, aRequest.Definition.DefinitionXmlAltUrl);
-            if (!priv.IsSuccess())
-                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
+            Status downloadStatus = DownloadManager.GetFile(aRequest.DefinitionUrl, out data, DownloadManager.FileType.Other, aRequest.Definition.DefinitionXmlAltUrl);
+            if (!downloadStatus.IsSuccess())
+                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(downloadStatus);
 
             aRequest.Definition.LoadFromXml(data);
             if (!iReportList.Any(r => r.DefinitionXmlUrl == aRequest.Definition.DefinitionXmlUrl))
                 iReportList.Add(aRequest.Definition);
 
-            return priv;
+            return downloadStatus;
         }
 
         public static Status LoadDefinition(Reports.InteractiveReport aRequest, bool aForceDownloadIfMissing = false)
@@ -399,15 +399,15 @@ namespace App.WebService
             }
 
             string data;
-            Status priv = DownloadManager.GetFile(report.DefinitionUrl, out data, DownloadManager.FileType.Other, report.Definition.DefinitionXmlAltUrl);
-            if (!priv.IsSuccess())
-                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(priv);
+            Status downloadStatus = DownloadManager.GetFile(report.DefinitionUrl, out data, DownloadManager.FileType.Other, report.Definition.DefinitionXmlAltUrl);
+            if (!downloadStatus.IsSuccess())
+                return new StatusApp(Status.Results.Error, StatusApp.Codes.Definition_Failure_UnableToDownload).Wrap(downloadStatus);
 
             report.Definition.LoadFromXml(data);
             if (!iReportList.Any(r => r.DefinitionXmlUrl == report.Definition.DefinitionXmlUrl))
                 iReportList.Add(report.Definition);
 
-            return priv;
+            return downloadStatus;
         }
         #endregion
     }
