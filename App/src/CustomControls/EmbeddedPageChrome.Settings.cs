@@ -698,10 +698,10 @@ namespace App.CustomControls
                 {
                     // The consent bytes are first read as a PDF, with one PNG per frame. If the
                     // decoder throws, the catch below reads them as a single image.
-                    var consentPdffct = new PdfDecoder().GetFrameCount(new MemoryStream(consentData));
+                    var consentFrameCount = new PdfDecoder().GetFrameCount(new MemoryStream(consentData));
                     var consents = new List<JsonConsentData>();
 
-                    for (int i = 0; i < consentPdffct; i++)
+                    for (int i = 0; i < consentFrameCount; i++)
                     {
                         var ms = new MemoryStream();
                         var img = new AtalaImage(new MemoryStream(consentData), i);
