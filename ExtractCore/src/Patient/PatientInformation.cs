@@ -11,8 +11,8 @@ using Newtonsoft.Json;
 namespace ExtractCore.Patient
 {
   /// <summary>
-  /// Address lines are written from their raw values in every format; redaction is not applied
-  /// here.
+  /// Address lines are written from their raw values in JSON and text; in XML only when no
+  /// redaction interface is given.
   /// </summary>
   public class Address : IExportable
   {
@@ -24,20 +24,28 @@ namespace ExtractCore.Patient
     public RedactableStringValue Town { get; set; } = new RedactableStringValue();
     public RedactableStringValue Village { get; set; } = new RedactableStringValue();
 
-    /// <summary>
-    /// redactionInterface is accepted but not used, so the values are written unredacted.
-    /// </summary>
     public void WriteXml(System.Xml.XmlWriter xmlWriter, IRedactionInterface redactionInterface = null)
     {
+      WriteXml(xmlWriter, redactionInterface, null);
+    }
+
+    /// <summary>
+    /// Without a redaction interface the raw values are written; with one, each line goes
+    /// through the engine for the given item, so that item's exclusion applies too.
+    /// </summary>
+    public void WriteXml(System.Xml.XmlWriter xmlWriter, IRedactionInterface redactionInterface, Item item)
+    {
+      string Text(RedactableStringValue value) => redactionInterface == null ? value.Value : Item.RedactString(value, redactionInterface, RedactionMode.InsurerRedacted, item);
+
       xmlWriter.WriteStartElement("Address");
 
-      xmlWriter.WriteElementString("HouseName", HouseName.Value);
-      xmlWriter.WriteElementString("HouseNo", HouseNo.Value);
-      xmlWriter.WriteElementString("Road", Road.Value);
-      xmlWriter.WriteElementString("Village", Village.Value);
-      xmlWriter.WriteElementString("Town", Town.Value);
-      xmlWriter.WriteElementString("County", County.Value);
-      xmlWriter.WriteElementString("PostCode", PostCode.Value);
+      xmlWriter.WriteElementString("HouseName", Text(HouseName));
+      xmlWriter.WriteElementString("HouseNo", Text(HouseNo));
+      xmlWriter.WriteElementString("Road", Text(Road));
+      xmlWriter.WriteElementString("Village", Text(Village));
+      xmlWriter.WriteElementString("Town", Text(Town));
+      xmlWriter.WriteElementString("County", Text(County));
+      xmlWriter.WriteElementString("PostCode", Text(PostCode));
 
       xmlWriter.WriteEndElement();
     }

@@ -64,23 +64,13 @@ namespace ExtractCore.Patient
             {
                 Type.WriteXml("Type", writer);
                 Telephone.WriteXml("Telephone", writer);
-                Address.WriteXml(writer, null);
             }
             else
             {
                 writer.WriteElementString("Type", RedactString(Type, redactionInterface, RedactionMode.InsurerRedacted, this));
                 writer.WriteElementString("Telephone", RedactString(Telephone, redactionInterface, RedactionMode.InsurerRedacted, this));
-                // Address writes its raw values, so here each line goes through the engine instead.
-                writer.WriteStartElement("Address");
-                writer.WriteElementString("HouseName", RedactString(Address.HouseName, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("HouseNo", RedactString(Address.HouseNo, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("Road", RedactString(Address.Road, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("Village", RedactString(Address.Village, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("Town", RedactString(Address.Town, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("County", RedactString(Address.County, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteElementString("PostCode", RedactString(Address.PostCode, redactionInterface, RedactionMode.InsurerRedacted, this));
-                writer.WriteEndElement();
             }
+            Address.WriteXml(writer, redactionInterface, this);
             writer.WriteEndElement();
             Exported = true;
         }
