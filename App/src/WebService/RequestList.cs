@@ -128,13 +128,7 @@ namespace App.WebService
                 // Always asks for the undelivered manual reports, whatever the state range.
                 cc = Service.GetPracticeClientV3(false);
                 var manresults = cc.GetRequests(aService.PracticeId, true);
-
-                try
-                {
-                    Service.ClosePracticeClientV3(cc);
-                } catch (Exception)
-                {
-                }
+                Service.ClosePracticeClientV3(cc);
 
                 foreach (var v3ManualReport in manresults)
                 {
