@@ -1247,41 +1247,35 @@ namespace App.CustomControls
             // whether it succeeded.
             Task.Factory.StartNew(() =>
             {
+                Status result;
                 try
                 {
-                    var result = request.UpdateInternalMessage();
-
-                    if (!result.IsSuccess())
-                    {
-                        if (callback.CanExecute)
-                        {
-                            callback.ExecuteAsync(new JsonResult<bool>
-                            {
-                                ErrorMessage = "Unable to update report"
-                            }.ToJson());
-                        }
-                    }
-                    else
-                    {
-                        if (callback.CanExecute)
-                        {
-                            callback.ExecuteAsync(new JsonResult<bool>
-                            {
-                                ResultData = true
-                            }.ToJson());
-                        }
-                    }
+                    result = request.UpdateInternalMessage();
                 }
                 catch (Exception exc)
                 {
                     Logger.LogError("Exception updating report state");
                     Logger.LogError(exc.ToString());
+                    result = new Status(exc);
+                }
 
+                if (!result.IsSuccess())
+                {
                     if (callback.CanExecute)
                     {
                         callback.ExecuteAsync(new JsonResult<bool>
                         {
                             ErrorMessage = "Unable to update report"
+                        }.ToJson());
+                    }
+                }
+                else
+                {
+                    if (callback.CanExecute)
+                    {
+                        callback.ExecuteAsync(new JsonResult<bool>
+                        {
+                            ResultData = true
                         }.ToJson());
                     }
                 }

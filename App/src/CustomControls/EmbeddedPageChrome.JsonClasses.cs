@@ -925,6 +925,7 @@ namespace App.CustomControls {
         /// </summary>
         public void SendSupportRequest(string problem, string details, string email, string contactNo, IJavascriptCallback callback) {
             Task.Factory.StartNew(() => {
+                var result = false;
                 try {
                     var service = Service.GetService( "V3" );
                     var client  = Service.GetPracticeClientV3(true, false);
@@ -936,22 +937,18 @@ namespace App.CustomControls {
                         userName = TripThread.OrgDetails.CurrentUser.Username;
                     }
 
-                    var result  = client.SendSupportEmail( service.PracticeId, problem, details, userName, email, contactNo );
-
-                    if (result) {
-                        if (callback.CanExecute) {
-                            callback.ExecuteAsync(new JsonResult<bool> {
-                                ResultData = result
-                            }.ToJson());
-                        }
-                    } else {
-                        if (callback.CanExecute) {
-                            callback.ExecuteAsync(new JsonResult<bool> {
-                                ErrorMessage = "Error sending email"
-                            }.ToJson());
-                        }
-                    }
+                    result = client.SendSupportEmail( service.PracticeId, problem, details, userName, email, contactNo );
                 } catch {
+                    // A service or user that can't be reached is reported as a failed send.
+                }
+
+                if (result) {
+                    if (callback.CanExecute) {
+                        callback.ExecuteAsync(new JsonResult<bool> {
+                            ResultData = result
+                        }.ToJson());
+                    }
+                } else {
                     if (callback.CanExecute) {
                         callback.ExecuteAsync(new JsonResult<bool> {
                             ErrorMessage = "Error sending email"
