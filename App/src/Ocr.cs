@@ -161,8 +161,6 @@ namespace App
             return null;
         }
 
-        private const int KOcrNonIntensiveSleepTime = 100;
-
         protected const string KMemoryMappedFileName = "iGprImageConversion";
         protected const int KMemoryMappedFileMaxSize = 104857600;
         protected const int KMaxProcessWaitTimeMs = 60000;
