@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using App.WebService;
 using ExtractCore.Utility;
 
@@ -35,10 +36,9 @@ namespace App
                     return true;
                 }
 
-                // This sums every span length. Overlapping spans can add up to the text length
-                // without covering all of it.
-                var total = Value.Redactions.GetRange(0, Value.Redactions.Count).Sum(r => r.GetLength());
-                if (total == Value.Value.Length)
+                // Overlapping spans count each character once: the text is fully redacted only when
+                // every character lies inside a span.
+                if (Enumerable.Range(0, Value.Value.Length).All(i => Value.Redactions.Any(r => r.GetStartIndex() <= i && i < r.GetEndIndex())))
                 {
                     return true;
                 }
@@ -93,19 +93,31 @@ namespace App
 
             if (!Value.Redactions.Any())
             {
-                return Value.Value; //No redactions
+                return WebUtility.HtmlEncode(Value.Value); //No redactions
             }
 
             // Spans are inserted from the end of the text towards the start. Each insertion then
             // leaves earlier indices unchanged; working forwards would shift every later index.
             var orderedRedactions = Value.Redactions.OrderBy((r) => r.GetEndIndex()).Reverse();
             var result = Value.Value; //Clone the value so we do not modify the original value
+            // The text from here on already holds its markup. A span that overlaps it is cut
+            // short, so that spans never nest; one that lies wholly inside it is dropped.
+            var markedFrom = result.Length;
 
             foreach (var redaction in orderedRedactions)
             {
-                // The closing tag goes in before the opening tag. For spans sharing an end index,
-                // the later span's markup lands inside earlier ones.
-                result = result.Insert(redaction.GetEndIndex(), @"</span>");
+                var endIndex = Math.Min(redaction.GetEndIndex(), markedFrom);
+                if (redaction.GetStartIndex() >= endIndex)
+                {
+                    continue;
+                }
+
+                // The text is HTML-encoded piece by piece, each piece just before markup goes in
+                // ahead of it. The closing tag goes in before the opening tag.
+                result = EncodeRange(result, endIndex, markedFrom);
+                result = result.Insert(endIndex, @"</span>");
+                result = EncodeRange(result, redaction.GetStartIndex(), endIndex);
+                markedFrom = redaction.GetStartIndex();
                 var dictionary = redaction.GetRedactionDictionary();
 
                 if (dictionary == null)
@@ -123,7 +135,12 @@ namespace App
                 }
             }
 
-            return result;
+            return EncodeRange(result, 0, markedFrom);
+        }
+
+        private static string EncodeRange(string text, int start, int end)
+        {
+            return text.Substring(0, start) + WebUtility.HtmlEncode(text.Substring(start, end - start)) + text.Substring(end);
         }
     }
 }
