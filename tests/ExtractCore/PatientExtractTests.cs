@@ -111,6 +111,30 @@ namespace Tests.ExtractCore
 
             Assert.Equal(new[] { "R2" }, doc.SelectNodes("/Patient/Consultation[Id='C1']/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal(new[] { "R4" }, doc.SelectNodes("/Patient/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
+
+            // The full mode writes every entry of the consultation.
+            var full = new StringWriter();
+            using (var writer = XmlWriter.Create(full, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+            {
+                patient.Consultations.Dictionary()["C1"].WriteComplianceXml(writer, new MaskingRedactor());
+            }
+            doc.LoadXml(full.ToString());
+            Assert.Equal(new[] { "R1", "R2" }, doc.SelectNodes("/Consultation/ReadCode/Id").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
+        [Fact]
+        public void CarePlanJsonKeepsItsInstructionLinks()
+        {
+            var patient = Parse("<Patient><Demographics><ID>P1</ID></Demographics><Consultation><Id>C1</Id>" +
+                "<Instruction><Id>I1</Id></Instruction><CarePlan><Id>CP1</Id><InstructionId>I1</InstructionId></CarePlan>" +
+                "</Consultation></Patient>");
+
+            var text = new StringWriter();
+            using (var writer = new JsonTextWriter(text))
+            {
+                patient.CarePlans.Dictionary()["CP1"].WriteJson(writer);
+            }
+            Assert.Equal(new[] { "I1" }, JObject.Parse(text.ToString())["InstructionIds"].Select(i => (string)i));
         }
 
         /// <summary>

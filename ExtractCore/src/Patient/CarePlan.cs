@@ -149,6 +149,14 @@ namespace ExtractCore.Patient
 				NextDueDate.WriteJson("NextDueDate", writer);
 				LastCompletedDate.WriteJson("LastCompletedDate", writer);
 
+				// Instructions are referenced by Id, as in the XML export.
+				writer.WritePropertyName("InstructionIds");
+				writer.WriteStartArray();
+				foreach (Instruction i in Instructions.Dictionary().Values)
+				{
+					writer.WriteValue(i.Id);
+				}
+				writer.WriteEndArray();
 			}
 			writer.WriteEndObject();
 

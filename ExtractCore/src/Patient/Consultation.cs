@@ -175,9 +175,9 @@ namespace ExtractCore.Patient
 
 			foreach (Item item in sorted)
 			{
-				// When onlyRedactions is false no child items are written at all, so the full mode
-				// of this method emits only the consultation header fields.
-				if (onlyRedactions && (item.HasRedactions() || item.Removed))
+				// The full mode writes every child item; redactions-only mode writes just those
+				// redacted or removed.
+				if (!onlyRedactions || item.HasRedactions() || item.Removed)
 				{
 					// Attachments and medications have their own compliance writers; the order of
 					// these type tests matters only if a type derives from both.
