@@ -38,6 +38,8 @@ namespace Tests.Clinical
                 "<ClinicalCode><Code Code=\"H33..\" Term=\"Asthma\" Scheme=\"CTV3\" /><ProblemUID>PR1</ProblemUID>" +
                 "<StartDate>2021-02-03</StartDate><ProblemSeverity>Major</ProblemSeverity></ClinicalCode>" +
                 "<Reminder><Type>Alert</Type><Text>Needs an interpreter</Text></Reminder>" +
+                "<Medication><Drug ProductID=\"1\" Name=\"Salbutamol\" /><StartDate>2021-02-03</StartDate></Medication>" +
+                "<Medication><Drug ProductID=\"2\" Name=\"Amoxicillin\" /><StartDate>2021-02-03</StartDate><EndDate>2021-02-10</EndDate><EndReason>Course complete</EndReason></Medication>" +
                 "<Attachment><DocumentUID>D1</DocumentUID><FileName>letter.pdf</FileName><Comments>Clinic letter</Comments><LinkedProblemUID>PR1</LinkedProblemUID></Attachment>" +
                 "</Event></Clinical></Patient>");
             File.WriteAllText(Path.Combine(_folder, "Documents", "D1"), "%PDF-letter");
@@ -86,6 +88,8 @@ namespace Tests.Clinical
                 var problem = patient.Problems.Dictionary()["PR1"];
                 Assert.True(problem.IsMajor);
                 Assert.Equal("Needs an interpreter", patient.Alerts.Dictionary().Values.Single().FreeText.Value);
+                // A medication stopped with a reason is no longer current; one without an end is.
+                Assert.Equal(new[] { "Amoxicillin:False", "Salbutamol:True" }, patient.Medications.Dictionary().Values.Select(m => m.Term.Value + ":" + m.IsCurrent).OrderBy(t => t));
                 var attachment = patient.Attachments.Dictionary().Values.Single();
                 Assert.Equal("D1", attachment.DocumentId);
                 Assert.Contains(problem.Items.Dictionary().Values, i => i.Id == attachment.Id);

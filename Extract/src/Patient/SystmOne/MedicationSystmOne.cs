@@ -37,10 +37,10 @@ namespace Extract.Patient.SystmOne
             // "RepeatMedication" elements are treated as repeats, and "Medication" elements are
             // not.
             _isRepeat = node.Name.Contains("Repeat");
-            // True only when an end reason or an "ended by" is present and the end date has
-            // passed. This is the shown rule, whatever the field's name suggests.
-            _isCurrent = (Xml.GetValue(node, "EndReason").Length > 0 || Xml.GetValue(node, "EndedBy").Length > 0)
-                            && _endDate.Value <= DateTime.Now ? true : false;
+            // Not current once an end reason or an "ended by" is present and the end date has
+            // passed.
+            _isCurrent = !((Xml.GetValue(node, "EndReason").Length > 0 || Xml.GetValue(node, "EndedBy").Length > 0)
+                            && _endDate.Value <= DateTime.Now);
             _repeatId = Xml.GetValue(node, "RepeatIssue");
 
             PatientSystmOne.ParseProblemLinkages(this, node);
