@@ -328,14 +328,11 @@ namespace App
 
                 _entries.Clear();
 
-                foreach (string lEntry in lLines)
+                foreach (string lEntry in lLines.Skip(1))
                 {
-                    DateTime lParsedDateTime;
-
-                    // Any line that parses as a date is skipped, the timestamp included, so a word
-                    // that reads as a date cannot be stored. Blank lines are skipped. Duplicates keep
-                    // their first copy.
-                    if (!String.IsNullOrWhiteSpace(lEntry) && !DateTime.TryParse(lEntry, out lParsedDateTime) && !_entries.ContainsKey(lEntry))
+                    // The first line, the timestamp, is skipped, so a word that reads as a date is
+                    // kept. Blank lines are skipped. Duplicates keep their first copy.
+                    if (!String.IsNullOrWhiteSpace(lEntry) && !_entries.ContainsKey(lEntry))
                     {
                         _entries.Add(lEntry, new RequestDictionaryEntry { Value = lEntry });
                     }

@@ -100,10 +100,10 @@ namespace Tests.Processing
         }
 
         [Fact]
-        public void PracticeWordListSkipsBlankLines()
+        public void PracticeWordListSkipsBlankLinesAndKeepsWordsThatReadAsDates()
         {
             var service = (IPractice)Tests.WebService.DemoPracticeServiceTests.NewDemoService();
-            service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\r\nSMITH\r\n\r\nJONES\r\n");
+            service.UpdatePracticeData("28824", "Redaction", "01/12/2026 09:00:00\r\nSMITH\r\n\r\n01/02/2020\r\nJONES\r\n");
 
             // The constructor reads the practice settings (Config, which needs WPF); set the client it would make.
             var dictionary = (PracticeDictionary)FormatterServices.GetUninitializedObject(typeof(PracticeDictionary));
@@ -114,7 +114,7 @@ namespace Tests.Processing
             dictionary.GetDictionary(out Dictionary<string, RequestDictionaryEntry> entries);
 
             // A blank word would match at zero length and the redaction lookup would never end.
-            Assert.Equal(new[] { "SMITH", "JONES" }, entries.Keys);
+            Assert.Equal(new[] { "SMITH", "01/02/2020", "JONES" }, entries.Keys);
         }
 
         [Fact]
