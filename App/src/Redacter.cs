@@ -432,9 +432,9 @@ namespace App
                         if (dictionary.IsCodeType)
                         {
                             redacted = CheckRedactionCode(item, dictionary);
-                            // included is reset to true on every code check, so the branch below
-                            // that adds to removalStringsPerDictionary never runs on this path.
-                            included = true;
+                            // A matched code excludes the item, so its term is collected below for
+                            // the second pass.
+                            included = item.Included;
 
                             if (redacted)
                             {
