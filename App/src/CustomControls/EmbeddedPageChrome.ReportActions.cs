@@ -247,11 +247,24 @@ namespace App.CustomControls
 
                 // The cache is cleared after the fresh patient is fetched and before it is
                 // assigned. The definition is then reapplied to the new patient data.
-                var result = cs.GetPatientSync(patientId, false);
-                _attachmentCache.ClearCache();
-                _request.Patient = result;
+                try
+                {
+                    var result = cs.GetPatientSync(patientId, false);
+                    _attachmentCache.ClearCache();
+                    _request.Patient = result;
 
-                TripThread.ApplyDefinition(_request);
+                    TripThread.ApplyDefinition(_request);
+                }
+                catch (Exception e)
+                {
+                    Logger.LogError("Exception during deep reset");
+                    Logger.LogError(e.ToString());
+                    if (callback.CanExecute)
+                    {
+                        callback.ExecuteAsync(new JsonResult<bool>{ErrorMessage = "Error during report reset"}.ToJson());
+                    }
+                    return;
+                }
 
                 if (callback.CanExecute)
                 {
@@ -666,7 +679,7 @@ namespace App.CustomControls
                                 {
                                     callback.ExecuteAsync(new JsonResult<CreateReportResult>
                                     {
-                                        ResultData = CreateReportResult.Success
+                                        ResultData = downloadSuccess.IsSuccess() ? CreateReportResult.Success : CreateReportResult.DownloadError
                                     }.ToJson());
                                 }
                                 else
