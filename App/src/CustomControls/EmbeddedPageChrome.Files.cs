@@ -724,7 +724,7 @@ namespace App.CustomControls
 
 			try
 			{
-				return new JsonResult<bool> { ResultData = File.Exists(path) }.ToJson();
+				return new JsonResult<bool> { ResultData = File.Exists(SubstituteString(path)) }.ToJson();
 			}
 			catch(IOException error)
 			{
