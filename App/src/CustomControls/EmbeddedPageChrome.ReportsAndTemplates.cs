@@ -702,8 +702,9 @@ namespace App.CustomControls
 
         public void StartProcess(string process)
         {
-            if (!string.IsNullOrEmpty(process))
-                Process.Start(process);            
+            // The page may only open web pages, never start a program or a command.
+            if (Uri.TryCreate(process, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                Process.Start(uri.AbsoluteUri);            
         }
 
         public void OpenSupportPage()
