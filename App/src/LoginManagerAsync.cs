@@ -393,6 +393,8 @@ namespace App
                 }
                 // Runs whichever way the dialog closed, after the lockout state is broadcast.
                 MainDlg.RestoreBackground("OpaqueForm", false, true);
+                // Every caller queued while the dialog was open hears how it closed.
+                ExecuteCallbacks(loginResult == System.Windows.Forms.DialogResult.OK);
             });
         }
         #endregion
