@@ -905,7 +905,7 @@ namespace App
                                         GC.Collect();
                                         if (exportableReport != null)
                                         {
-                                            talveVoFormat.Save(exportableReport, formatData.EncryptionKey, this.iRequest.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
+                                            talveVoFormat.Save(exportableReport, formatData.EncryptionKey, (this.iRequest ?? this.iInteractiveReport.ServiceRequest)?.Cache, dictionary, exportData.OutputDirectory + "/" + formatData.Filename, exportData);
                                             foreach (Attachment attachment in exportableReport.GetPatient().Attachments.Dictionary().Values)
                                             {
                                                 attachment.OcrXml = string.Empty;
@@ -1021,6 +1021,10 @@ namespace App
                     {
                         RLog.Log("Exception while writing out data");
                         RLog.Log(ex3.ToString());
+                        this.iExportStatus = new StatusApp(Status.Results.Failure, StatusApp.Codes.Pdf_Partial_UnableToSave).Wrap(new Status[]
+                        {
+                            new StatusApp(ex3)
+                        });
                     }
                     this.iExportData = null;
                     if (this.iExportStatus == null)
