@@ -459,7 +459,7 @@ namespace App
       for (int i = 0; i < words.Length; i++)
       {
         // A tag ends the current Run and starts a new one with the style the tag has just set.
-        // Text before the first tag is dropped because no Run exists yet.
+        // Text before the first tag gets a Run of its own, in the TextBlock's style.
         if (GetTagType(words[i], skipAttachmentTags) != TagType.None)
         {
           if (createRun)
@@ -471,6 +471,10 @@ namespace App
               objects.Add(new LineBreak());
               ForceNewline = false;
             }
+          }
+          else if (sb.Length > 0)
+          {
+            objects.Add(new Run(sb.ToString()));
           }
           sb.Clear();
           run = new Run();
@@ -494,6 +498,10 @@ namespace App
       {
         run.Text = sb.ToString();
         objects.Add(run);
+      }
+      else if (sb.Length > 0)
+      {
+        objects.Add(new Run(sb.ToString()));
       }
       tb.Inlines.AddRange(objects);
       return tb;
