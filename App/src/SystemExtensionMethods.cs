@@ -37,7 +37,16 @@ namespace App
       if (cmdLine == null)
       {
         // could be 32/64 mismatch... 
-        var mm = process.MainModule;
+        try
+        {
+          var mm = process.MainModule;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+        }
+        catch (System.InvalidOperationException)
+        {
+        }
       }
       return cmdLine;
     }
