@@ -724,7 +724,7 @@ namespace App.WebService
             {
                 return false;
             }
-            return PaymentValidationErrors().Count == 0;
+            return PaymentValidationErrors(IsBacs ? "bacs" : "cheque", AccountNumber, SortCode, ChequePayeeName, PaymentReference, BankAccountName).Count == 0;
         }
 
         /// <summary>
