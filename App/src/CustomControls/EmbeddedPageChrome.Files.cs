@@ -665,7 +665,7 @@ namespace App.CustomControls
 		{
 			try
 			{
-				return new JsonResult<List<string>> { ResultData = Directory.GetFiles(src).ToList() }.ToJson();
+				return new JsonResult<List<string>> { ResultData = Directory.GetFiles(SubstituteString(src)).ToList() }.ToJson();
 			}
 			catch (Exception error)
 			{
@@ -678,7 +678,7 @@ namespace App.CustomControls
 		{
 			try
 			{
-				return new JsonResult<List<string>> { ResultData = Directory.GetDirectories(src).ToList() }.ToJson();
+				return new JsonResult<List<string>> { ResultData = Directory.GetDirectories(SubstituteString(src)).ToList() }.ToJson();
 			}
 			catch (Exception error)
 			{
